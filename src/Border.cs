@@ -1,0 +1,18 @@
+using UnityEngine;
+
+public class Border : MonoBehaviour
+{
+	private Transform tr;
+
+	private void Start()
+	{
+		tr = base.transform;
+	}
+
+	private void OnTriggerStay(Collider other)
+	{
+		// Pushes along the border's negative right axis; scaling by mass gives every body the same
+		// 40 units/s² acceleration. Throws if the collider has no Rigidbody.
+		other.GetComponent<Rigidbody>().AddForce(-tr.right * 40f * other.GetComponent<Rigidbody>().mass);
+	}
+}

@@ -1,0 +1,70 @@
+using UnityEngine;
+
+public class Coin : MonoBehaviour
+{
+	private Transform tr;
+
+	private Rigidbody rb;
+
+	private Rigidbody helibody;
+
+	private Transform heliTransform;
+
+	public int loot = 1;
+
+	public float suckRadius;
+
+	private float timer = 0.5f;
+
+	private float radius;
+
+	private void Start()
+	{
+	}
+
+	private void OnEnable()
+	{
+		timer = 0.5f;
+		rb = GetComponent<Rigidbody>();
+		// Dividing by fixedDeltaTime makes the force act as an instant velocity change of about
+		// (±10, 10, ±10).
+		rb.AddForce(new Vector3(Random.Range(-10f, 10f), 10f, Random.Range(-10f, 10f)) * (rb.mass / Time.fixedDeltaTime));
+		tr = base.transform;
+		helibody = CGame.gameManager.helicopter.GetComponent<Rigidbody>();
+		heliTransform = helibody.GetComponent<Transform>();
+		// Overrides any Inspector value; radius is computed but FixedUpdate never reads it.
+		suckRadius = 10000f;
+		radius = suckRadius * suckRadius;
+	}
+
+	private void FixedUpdate()
+	{
+		if (!helibody)
+		{
+			helibody = CGame.gameManager.helicopter.GetComponent<Rigidbody>();
+			heliTransform = helibody.GetComponent<Transform>();
+		}
+		Vector3 v = heliTransform.position - tr.position;
+		float sqrMagnitude = v.sqrMagnitude;
+		// Attraction starts only after 0.5 seconds so the spawn burst is visible.
+		if (timer < 0f && CGame.gameManager.State == GameManager.eState.inprogress)
+		{
+			Vector3 v2 = rb.velocity - helibody.velocity;
+			// Steers toward 25 units/s relative to the helicopter, cancelling relative velocity
+			// each step, so the coin tracks even a fast helicopter.
+			rb.AddForce((v.normalized * 25f - v2) * rb.mass / Time.fixedDeltaTime);
+		}
+		timer -= Time.fixedDeltaTime;
+	}
+
+	private void OnCollisionEnter(Collision other)
+	{
+		if (other.gameObject.tag == "Player")
+		{
+			User.coins += loot;
+			CGame.gameManager.hud.UpdateCoins();
+			base.gameObject.SetActive(false);
+			rb.Sleep();
+		}
+	}
+}
