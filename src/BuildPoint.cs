@@ -75,9 +75,10 @@ public class BuildPoint : SafeZone
 		}
 	}
 	
-	void OnDisabled()
+	void OnDisable()
 	{
-		CGame.gameManager.radar.Remove(transform);
+		if (CGame.gameManager)
+			CGame.gameManager.radar.Remove(transform);
 	}
 	
 	protected override void FixObject (GameObject o)

@@ -341,7 +341,7 @@ public class CameraManager : MonoBehaviour {
         DT = Time.deltaTime;
 
         // Keeps Pos and goalPos on the camera so easing starts from there once the game begins.
-        if (CGame.gameManager.State == GameManager.eState.not_initialized)
+        if (CGame.gameManager.State == GameManager.eState.waitToStart)
         {
             goalPos = Pos = camTransform.position;
             return;

@@ -61,7 +61,7 @@ public class Coin : MonoBehaviour
 	{
 		if (other.gameObject.tag == "Player")
 		{
-			User.coins += loot;
+			CGame.gameManager.CollectedCoins += loot;
 			CGame.gameManager.hud.UpdateCoins();
 			base.gameObject.SetActive(false);
 			rb.Sleep();

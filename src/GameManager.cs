@@ -259,10 +259,11 @@ public class GameManager : SaveableObject
 		{
 			// A restart keeps the helicopter used last. Otherwise the newest unlocked one fitting
 			// the mission is picked, with Sokol as the fallback if none is found.
-			HelicopterInfo heliInfo = GameSettings.SelectLastUnlockedHeliOfType(mission.IsAttackMission() ? HelicopterInfo.ePurpose.Attack : HelicopterInfo.ePurpose.Transport);
+			HelicopterInfo heliInfo = GameSettings.SelectLastUnlockedHeliOfType(mission.IsAttackMission() ? HelicopterInfo.ePurpose.Attack : HelicopterInfo.ePurpose.Cargo);
 
 			if (User.isRestart)
 				heliInfo = GameSettings.GetHelicopterInfo(User.ActHelicopterType);
+			User.isRestart = false;
 
 			if (heliInfo == null)
 				heliInfo = GameSettings.GetHelicopterInfo(HelicopterInfo.eType.Sokol);
@@ -1730,7 +1731,7 @@ public class GameManager : SaveableObject
                 User.CheckStarAchi();
             }
 
-			if (helicopter.Purpose == HelicopterInfo.ePurpose.Transport && mission.Mode != Mission.eMissionMode.Build 
+			if (helicopter.Purpose == HelicopterInfo.ePurpose.Cargo && mission.Mode != Mission.eMissionMode.Build 
                 && mission.Mode != Mission.eMissionMode.Cargo 
                 && mission.Mode != Mission.eMissionMode.Deploy 
                 && mission.Mode != Mission.eMissionMode.DeployFastRope 
@@ -2341,10 +2342,11 @@ public class GameManager : SaveableObject
         }
 
         //Null type can not occure with the new selection method, but it happens, we should care about null heli later, currently a heli is created all the time with fallback to choose Sokol if anything wrong happen
-        if (type != HelicopterInfo.eType.Null)
+        if (type != HelicopterInfo.eType.None)
         {
             // clone the choosen helicopter
             helicopter = Instantiate(Storage.Instance.GetHelicopterPrefab(type), new Vector3(0f, 1f, 0f), transform.rotation) as Helicopter;
+            User.ActHelicopterType = type;
             helicopter.transform.position = helicopter.GetInitialPosition();
 
             if (State == eState.failed)
@@ -2410,7 +2412,7 @@ public class GameManager : SaveableObject
 
         if (!CGame.Instance.IsTutorial)
         {
-            if (helicopter.Purpose == HelicopterInfo.ePurpose.Transport)
+            if (helicopter.Purpose == HelicopterInfo.ePurpose.Cargo)
                 ChangeWeapon(User.ActDoorWeaponType);
             else
                 ChangeWeapon(User.ActMainWeaponType);
@@ -2421,7 +2423,7 @@ public class GameManager : SaveableObject
         }
         else
         {
-            if (helicopter.Purpose == HelicopterInfo.ePurpose.Transport)
+            if (helicopter.Purpose == HelicopterInfo.ePurpose.Cargo)
                 ChangeWeapon(WeaponInfo.eType.MinimiDoorMounted);
             else
                 ChangeWeapon(WeaponInfo.eType.M60);
@@ -2468,15 +2470,15 @@ public class GameManager : SaveableObject
                             // For door-gun helicopters, even slots face -90° and odd slots +90°,
                             // one gun on each side. Other helicopters fit every main gun at
                             // 0,180,180.
-                            Vector3 ang = helicopter.Purpose == HelicopterInfo.ePurpose.Transport || helicopter.Purpose == HelicopterInfo.ePurpose.Attack2 ? ((i % 2) == 0 ? angles1 : angles1 + new Vector3(0, 180, 0)) : angles2;
+                            Vector3 ang = helicopter.Purpose == HelicopterInfo.ePurpose.Cargo || helicopter.Purpose == HelicopterInfo.ePurpose.Attack2 ? ((i % 2) == 0 ? angles1 : angles1 + new Vector3(0, 180, 0)) : angles2;
                             HeliWeapon cloned = Instantiate(Storage.Instance.GetWeaponPrefab(type), helicopter.transform.position + helicopter.MainWeaponPositions[i], Quaternion.Euler(ang)) as HeliWeapon;
 
                             cloned.transform.parent = helicopter.playable.transform;
                             cloned.transform.localPosition = helicopter.MainWeaponPositions[i];
                             cloned.transform.localRotation = Quaternion.Euler(ang);
-                            cloned.originalRotation = helicopter.Purpose == HelicopterInfo.ePurpose.Transport || helicopter.Purpose == HelicopterInfo.ePurpose.Attack2 ? new Vector3(30f, 0f, 0f) : ang;
+                            cloned.originalRotation = helicopter.Purpose == HelicopterInfo.ePurpose.Cargo || helicopter.Purpose == HelicopterInfo.ePurpose.Attack2 ? new Vector3(30f, 0f, 0f) : ang;
                             cloned.heli = helicopter;
-                            cloned.slot = helicopter.Purpose == HelicopterInfo.ePurpose.Transport || helicopter.Purpose == HelicopterInfo.ePurpose.Attack2 ? WeaponCard.eWeaponSlot.DoorGun : WeaponCard.eWeaponSlot.Main;
+                            cloned.slot = helicopter.Purpose == HelicopterInfo.ePurpose.Cargo || helicopter.Purpose == HelicopterInfo.ePurpose.Attack2 ? WeaponCard.eWeaponSlot.DoorGun : WeaponCard.eWeaponSlot.Main;
                             mainWeapons.Add(cloned);
 
                             cloned.LoadWeapon();

@@ -179,7 +179,7 @@ public class HeliWeapon : MonoBehaviour
 		}
 
 		// Depending on the outcome of this function the ammunition is released
-		if (attacking && CGame.gameManager.State != CGame.GameManager.eState.GameEnd )
+		if (attacking && CGame.gameManager.State != GameManager.eState.failed && CGame.gameManager.State != GameManager.eState.success)
 		{
 			{
 				rotSpeed += Time.deltaTime; 

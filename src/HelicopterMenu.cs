@@ -155,13 +155,13 @@ public class HelicopterMenu : MonoBehaviour
             switch (Random.Range(1, 4))
             {
                 case 1:
-                    weptype = purpose == HelicopterInfo.ePurpose.Attack ? WeaponInfo.eType.M134_NONGUIDED : WeaponInfo.eType.M134;
+                    weptype = purpose == HelicopterInfo.ePurpose.Attack ? WeaponInfo.eType.Minigun : WeaponInfo.eType.MinigunDoorMounted;
                     break;
                 case 2:
-                    weptype = purpose == HelicopterInfo.ePurpose.Attack ? WeaponInfo.eType.AIM9x_NONE : WeaponInfo.eType.AIM9M;
+                    weptype = purpose == HelicopterInfo.ePurpose.Attack ? WeaponInfo.eType.M60 : WeaponInfo.eType.M60DoorMounted;
                     break;
                 case 3:
-                    weptype = purpose == HelicopterInfo.ePurpose.Attack ? WeaponInfo.eType.Hydra_NONE : WeaponInfo.eType.Hydra_AP;
+                    weptype = purpose == HelicopterInfo.ePurpose.Attack ? WeaponInfo.eType.GrenadeLauncherNose : WeaponInfo.eType.GrenadeLauncherDoorMounted;
                     break;
             }
         }

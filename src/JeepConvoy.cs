@@ -88,9 +88,9 @@ public class JeepConvoy : SaveableObject
         InitVoices();
 
         if (CGame.gameManager.mission.Mode == Mission.eMissionMode.Escort)
-            CGame.gameManager.radar.Add(gameObject, tag == "Player" ? eRelation.Escort : eRelation.Enemy);
+            CGame.gameManager.radar.Add(gameObject, tag == "Player" ? eRelation.eR_Friendly : eRelation.eR_Enemy);
         else
-            CGame.gameManager.radar.Add(gameObject, tag == "Player" ? eRelation.Friendly : eRelation.Enemy);
+            CGame.gameManager.radar.Add(gameObject, tag == "Player" ? eRelation.eR_Friendly : eRelation.eR_Enemy);
     }
 
     private bool goForward;
@@ -503,7 +503,7 @@ public class JeepConvoy : SaveableObject
         // Re-registers with the radar only if the vehicle was alive and active when saved, so a
         // restored wreck does not show up.
         if (!isKilled && saved_active)
-            CGame.gameManager.radar.Add(gameObject, tag == "Player" ? eRelation.Friendly : eRelation.Enemy);
+            CGame.gameManager.radar.Add(gameObject, tag == "Player" ? eRelation.eR_Friendly : eRelation.eR_Enemy);
         else
             CGame.gameManager.radar.Remove(gameObject.transform);
 

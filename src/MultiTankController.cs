@@ -157,7 +157,7 @@ public class MultiTankController: TankController {
 				}
 			}
 			// A tank with no convoy stops moving when its attack ends.
-			go = (myConvoj)? go : false;
+			go = (myConvoj)? go : 0;
 			yield return new WaitForSeconds(5);
 		}
 	}

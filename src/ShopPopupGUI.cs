@@ -194,7 +194,7 @@ public class ShopPopupGUI : GUIPopup
 		refresh();
 		
 		CGame.popupLayer.CloseWaitGUI();
-		CGame.popupLayer.ShowDialogGUI(Localization.Localize("PURCHASE"), string.Format(Localization.Localize("PURCHASE_FAILED"), text), delegate{}, null, Localization.Localize("OK"));
+		CGame.popupLayer.ShowDialogGUI(Localization.Localize("PURCHASE"), string.Format(Localization.Localize("PURCHASE_FAILED"), text), delegate{}, null, Localization.Localize("OK"), string.Empty);
 		
 		PluginManager.iap.OnPurchaseSuccess -= OnPurchaseSuccess;
 		PluginManager.iap.OnPurchaseFailed -= OnPurchaseFailed;
@@ -206,7 +206,7 @@ public class ShopPopupGUI : GUIPopup
 		refresh();
 		
 		CGame.popupLayer.CloseWaitGUI();
-		CGame.popupLayer.ShowDialogGUI(Localization.Localize("PURCHASE"), Localization.Localize("PURCHASE_CANCELLED"), delegate{}, null, Localization.Localize("OK"));
+		CGame.popupLayer.ShowDialogGUI(Localization.Localize("PURCHASE"), Localization.Localize("PURCHASE_CANCELLED"), delegate{}, null, Localization.Localize("OK"), string.Empty);
 		
 		PluginManager.iap.OnPurchaseSuccess -= OnPurchaseSuccess;
 		PluginManager.iap.OnPurchaseFailed -= OnPurchaseFailed;

@@ -359,7 +359,7 @@ public class Tutorial : MonoBehaviour
 
         for (var i = 0; i < CGame.gameManager.helicopter.awakeTriggers.Count; i++)
         {
-            if (CGame.gameManager.helicopter.awakeTriggers[i].awakeType == AwakeType.Soldier)
+            if (CGame.gameManager.helicopter.awakeTriggers[i].awakeType == AwakeTrigger.tType.Soldiers)
             {
                 soldierTrigger = CGame.gameManager.helicopter.awakeTriggers[i].GetComponent<SphereCollider>();
                 break;

@@ -1,0 +1,162 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The typed commands: frames N, click Type.Method [arg], key NAME N, touch X Y [X2 Y2] N, show,
+/// quit. Tests drive the game through the same calls.
+/// </summary>
+public static class Commands
+{
+    /// <summary>Runs one command line; false when it asks to quit.</summary>
+    public static bool Run(string line, TextWriter output)
+    {
+        string[] w = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+        if (w.Length == 0 || w[0].StartsWith("#"))
+            return true;
+        try
+        {
+            switch (w[0])
+            {
+                case "quit":
+                    return false;
+                case "frames":
+                    Engine.Frames(w.Length > 1 ? int.Parse(w[1]) : 1);
+                    break;
+                case "click":
+                    Click(w[1], w.Length > 2 ? string.Join(" ", w.Skip(2)) : null);
+                    Engine.Frame();
+                    break;
+                case "key":
+                    Key(w[1].Split('+').Select(k => (KeyCode)Enum.Parse(typeof(KeyCode), k, true)).ToArray(), w.Length > 2 ? int.Parse(w[2]) : 1);
+                    break;
+                case "touch":
+                    Touch(w.Skip(1).Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray());
+                    break;
+                case "show":
+                    output.Write(Show());
+                    break;
+                default:
+                    output.WriteLine("unknown command: " + w[0] + " (frames N | click Type.Method [arg] | key NAME[+NAME] N | touch X Y [X2 Y2] N | show | quit)");
+                    break;
+            }
+        }
+        catch (Exception e)
+        {
+            Exception inner = (e as TargetInvocationException)?.InnerException ?? e;
+            output.WriteLine("error: " + inner.GetType().Name + ": " + inner.Message);
+        }
+        return !Engine.QuitRequested;
+    }
+
+    /// <summary>
+    /// What a button wired to Type.Method does: the method runs on the active component of that
+    /// type (the last one opened if several), with the one argument converted to its parameter.
+    /// </summary>
+    public static void Click(string target, string arg = null)
+    {
+        int dot = target.LastIndexOf('.');
+        if (dot < 0)
+            throw new ArgumentException("expected Type.Method");
+        Type type = typeof(CGame).Assembly.GetType(target.Substring(0, dot)) ?? throw new ArgumentException("no type " + target.Substring(0, dot));
+        string name = target.Substring(dot + 1);
+        MethodInfo m = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
+            .FirstOrDefault(x => x.Name == name && x.GetParameters().Length == (arg == null ? 0 : 1))
+            ?? throw new ArgumentException("no method " + target + (arg == null ? "()" : "(arg)"));
+        object self = null;
+        if (!m.IsStatic)
+        {
+            self = UnityEngine.Object.FindObjectsOfType(type).LastOrDefault();
+            if (self == null)
+                throw new InvalidOperationException("no active " + type.Name);
+        }
+        object[] args = arg == null ? new object[0] : new[] { Convert(arg, m.GetParameters()[0].ParameterType) };
+        m.Invoke(self, args);
+    }
+
+    static object Convert(string s, Type t)
+    {
+        if (t.IsEnum)
+            return Enum.Parse(t, s, true);
+        return System.Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>Holds the keys (NAME or NAME+NAME) for n frames, then lets them go for one.</summary>
+    public static void Key(KeyCode[] keys, int n)
+    {
+        foreach (KeyCode k in keys) Input.SetKey(k, true);
+        Engine.Frames(n);
+        foreach (KeyCode k in keys) Input.SetKey(k, false);
+        Engine.Frame();
+    }
+
+    /// <summary>Fingers at (x, y) pairs held for the last number of frames, then lifted.</summary>
+    public static void Touch(float[] v)
+    {
+        int n = (int)v[v.Length - 1];
+        int fingers = (v.Length - 1) / 2;
+        for (int f = 0; f < n; f++)
+        {
+            UnityEngine.Touch[] touches = new UnityEngine.Touch[fingers];
+            for (int i = 0; i < fingers; i++)
+            {
+                touches[i].fingerId = i;
+                touches[i].position = new Vector2(v[2 * i], v[2 * i + 1]);
+                touches[i].phase = f == 0 ? TouchPhase.Began : TouchPhase.Stationary;
+            }
+            Input.SetTouches(touches);
+            Engine.Frame();
+        }
+        Input.SetTouches();
+        Engine.Frame();
+    }
+
+    /// <summary>
+    /// What the screen shows: the open screens with their texts, the HUD's values, coins, fuel
+    /// and level.
+    /// </summary>
+    public static string Show()
+    {
+        StringWriter o = new StringWriter();
+        var scene = UnityEngine.SceneManagement.SceneManager.GetActiveScene();
+        o.WriteLine("scene " + scene.buildIndex + " " + scene.name);
+        foreach (MonoBehaviour screen in Screens())
+        {
+            o.WriteLine("[" + screen.GetType().Name + "]");
+            foreach (Text t in screen.GetComponentsInChildren<Text>())
+                if (!string.IsNullOrEmpty(t.text) && t.GetComponentInParent<SelectMissionItemGUI>() == null)
+                    o.WriteLine("  " + t.name + ": " + t.text.Replace("\n", " / "));
+            foreach (SelectMissionItemGUI item in screen.GetComponentsInChildren<SelectMissionItemGUI>())
+                o.WriteLine("  mission " + item.mission.Level + ": " + (item.locked.activeSelf ? "locked, needs " + item.mission.unlockCondition.stars + " stars" : "open")
+                    + (item.completed.activeSelf ? ", completed" : "") + ", stars " + item.stars.Count(s => s.activeSelf)
+                    + ", dogtags " + CGame.menuLayer.p_SelectMissionGUI.dogTagSprites.IndexOf(item.transform.Find("dogtag").GetComponent<Image>().overrideSprite));
+        }
+        GameManager gm = CGame.gameManager;
+        if (gm != null && gm.hud != null && gm.hud.GetComponent<Canvas>().enabled)
+        {
+            o.WriteLine(string.Format(CultureInfo.InvariantCulture, "[HUD] state {0} health {1:0}/{2:0} saved {3} destroyed {4} onboard {5} altitude {6:0.0} coins {7}",
+                gm.State, gm.health, gm.maxHealth, gm.saved, gm.destroyed, gm.onHeli, gm.altitude, gm.CollectedCoins));
+            foreach (Text t in gm.hud.GetComponentsInChildren<Text>())
+                if (!string.IsNullOrEmpty(t.text))
+                    o.WriteLine("  " + t.name + ": " + t.text);
+        }
+        o.WriteLine("coins " + User.coins + "  fuel " + (User.HasIAP_fuel ? "unlimited" : User.Lifes + "/10") + "  level " + User.ActLevel + "  stars " + User.CollectedStars);
+        return o.ToString();
+    }
+
+    /// <summary>The screens now open: active children of the popup and menu layers.</summary>
+    public static MonoBehaviour[] Screens()
+    {
+        return new Component[] { CGame.popupLayer, CGame.menuLayer }
+            .Where(layer => layer != null && layer.gameObject.activeInHierarchy)
+            .SelectMany(layer => Enumerable.Range(0, layer.transform.childCount).Select(i => layer.transform.GetChild(i)))
+            .Where(t => t.gameObject.activeInHierarchy)
+            .Select(t => t.GetComponents<MonoBehaviour>().FirstOrDefault(c => c.GetType().Assembly == typeof(CGame).Assembly))
+            .Where(c => c != null)
+            .ToArray();
+    }
+}

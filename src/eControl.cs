@@ -1,0 +1,9 @@
+/// <summary>
+/// Flight control difficulty; max only ends the options cycle.
+/// </summary>
+public enum eControl
+{
+    amateur,
+    pro,
+    max
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Which layer set CGame builds for the scene.
+/// </summary>
+public enum eLayerType
+{
+    Game
+}
