@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -54,32 +55,59 @@ public static class Commands
     }
 
     /// <summary>
-    /// What a button wired to Type.Method does: the method runs on the active component of that
-    /// type (the last one opened if several), with the one argument converted to its parameter.
+    /// Handlers no button of the screens is wired to (they would hand out coins or fuel unpaid).
+    /// </summary>
+    static readonly string[] Unwired = { "ShopPopupGUI.OnBuyCoinPack", "ShopPopupGUI.OnBuyLifeVideo" };
+
+    /// <summary>The buttons of handlers that a screen hides or disables: such a click needs its button usable.</summary>
+    static readonly Dictionary<string, string> Wired = new Dictionary<string, string>
+    {
+        { "CheckpointGUI.OnCheckpointFree", "btn_cp_free" }, { "CheckpointGUI.OnCheckpoint", "btn_cp_coin" },
+        { "CheckpointGUI.OnVideoCheckpoint", "btn_cp_video" }, { "CheckpointGUI.OnGetAmmo", "btn_ammo_coin" },
+        { "CheckpointGUI.OnGetAmmoVideo", "btn_ammo_video" }, { "CheckpointGUI.OnGetHealth", "btn_health_coin" },
+        { "CheckpointGUI.OnCheckpointButton", "CPButton" }, { "MissionFailedGUI.OnLastCheckPoint", "btn_checkpoint" },
+        { "MissionCompletedGUI.OnNext", "btn_next" }, { "MissionCompletedGUI.OnRewardDouble", "btn_double" },
+        { "MissionCompletedGUI.OnBuyIAPDoubleReward", "btn_iapdouble" },
+    };
+
+    /// <summary>
+    /// What a button wired to Type.Method does: the handler (On..., or ClosePopup) runs on the open
+    /// screen or HUD of that type (the last one opened if several), with the one argument
+    /// converted to its parameter.
     /// </summary>
     public static void Click(string target, string arg = null)
     {
         int dot = target.LastIndexOf('.');
-        if (dot < 0)
-            throw new ArgumentException("expected Type.Method");
-        Type type = typeof(CGame).Assembly.GetType(target.Substring(0, dot)) ?? throw new ArgumentException("no type " + target.Substring(0, dot));
-        string name = target.Substring(dot + 1);
-        MethodInfo m = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
-            .FirstOrDefault(x => x.Name == name && x.GetParameters().Length == (arg == null ? 0 : 1))
-            ?? throw new ArgumentException("no method " + target + (arg == null ? "()" : "(arg)"));
-        object self = null;
-        if (!m.IsStatic)
+        string typeName = dot < 0 ? target : target.Substring(0, dot), name = target.Substring(dot + 1);
+        if (dot < 0 || !(name.StartsWith("On") || name == "ClosePopup") || Unwired.Contains(target))
+            throw new ArgumentException(target + " is not a button handler");
+        Component self = Screens().Concat(new Component[] { CGame.gameManager ? CGame.gameManager.hud : null })
+            .LastOrDefault(c => c != null && c.GetType().Name == typeName && c.gameObject.activeInHierarchy)
+            ?? throw new InvalidOperationException("no open " + typeName);
+        if (Wired.TryGetValue(target, out string field))
         {
-            self = UnityEngine.Object.FindObjectsOfType(type).LastOrDefault();
-            if (self == null)
-                throw new InvalidOperationException("no active " + type.Name);
+            Button b = (Button)self.GetType().GetField(field).GetValue(self);
+            if (!b.gameObject.activeInHierarchy || !b.interactable)
+                throw new InvalidOperationException(field + " is not shown");
         }
-        object[] args = arg == null ? new object[0] : new[] { Convert(arg, m.GetParameters()[0].ParameterType) };
+        MethodInfo m = self.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
+            .FirstOrDefault(x => x.Name == name && x.GetParameters().Length == (arg == null ? 0 : 1))
+            ?? throw new ArgumentException("no handler " + target + (arg == null ? "()" : "(arg)"));
+        object[] args = arg == null ? new object[0] : new[] { Convert(arg, m.GetParameters()[0].ParameterType, self) };
         m.Invoke(self, args);
     }
 
-    static object Convert(string s, Type t)
+    /// <summary>
+    /// The argument as the parameter's type; for pointer-event handlers it names the object under
+    /// the pointer (a child of the clicked screen, or any object).
+    /// </summary>
+    static object Convert(string s, Type t, Component self)
     {
+        if (typeof(UnityEngine.EventSystems.BaseEventData).IsAssignableFrom(t))
+        {
+            Transform under = self != null ? self.GetComponentsInChildren<Transform>(true).FirstOrDefault(x => x.name == s) : null;
+            return new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { pointerEnter = under != null ? under.gameObject : GameObject.Find(s) };
+        }
         if (t.IsEnum)
             return Enum.Parse(t, s, true);
         return System.Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
@@ -130,6 +158,9 @@ public static class Commands
             foreach (Text t in screen.GetComponentsInChildren<Text>())
                 if (!string.IsNullOrEmpty(t.text) && t.GetComponentInParent<SelectMissionItemGUI>() == null)
                     o.WriteLine("  " + t.name + ": " + t.text.Replace("\n", " / "));
+            foreach (Image i in screen.GetComponentsInChildren<Image>())
+                if (i.overrideSprite != null && i.GetComponentInParent<SelectMissionItemGUI>() == null)
+                    o.WriteLine("  " + i.name + ": <" + i.overrideSprite.name + ">");
             foreach (SelectMissionItemGUI item in screen.GetComponentsInChildren<SelectMissionItemGUI>())
                 o.WriteLine("  mission " + item.mission.Level + ": " + (item.locked.activeSelf ? "locked, needs " + item.mission.unlockCondition.stars + " stars" : "open")
                     + (item.completed.activeSelf ? ", completed" : "") + ", stars " + item.stars.Count(s => s.activeSelf)
@@ -138,8 +169,8 @@ public static class Commands
         GameManager gm = CGame.gameManager;
         if (gm != null && gm.hud != null && gm.hud.GetComponent<Canvas>().enabled)
         {
-            o.WriteLine(string.Format(CultureInfo.InvariantCulture, "[HUD] state {0} health {1:0}/{2:0} saved {3} destroyed {4} onboard {5} altitude {6:0.0} coins {7}",
-                gm.State, gm.health, gm.maxHealth, gm.saved, gm.destroyed, gm.onHeli, gm.altitude, gm.CollectedCoins));
+            o.WriteLine(string.Format(CultureInfo.InvariantCulture, "[HUD] state {0} health {1:0}/{2:0} saved {3} destroyed {4} onboard {5} altitude {6:0.0} x {7:0.0} tilt {8:0} v {9}",
+                gm.State, gm.health, gm.maxHealth, gm.saved, gm.destroyed, gm.onHeli, gm.altitude, gm.helicopter ? gm.helicopter.transform.position.x : 0f, gm.helicopter ? gm.helicopter.transform.eulerAngles.z : 0f, gm.helicopter ? gm.helicopter.GetComponent<Rigidbody>().velocity : Vector3.zero));
             foreach (Text t in gm.hud.GetComponentsInChildren<Text>())
                 if (!string.IsNullOrEmpty(t.text))
                     o.WriteLine("  " + t.name + ": " + t.text);

@@ -99,19 +99,20 @@ public static class Prefabs
                         }
                     }
                     else if (f.FieldType == typeof(Sprite[]) && (value == null || ((Sprite[])value).Length == 0))
-                        f.SetValue(mb, Sprites(20).ToArray());
+                        f.SetValue(mb, Sprites(20, f.Name).ToArray());
                     else if (f.FieldType == typeof(List<Sprite>) && (value == null || ((List<Sprite>)value).Count == 0))
-                        f.SetValue(mb, Sprites(20));
+                        f.SetValue(mb, Sprites(20, f.Name));
                 }
             }
         }
     }
 
-    public static List<Sprite> Sprites(int n)
+    /// <summary>n blank sprites named name0, name1...</summary>
+    public static List<Sprite> Sprites(int n, string name)
     {
         List<Sprite> list = new List<Sprite>();
         for (int i = 0; i < n; i++)
-            list.Add((Sprite)Activator.CreateInstance(typeof(Sprite), true));
+            list.Add(new Sprite { name = name + i });
         return list;
     }
 
@@ -127,11 +128,13 @@ public static class Prefabs
             if (type == typeof(Collider)) type = typeof(BoxCollider);
             if (type.IsAbstract) return null;
             GameObject go = Child(owner, name);
-            return type == typeof(Transform) ? go.transform : go.GetComponent(type) ?? go.AddComponent(type);
+            return type == typeof(Transform) ? go.transform : go.GetComponent(type) != null ? go.GetComponent(type) : go.AddComponent(type);
         }
         if (type.IsAbstract || type == typeof(UnityEngine.Object))
             return null;
-        return Activator.CreateInstance(type, true);
+        UnityEngine.Object blank = (UnityEngine.Object)Activator.CreateInstance(type, true);
+        blank.name = name;
+        return blank;
     }
 
     // ---- screens (each a prefab, instantiated by PopupLayer/MenuLayer) ----
@@ -181,7 +184,7 @@ public static class Prefabs
                 s.Panel = Child(g, "lightgray");
                 Child(g, "lightgray/AmmoPanel/Money.Button/hand").SetActive(false);
                 s.LifesTimer = Child<Text>(g, "lightgray/timer/LifesTimer");
-                s.TakeOFFButtons = new[] { Child(g, "lightgray/btn_takeoff") };
+                s.TakeOFFButtons = new[] { Child(g, "lightgray/btn_takeoff1"), Child(g, "lightgray/btn_takeoff2") };
             });
             p.p_MissionDetailsGUI = Screen<MissionDetailsGUI>("MissionDetailsGUI", (g, s) =>
             {
@@ -213,7 +216,7 @@ public static class Prefabs
                 RectTransform frame = Child<RectTransform>(g, "frame");
                 frame.sizeDelta = new Vector2(1000f, 600f);
                 typeof(SelectMissionGUI).GetField("mapFrame", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(s, frame);
-                s.dogTagSprites = Sprites(6);
+                s.dogTagSprites = Sprites(6, "dogtags");
                 for (int i = 1; i <= CGame.LEVELCOUNT; i++)
                 {
                     GameObject item = Child(s.mapRect.gameObject, "mission" + i, typeof(RectTransform));
@@ -273,7 +276,8 @@ public static class Prefabs
             h.Type = type;
             h.Purpose = info != null ? info.Purpose : HelicopterInfo.ePurpose.Multi;
             Rigidbody rb = Add<Rigidbody>(go);
-            rb.drag = 0.5f;
+            rb.mass = 4f;
+            rb.drag = 0.3f;
             rb.angularDrag = 2f;
             h.playable = Child(go, "playable");
             h.playable.tag = "Player";
@@ -287,11 +291,11 @@ public static class Prefabs
             Add<Rigidbody>(Child(h.destroyed, "wreck")).isKinematic = true;
             h.destroyed.SetActive(false);
             h.groundLayer = 1 << GroundLayer;
-            h.liftForce = 4f;
-            h.torqueForce = 2f;
-            h.proTorqueForce = 3f;
+            h.liftForce = 10f;
+            h.torqueForce = 6f;
+            h.proTorqueForce = 8f;
             h.maxRot = 30f;
-            h.maxDeTorque = 4f;
+            h.maxDeTorque = 10f;
             h.maxHealth = info != null ? info.Health : 100f;
             h.MainWeaponPositions = new[] { new Vector3(0.8f, 0.5f, 0.5f), new Vector3(-0.8f, 0.5f, 0.5f) };
             h.soldierCollector = Seats(Child(go, "SoldierCollector"), info != null ? Math.Max(info.Slots, 1) : 4, 2.5f);

@@ -58,7 +58,7 @@ public static class Scenes
             s.p_dogtag = Prefabs.Dogtag();
             s.p_enemy_soldier = Prefabs.EnemySoldier();
             s.p_coin = Prefabs.Coin().GetComponent<Coin>();
-            s.p_sprites = Prefabs.Sprites(4);
+            s.p_sprites = Prefabs.Sprites(4, "sprite");
             s.go_controller_arrow = new GameObject("controller_arrow");
         });
     }

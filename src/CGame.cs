@@ -369,6 +369,7 @@ public class CGame : MonoBehaviour
         if (!User.started)
         {
             User.Load(false);
+            UpdateQualitySettings();
             // Shows at most one prompt at startup, and the notification prompt comes before the
             // rate prompt.
             if (LocalNotification.notifasktimes == 3 && User.askedForNotification)

@@ -39,11 +39,11 @@ public static class User
     static List<HelicopterInfo.eType> boughtHelicopters = new List<HelicopterInfo.eType>();
 
     /// <summary>
-    /// The highest level the player may play: level 1 is the tutorial, so the first mission (level 2) is open
-    /// from the start. Winning level ActLevel raises it by one.
+    /// The highest level the player may play: level 1, the tutorial, at first. Winning level ActLevel raises it
+    /// by one (GameManager), so the tutorial opens the first mission.
     /// </summary>
-    public static int ActLevel = 2;
-    public static int LastLevelPlayed = 2;
+    public static int ActLevel = 1;
+    public static int LastLevelPlayed = 1;
     public static int[] Missionrewards = new int[CGame.LEVELCOUNT + 1];
     static float[] missionTimes = new float[CGame.LEVELCOUNT + 1];
     public static bool[] allcheckpoints = new bool[CGame.LEVELCOUNT + 1];
@@ -112,7 +112,8 @@ public static class User
     #region Save and load
 
     /// <summary>
-    /// Writes the profile (every static field that is neither const, readonly nor NonSerialized) to PlayerPrefs; flush also writes PlayerPrefs to disk.
+    /// Writes the profile (every static field that is neither const, readonly nor NonSerialized) to
+    /// PlayerPrefs; flush also writes PlayerPrefs to disk.
     /// </summary>
     public static void Save(bool flush)
     {
@@ -140,7 +141,7 @@ public static class User
     {
         foreach (FieldInfo field in typeof(User).GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
         {
-            if (!field.IsLiteral && !field.IsInitOnly && !field.IsNotSerialized)
+            if (!field.IsLiteral && !field.IsInitOnly && (field.Attributes & FieldAttributes.NotSerialized) == 0)
                 yield return field;
         }
     }

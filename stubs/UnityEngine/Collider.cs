@@ -64,10 +64,6 @@ namespace UnityEngine
         /// <summary>Half size in world units along the collider's own axes.</summary>
         internal virtual Vector3 ScaledExtents => Vector3.Scale(LocalExtents, LossyScale());
 
-        public Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
-
-        public bool Raycast(Ray ray, out RaycastHit hit, float maxDistance) => Physics.RaycastCollider(this, ray, maxDistance, out hit);
-
         internal Vector3 LossyScale()
         {
             Vector3 s = Vector3.one;

@@ -8,7 +8,6 @@ namespace UnityEngine
         public Vector3 normal { get; internal set; }
         public Collider thisCollider { get; internal set; }
         public Collider otherCollider { get; internal set; }
-        public float separation { get; internal set; }
     }
 
     public class Collision
@@ -17,11 +16,8 @@ namespace UnityEngine
         public Rigidbody rigidbody { get; internal set; }
         public Vector3 relativeVelocity { get; internal set; }
         public ContactPoint[] contacts { get; internal set; }
-        public Vector3 impulse => Vector3.zero;
         /// <summary>The other body's object when it has a Rigidbody, else the other collider's object (as in Unity).</summary>
         public GameObject gameObject => rigidbody != null ? rigidbody.gameObject : collider != null ? collider.gameObject : null;
         public Transform transform => rigidbody != null ? rigidbody.transform : collider != null ? collider.transform : null;
-        public int contactCount => contacts != null ? contacts.Length : 0;
-        public ContactPoint GetContact(int index) => contacts[index];
     }
 }

@@ -5,14 +5,10 @@ namespace UnityEngine
 {
     public class Joint : Component
     {
-        Rigidbody connected;
+        [SerializeField] Rigidbody connected;
         bool dirty = true;
         Vector3 offset;
         Quaternion relRot;
-
-        public float breakForce = float.PositiveInfinity;
-        public float breakTorque = float.PositiveInfinity;
-        public bool enableCollision;
 
         public Rigidbody connectedBody { get => connected; set { connected = value; dirty = true; } }
 

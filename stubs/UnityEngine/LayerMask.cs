@@ -20,7 +20,6 @@ namespace UnityEngine
         public static implicit operator LayerMask(int m) => new LayerMask { mask = m };
 
         public static int NameToLayer(string name) => System.Array.IndexOf(names, name);
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? names[layer] ?? "" : "";
 
         public static int GetMask(params string[] layerNames)
         {

@@ -12,9 +12,22 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
         public const int AllLayers = ~0;
         const float Skin = 0.005f;
+        // a body comes to rest this far above the surface it stands on (like the engine's contact offset)
+        const float RestGap = 0.001f;
 
         public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
         public static bool queriesHitTriggers = true;
+
+        // the layer collision matrix: bit l2 of ignored[l1] set = layers l1 and l2 neither touch nor trigger
+        static readonly int[] ignored = new int[32];
+
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            if (ignore) { ignored[layer1] |= 1 << layer2; ignored[layer2] |= 1 << layer1; }
+            else { ignored[layer1] &= ~(1 << layer2); ignored[layer2] &= ~(1 << layer1); }
+        }
+
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => (ignored[layer1] & (1 << layer2)) != 0;
 
         // contacts of the previous step: (a, b) -> is a trigger pair
         static Dictionary<(Collider, Collider), bool> touching = new Dictionary<(Collider, Collider), bool>();
@@ -42,25 +55,27 @@ namespace UnityEngine
             List<Collider> cols = LiveColliders();
             var bodyOf = new Dictionary<Collider, Rigidbody>();
             foreach (Collider c in cols) bodyOf[c] = c.attachedRigidbody;
+            Bounds[] bnd = cols.Select(c => c.bounds).ToArray();
             impact.Clear();
-            Rest(bodies, before, cols, bodyOf);
-            Contacts(cols, bodyOf);
+            Rest(before, cols, bnd, bodyOf);
+            Contacts(cols, bnd, bodyOf);
         }
 
-        /// <summary>A falling body whose collider comes down onto a static non-trigger collider stops on top of it.</summary>
-        static void Rest(Rigidbody[] bodies, Dictionary<Rigidbody, float> before, List<Collider> cols, Dictionary<Collider, Rigidbody> bodyOf)
+        /// <summary>A falling body whose collider comes down onto a static non-trigger collider stops on top of it
+        /// (bnd follows the lift).</summary>
+        static void Rest(Dictionary<Rigidbody, float> before, List<Collider> cols, Bounds[] bnd, Dictionary<Collider, Rigidbody> bodyOf)
         {
-            var ground = new List<Bounds>();
-            var own = new Dictionary<Rigidbody, List<Bounds>>();
-            foreach (Collider c in cols)
+            var ground = new List<(Vector3 lo, Vector3 hi, int layer)>();
+            var own = new Dictionary<Rigidbody, List<int>>();
+            for (int i = 0; i < cols.Count; i++)
             {
-                if (c.isTrigger) continue;
-                Rigidbody r = bodyOf[c];
-                if (r == null || r.isKinematic) ground.Add(c.bounds);
+                if (cols[i].isTrigger) continue;
+                Rigidbody r = bodyOf[cols[i]];
+                if (r == null || r.isKinematic) ground.Add((bnd[i].min, bnd[i].max, cols[i].gameObject.layer));
                 else if (r.detectCollisions && (r.constraints & RigidbodyConstraints.FreezePositionY) == 0)
                 {
-                    if (!own.TryGetValue(r, out List<Bounds> l)) own[r] = l = new List<Bounds>();
-                    l.Add(c.bounds);
+                    if (!own.TryGetValue(r, out List<int> l)) own[r] = l = new List<int>();
+                    l.Add(i);
                 }
             }
             if (ground.Count == 0) return;
@@ -68,46 +83,65 @@ namespace UnityEngine
             {
                 Rigidbody b = pair.Key;
                 float moved = before.TryGetValue(b, out float y0) ? b.transform.position.y - y0 : 0f, lift = 0f;
-                foreach (Bounds cb in pair.Value)
+                foreach (int i in pair.Value)
                 {
-                    float bottom = cb.min.y + lift, prevBottom = bottom - moved;
-                    foreach (Bounds g in ground)
+                    Vector3 lo = bnd[i].min, hi = bnd[i].max;
+                    int layer = cols[i].gameObject.layer;
+                    float bottom = lo.y + lift, prevBottom = bottom - moved, mid = bnd[i].center.y + lift;
+                    foreach (var g in ground)
                     {
-                        float top = g.max.y;
-                        bool over = cb.max.x > g.min.x && cb.min.x < g.max.x && cb.max.z > g.min.z && cb.min.z < g.max.z;
-                        if (over && bottom < top && (cb.center.y + lift > top || prevBottom >= top - Skin))
+                        float top = g.hi.y;
+                        bool over = hi.x > g.lo.x && lo.x < g.hi.x && hi.z > g.lo.z && lo.z < g.hi.z && !GetIgnoreLayerCollision(layer, g.layer);
+                        if (over && bottom < top && (mid > top || prevBottom >= top - Skin))
                         {
-                            lift += top - bottom;
-                            bottom = top;
+                            float up = top + RestGap - bottom;
+                            mid += up;
+                            lift += up;
+                            bottom += up;
                         }
                     }
                 }
                 if (lift <= 0f) continue;
                 b.transform.position += new Vector3(0f, lift, 0f);
+                foreach (Collider c in b.Colliders()) { int i = cols.IndexOf(c); if (i >= 0) bnd[i].center += new Vector3(0f, lift, 0f); }
                 Vector3 v = b.velocity;
                 impact[b] = v;
                 if (v.y < 0f) { v.y = 0f; b.velocity = v; }
             }
         }
 
-        static void Contacts(List<Collider> cols, Dictionary<Collider, Rigidbody> bodyOf)
+        static void Contacts(List<Collider> cols, Bounds[] bnd, Dictionary<Collider, Rigidbody> bodyOf)
         {
             // bodies resting on each other stay in contact within a small skin; triggers need a real overlap
-            var bounds = cols.Select(c => c.bounds).ToArray();
-            var skinned = bounds.Select(b => { b.Expand(Skin * 2f); return b; }).ToArray();
+            int n = cols.Count;
+            var lo = new Vector3[n];
+            var hi = new Vector3[n];
+            var moving = new List<int>();
+            var layers = new int[n];
+            for (int i = 0; i < n; i++)
+            {
+                layers[i] = cols[i].gameObject.layer;
+                lo[i] = bnd[i].min; hi[i] = bnd[i].max;
+                if (bodyOf[cols[i]] != null) moving.Add(i);
+            }
+            var isMoving = new bool[n];
+            foreach (int i in moving) isMoving[i] = true;
             var now = new Dictionary<(Collider, Collider), bool>();
             var old = touching;
-            for (int i = 0; i < cols.Count; i++)
+            foreach (int i in moving)
             {
                 Rigidbody ra = bodyOf[cols[i]];
-                for (int k = i + 1; k < cols.Count; k++)
+                if (!ra.detectCollisions) continue;
+                for (int k = 0; k < n; k++)
                 {
+                    if (k == i || (isMoving[k] && k < i)) continue;
                     Rigidbody rb = bodyOf[cols[k]];
-                    if ((ra == null && rb == null) || ra == rb) continue;
-                    if ((ra != null && !ra.detectCollisions) || (rb != null && !rb.detectCollisions)) continue;
+                    if (ra == rb || (rb != null && !rb.detectCollisions) || GetIgnoreLayerCollision(layers[i], layers[k])) continue;
                     bool trigger = cols[i].isTrigger || cols[k].isTrigger;
-                    if (!trigger && (ra == null || ra.isKinematic) && (rb == null || rb.isKinematic)) continue;
-                    if (trigger ? !bounds[i].Intersects(bounds[k]) : !skinned[i].Intersects(skinned[k])) continue;
+                    if (!trigger && ra.isKinematic && (rb == null || rb.isKinematic)) continue;
+                    float e = trigger ? 0f : Skin * 2f;
+                    if (lo[i].x > hi[k].x + e || hi[i].x < lo[k].x - e || lo[i].y > hi[k].y + e || hi[i].y < lo[k].y - e
+                        || lo[i].z > hi[k].z + e || hi[i].z < lo[k].z - e) continue;
                     now[Known(old, cols[i], cols[k]) ? (cols[k], cols[i]) : (cols[i], cols[k])] = trigger;
                 }
             }
@@ -153,7 +187,7 @@ namespace UnityEngine
             int axis = gap.x < gap.y ? (gap.x < gap.z ? 0 : 2) : (gap.y < gap.z ? 1 : 2);
             Vector3 n = Vector3.zero;
             n[axis] = d[axis] >= 0f ? 1f : -1f;
-            var cp = new ContactPoint { point = p, normal = n, thisCollider = self, otherCollider = other, separation = -gap[axis] };
+            var cp = new ContactPoint { point = p, normal = n, thisCollider = self, otherCollider = other };
             return new Collision { collider = other, rigidbody = otherBody, relativeVelocity = rel, contacts = new[] { cp } };
         }
 
@@ -171,8 +205,11 @@ namespace UnityEngine
         {
             hit = default;
             Bounds b = c.bounds;
-            if (b.Contains(ray.origin) || !b.IntersectRay(ray, out float dist) || dist > maxDistance) return false;
-            Vector3 p = ray.GetPoint(dist), n = Vector3.zero, lo = b.min, hi = b.max;
+            Vector3 o = ray.origin, lo = b.min, hi = b.max;
+            // a ray starting inside a collider does not hit it (one starting on its surface does)
+            bool inside = o.x > lo.x && o.x < hi.x && o.y > lo.y && o.y < hi.y && o.z > lo.z && o.z < hi.z;
+            if (inside || !b.IntersectRay(ray, out float dist) || dist > maxDistance) return false;
+            Vector3 p = ray.GetPoint(dist), n = Vector3.zero;
             float best = float.MaxValue;
             for (int i = 0; i < 3; i++)
             {
@@ -203,9 +240,6 @@ namespace UnityEngine
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
             Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
-            Raycast(new Ray(origin, direction), out _, maxDistance, layerMask);
 
         /// <summary>Colliders whose bounds come within radius of position.</summary>
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers) =>

@@ -43,8 +43,6 @@ namespace UnityEngine
 
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-        public void MovePosition(Vector3 p) => transform.position = p;
-        public void MoveRotation(Quaternion q) => transform.rotation = q;
 
         /// <summary>Local centre of mass: set by the game, otherwise the centre of the attached colliders' bounds.</summary>
         public Vector3 centerOfMass
@@ -74,9 +72,6 @@ namespace UnityEngine
             set => tensor = value;
         }
 
-        public void ResetCenterOfMass() => com = null;
-        public void ResetInertiaTensor() => tensor = null;
-
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
             if (isKinematic) return;
@@ -90,7 +85,6 @@ namespace UnityEngine
             }
         }
 
-        public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddForce(new Vector3(x, y, z), mode);
         public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) => AddForce(transform.rotation * force, mode);
 
         public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
@@ -106,8 +100,6 @@ namespace UnityEngine
             }
         }
 
-        public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => AddTorque(transform.rotation * torque, mode);
-
         public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force)
         {
             AddForce(force, mode);
@@ -117,7 +109,6 @@ namespace UnityEngine
         public Vector3 GetPointVelocity(Vector3 worldPoint) => v + Vector3.Cross(w, worldPoint - worldCenterOfMass);
 
         public void Sleep() { sleeping = true; v = w = Vector3.zero; ClearForces(); }
-        public void WakeUp() => sleeping = false;
         public bool IsSleeping() => sleeping;
 
         /// <summary>World torque to angular acceleration through the local diagonal inertia tensor.</summary>

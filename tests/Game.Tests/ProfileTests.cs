@@ -53,8 +53,8 @@ public class ProfileTests
     public void MissionOpensByLevelReachedAndStarsOwned()
     {
         NewFolder();
-        Assert.True(User.IsMissionUnlocked(2));
-        Assert.False(User.IsMissionUnlocked(3));
+        Assert.True(User.IsMissionUnlocked(1));
+        Assert.False(User.IsMissionUnlocked(2));
 
         User.ActLevel = 10;
         int needed = GameSettings.GetMission(10).unlockCondition.stars;

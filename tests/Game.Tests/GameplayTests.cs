@@ -1,0 +1,124 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+/// <summary>
+/// Soldiers, safe zones, checkpoints and defended buildings in the host's mission layout: the
+/// base zone at x 0 where the helicopter starts, soldiers from x 30, the first checkpoint at x 60.
+/// The helicopter is set down at a place as a landing would leave it.
+/// </summary>
+public class GameplayTests : IDisposable
+{
+    public void Dispose()
+    {
+        Engine.ThrowExceptions = false;
+    }
+
+    static GameManager StartMission(int level)
+    {
+        Engine.Reset();
+        Engine.ThrowExceptions = true;
+        Engine.DataFolder = Path.Combine(Path.GetTempPath(), "gameplay-" + Guid.NewGuid().ToString("N"));
+        User.Load(true);
+        Scenes.RegisterAll();
+        Engine.LoadScene(level);
+        Engine.Frame();
+        Commands.Click("StartGameGUI.OnStart");
+        return CGame.gameManager;
+    }
+
+    static void LandAt(GameManager gm, float x, int frames)
+    {
+        gm.helicopter.transform.position = new Vector3(x, 0f, 0f);
+        Engine.Frames(frames);
+    }
+
+    static Soldier[] Soldiers()
+    {
+        return UnityEngine.Object.FindObjectsOfType<Soldier>();
+    }
+
+    [Fact]
+    public void SoldiersBoardUpToTheFreeSeatsAndNoMore()
+    {
+        GameManager gm = StartMission(7); // 8 soldiers, the Sokol seats 4
+        Assert.Equal(4, gm.helicopter.soldierCollector.slots.Length);
+
+        LandAt(gm, 35f, 90);
+
+        Assert.Equal(4, Soldiers().Count(s => s.takePlace));
+        Assert.Equal(4, Soldiers().Count(s => !s.takePlace));
+        Assert.True(gm.helicopter.soldierCollector.isFull);
+        Assert.Equal(4, gm.onHeli);
+    }
+
+    [Fact]
+    public void LandingInTheSafeZoneUnloadsSoldiersAndCountsThemSaved()
+    {
+        GameManager gm = StartMission(2); // 4 soldiers
+        LandAt(gm, 32f, 90);
+        Assert.Equal(4, gm.onHeli);
+
+        LandAt(gm, 0f, 90);
+
+        Assert.Equal(4, gm.saved);
+        Assert.Equal(0, gm.onHeli);
+        Assert.True(gm.helicopter.soldierCollector.isEmpty);
+        Assert.All(Soldiers(), s => Assert.Equal("Saved", s.tag));
+        Engine.Frames(90);
+        Assert.Equal(GameManager.eState.success, gm.State);
+    }
+
+    [Fact]
+    public void CheckpointSaveLetsAFailedMissionGoOnFromThere()
+    {
+        GameManager gm = StartMission(2);
+        User.coins = 500;
+        LandAt(gm, 60f, 10);
+        CheckpointGUI screen = UnityEngine.Object.FindObjectsOfType<CheckpointGUI>().Single();
+
+        Commands.Click("CheckpointGUI.OnCheckpointButton");
+        Commands.Click("CheckpointGUI.OnCheckpoint");
+        screen.OnTakeoff(new PointerEventData(null) { pointerEnter = new GameObject("lightgray") });
+        Assert.Equal(400, User.coins);
+        Assert.True(gm.HasSavedOnCheckpoint);
+        Assert.Equal(60f, gm.checkPoint.x);
+
+        LandAt(gm, 32f, 90);
+        Assert.Equal(4, gm.onHeli);
+        gm.helicopter.AddHealth(-1000f, GameManager.eDeathType.crash);
+        Engine.Frames(150);
+        MissionFailedGUI failed = UnityEngine.Object.FindObjectsOfType<MissionFailedGUI>().Single();
+        Assert.True(failed.btn_checkpoint.gameObject.activeSelf);
+
+        Commands.Click("MissionFailedGUI.OnLastCheckPoint");
+
+        Assert.Equal(GameManager.eState.inprogress, gm.State);
+        Assert.True(gm.helicopter.gameObject.activeSelf);
+        Assert.Equal(60f, gm.helicopter.transform.position.x);
+        Assert.Equal(gm.helicopter.maxHealth, gm.health);
+        Assert.Equal(0, gm.helicopter.NumberOfSoldiersAndCargoCarried());
+        Assert.All(Soldiers(), s => Assert.InRange(s.transform.position.x, 30f, 35f));
+    }
+
+    [Fact]
+    public void DamageOnABuildingLowersTheDefendedHealthUntilTheMissionFails()
+    {
+        GameManager gm = StartMission(12); // close air support
+        Engine.Frame();
+        TargetObject building = gm.toBeDefended.GetComponentInChildren<TargetObject>();
+        float full = gm.toBeDefended.GetFullHealth();
+
+        building.AddHealth(-40f);
+        Assert.Equal(full - 40f, gm.toBeDefended.GetHealth());
+
+        building.AddHealth(-1000f);
+        Engine.Frame();
+        Assert.Equal(0f, gm.toBeDefended.GetHealth());
+        Assert.Equal(GameManager.eState.failed, gm.State);
+        Assert.Equal(GameManager.eDeathType.FriendlyBuildingsDestroyed, gm.deathType);
+    }
+}
