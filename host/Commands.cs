@@ -38,11 +38,15 @@ public static class Commands
                 case "touch":
                     Touch(w.Skip(1).Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray());
                     break;
+                case "swipe":
+                    float[] p = w.Skip(1).Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray();
+                    Swipe(p[0], p[1], p[2], p[3], (int)p[4]);
+                    break;
                 case "show":
                     output.Write(Show());
                     break;
                 default:
-                    output.WriteLine("unknown command: " + w[0] + " (frames N | click Type.Method [arg] | key NAME[+NAME] N | touch X Y [X2 Y2] N | show | quit)");
+                    output.WriteLine("unknown command: " + w[0] + " (frames N | click Type.Method [arg] | key NAME[+NAME] N | touch X Y [X2 Y2] N | swipe X1 Y1 X2 Y2 N | show | quit)");
                     break;
             }
         }
@@ -122,24 +126,42 @@ public static class Commands
         Engine.Frame();
     }
 
-    /// <summary>Fingers at (x, y) pairs held for the last number of frames, then lifted.</summary>
+    /// <summary>
+    /// Fingers at the (x, y) pairs, held for the last number of frames, then lifted; the first
+    /// finger also works the mouse button, as a touch screen does.
+    /// </summary>
     public static void Touch(float[] v)
     {
-        int n = (int)v[v.Length - 1];
         int fingers = (v.Length - 1) / 2;
-        for (int f = 0; f < n; f++)
+        UnityEngine.Touch[] touches = new UnityEngine.Touch[fingers];
+        for (int i = 0; i < fingers; i++)
+            touches[i] = new UnityEngine.Touch { fingerId = i, position = new Vector2(v[2 * i], v[2 * i + 1]) };
+        Hold(touches, (int)v[v.Length - 1]);
+        Lift(new Vector3(v[0], v[1]));
+    }
+
+    /// <summary>One finger dragged from (x1, y1) to (x2, y2) over n frames, then lifted.</summary>
+    public static void Swipe(float x1, float y1, float x2, float y2, int n)
+    {
+        for (int f = 0; f <= n; f++)
         {
-            UnityEngine.Touch[] touches = new UnityEngine.Touch[fingers];
-            for (int i = 0; i < fingers; i++)
-            {
-                touches[i].fingerId = i;
-                touches[i].position = new Vector2(v[2 * i], v[2 * i + 1]);
-                touches[i].phase = f == 0 ? TouchPhase.Began : TouchPhase.Stationary;
-            }
-            Input.SetTouches(touches);
-            Engine.Frame();
+            float k = n == 0 ? 1f : (float)f / n;
+            Hold(new[] { new UnityEngine.Touch { position = new Vector2(x1 + (x2 - x1) * k, y1 + (y2 - y1) * k) } }, 1);
         }
+        Lift(new Vector3(x2, y2));
+    }
+
+    static void Hold(UnityEngine.Touch[] touches, int frames)
+    {
+        Input.SetTouches(touches);
+        Input.SetMouse(touches[0].position, true);
+        Engine.Frames(frames);
+    }
+
+    static void Lift(Vector3 at)
+    {
         Input.SetTouches();
+        Input.SetMouse(at, false);
         Engine.Frame();
     }
 

@@ -71,12 +71,13 @@ public static class Prefabs
     }
 
     /// <summary>
-    /// Fills every null serialized reference of the game's components under root with a blank
-    /// placeholder: an engine component or GameObject becomes a child named after the field, a
-    /// sprite, material or font a blank one, an empty sprite list twenty blanks. Fields of the
-    /// game's own types are the builders' job and stay as they are.
+    /// Gives the null serialized fields of the game's components under root what Unity's
+    /// serializer gives them: empty arrays and lists, new [Serializable] objects; with blanks,
+    /// also a blank placeholder for each null reference: an engine component or GameObject
+    /// becomes a child named after the field, a sprite, material or font a blank one, an empty
+    /// sprite list twenty blanks. Fields of the game's own types are the builders' job.
     /// </summary>
-    public static void Fill(GameObject root)
+    public static void Fill(GameObject root, bool blanks = true)
     {
         foreach (MonoBehaviour mb in root.GetComponentsInChildren<MonoBehaviour>(true))
         {
@@ -89,6 +90,14 @@ public static class Prefabs
                     if (f.IsNotSerialized || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null))
                         continue;
                     object value = f.GetValue(mb);
+                    if (value == null && f.FieldType.IsArray)
+                        f.SetValue(mb, value = Array.CreateInstance(f.FieldType.GetElementType(), 0));
+                    else if (value == null && !typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType) && f.FieldType != typeof(string)
+                        && (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>) || f.FieldType.IsSerializable && f.FieldType.IsClass && f.FieldType.Assembly == typeof(CGame).Assembly)
+                        && f.FieldType.GetConstructor(Type.EmptyTypes) != null)
+                        f.SetValue(mb, value = Activator.CreateInstance(f.FieldType));
+                    if (!blanks)
+                        continue;
                     if (typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType))
                     {
                         if (!(value as UnityEngine.Object))
@@ -175,7 +184,11 @@ public static class Prefabs
             p.p_CongratPopupGUI = Screen<CongratPopupGUI>("CongratPopupGUI");
             p.p_PurchaseLoadingGUI = Screen<PurchaseLoadingGUI>("PurchaseLoadingGUI");
             p.p_InfoPopupGUI = Screen<InfoPopupGUI>("InfoPopupGUI");
-            p.p_TutorialGUI = Screen<TutorialGUI>("TutorialGUI");
+            p.p_TutorialGUI = Screen<TutorialGUI>("TutorialGUI", (g, s) =>
+            {
+                foreach (FieldInfo f in typeof(TutorialGUI).GetFields().Where(f => f.Name.StartsWith("border")))
+                    f.SetValue(s, Child(g, f.Name + "/TextHolder").transform.parent.gameObject);
+            });
             p.p_TutorialSuccessGUI = Screen<TutorialSuccessGUI>("TutorialSuccessGUI");
             p.p_ControlHintGUI = Screen<ControlHintGUI>("ControlHintGUI");
             p.p_CheckpointGUI = Screen<CheckpointGUI>("CheckpointGUI", (g, s) =>
@@ -253,11 +266,9 @@ public static class Prefabs
 
     public static void LayerMatrix()
     {
-#if LAYERS
         Physics.IgnoreLayerCollision(PlayerLayer, PlayerAmmoLayer);
         foreach (int l in new[] { PlayerLayer, GroundLayer, PlayerAmmoLayer, SensorLayer, PickupLayer, EnemyAmmoLayer })
             Physics.IgnoreLayerCollision(SensorLayer, l);
-#endif
     }
 
     /// <summary>Screen labels set from their string keys (LocalizedData).</summary>
@@ -299,6 +310,8 @@ public static class Prefabs
             h.maxHealth = info != null ? info.Health : 100f;
             h.MainWeaponPositions = new[] { new Vector3(0.8f, 0.5f, 0.5f), new Vector3(-0.8f, 0.5f, 0.5f) };
             h.soldierCollector = Seats(Child(go, "SoldierCollector"), info != null ? Math.Max(info.Slots, 1) : 4, 2.5f);
+            foreach (Transform t in go.GetComponentsInChildren<Transform>(true))
+                t.gameObject.layer = PlayerLayer;
             h.awakeTriggers = new List<AwakeTrigger> { Trigger(go, AwakeTrigger.tType.Soldiers, 15f), Trigger(go, AwakeTrigger.tType.Enemies, 30f) };
         });
     }
@@ -359,6 +372,10 @@ public static class Prefabs
             for (int i = 0; i < 12; i++)
             {
                 GameObject a = Child(w.ammoBox.gameObject, "ammo" + i, typeof(MeshRenderer), typeof(CapsuleCollider));
+                CapsuleCollider shell = a.GetComponent<CapsuleCollider>();
+                shell.radius = 0.15f;
+                shell.height = 1f;
+                shell.direction = 2;
                 a.tag = "Projectile";
                 a.layer = PlayerAmmoLayer;
                 Add<Rigidbody>(a).isKinematic = true;
@@ -374,7 +391,7 @@ public static class Prefabs
 
     public static Dogtag Dogtag()
     {
-        return Get<Dogtag>("Dogtag", (go, d) => { go.layer = PickupLayer; SphereCollider c = Add<SphereCollider>(go); c.radius = 2f; c.isTrigger = true; });
+        return Get<Dogtag>("Dogtag", (go, d) => { go.layer = PickupLayer; SphereCollider c = Add<SphereCollider>(go); c.radius = 2.5f; c.isTrigger = true; });
     }
 
     public static GameObject Coin()

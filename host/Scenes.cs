@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -31,6 +32,7 @@ public static class Scenes
             go.transform.SetParent(parent, false);
         T c = go.AddComponent<T>();
         set?.Invoke(c);
+        Prefabs.Fill(go, false);
         go.SetActive(true);
         return c;
     }
@@ -63,10 +65,11 @@ public static class Scenes
         });
     }
 
-    static CGame Game()
+    static CGame Game(Tutorial tutorial = null)
     {
         return Make<CGame>("CGame", g =>
         {
+            g.p_Tutorial = tutorial;
             g.p_PopupLayer = Prefabs.PopupLayer();
             g.p_MenuLayer = Prefabs.MenuLayer();
             g.p_timeManager = Prefabs.TimeManager();
@@ -117,6 +120,7 @@ public static class Scenes
         go.transform.position = new Vector3(x, 0f, 0f);
         Soldier s = go.AddComponent<Soldier>();
         s.safeZones = new List<GameObject> { home.gameObject };
+        Prefabs.Fill(go, false);
         go.SetActive(true);
         return s;
     }
@@ -135,6 +139,7 @@ public static class Scenes
         t.alive = Prefabs.Child(go, "alive");
         t.destroyed = Prefabs.Child(go, "destroyed");
         t.destroyed.SetActive(false);
+        Prefabs.Fill(go, false);
         go.SetActive(true);
         return t;
     }
@@ -146,8 +151,57 @@ public static class Scenes
         go.AddComponent<Rigidbody>().mass = 2f;
         global::Cargo c = go.AddComponent<global::Cargo>();
         c.safeZones = new List<GameObject> { home };
+        Prefabs.Fill(go, false);
         go.SetActive(true);
         return go;
+    }
+
+    /// <summary>Waypoint triggers along x under the convoy's "waypoints" child.</summary>
+    static Transform[] Waypoints(Transform convoy, params float[] xs)
+    {
+        GameObject holder = Prefabs.Child(convoy.gameObject, "waypoints");
+        return xs.Select((x, i) => Box("wp" + i, "Waypoint", new Vector3(x, 1f, 0f), new Vector3(2f, 6f, 20f), true, holder.transform).transform).ToArray();
+    }
+
+    /// <summary>
+    /// The convoy of jeeps (the root "ConvoyManager" the jeeps look up) driving left from the
+    /// base: friendly ("Player") to escort, or the enemy supply ("Convoy") to stop.
+    /// </summary>
+    static ConvoyManager Convoy(bool friendly, int count)
+    {
+        return Make<ConvoyManager>("ConvoyManager", cm =>
+        {
+            cm.waypoints = Waypoints(cm.transform, -30f, -90f, -150f);
+            GameObject convoy = Prefabs.Child(cm.gameObject, "convoy");
+            typeof(ConvoyManager).GetField("newConvoy", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(cm, convoy);
+            for (int i = 0; i < count; i++)
+            {
+                GameObject go = Box("Jeep" + i, friendly ? "Player" : "Convoy", new Vector3(-6f - 5f * i, 1f, 0f), new Vector3(2f, 2f, 3f), false, convoy.transform);
+                go.layer = friendly ? Prefabs.PlayerLayer : 0;
+                go.AddComponent<Rigidbody>().mass = 5f;
+                JeepConvoy j = go.AddComponent<JeepConvoy>();
+                j.life = 40f;
+                j.alive = Prefabs.Child(go, "alive");
+                j.destroyed = Prefabs.Child(go, "destroyed");
+                j.destroyed.SetActive(false);
+                go.GetComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationZ;
+                Prefabs.Fill(go, false);
+            }
+        });
+    }
+
+    /// <summary>Enemy tanks driving at the defended object (close air support waves).</summary>
+    static EnemyConvoyManager EnemyConvoy(int wave, float x)
+    {
+        return Make<EnemyConvoyManager>("EnemyConvoy" + wave, cm =>
+        {
+            cm.waypoints = Waypoints(cm.transform, -30f, -25f);
+            cm.respawnCount = 0;
+            TankController t = Tank(x, true, cm.transform);
+            t.stationary = false;
+            cm.members = new[] { t.gameObject };
+            cm.memberPrefabs = new GameObject[0];
+        });
     }
 
     /// <summary>
@@ -177,6 +231,7 @@ public static class Scenes
         Transform cargoStart = new GameObject("cargoStartPoint").transform;
         cargoStart.position = new Vector3(20f, 1f, 0f);
         TargetOjectContainer defended = null;
+        ConvoyManager[] targetConvoys = new ConvoyManager[0], enemyConvoys = new ConvoyManager[0];
         switch (mode)
         {
             case global::Mission.eMissionMode.Soldier:
@@ -206,6 +261,11 @@ public static class Scenes
                 defended = Make<TargetOjectContainer>("Defended");
                 defended.transform.position = new Vector3(-20f, 0f, 0f);
                 Make<TargetObject>("Bunker", null, defended.transform);
+                enemyConvoys = new ConvoyManager[] { EnemyConvoy(0, -70f), EnemyConvoy(1, -90f) };
+                break;
+            case global::Mission.eMissionMode.Escort:
+            case global::Mission.eMissionMode.AttackSupply:
+                targetConvoys = new[] { Convoy(mode == global::Mission.eMissionMode.Escort, 3) };
                 break;
         }
 
@@ -233,7 +293,7 @@ public static class Scenes
         for (int i = 0; i < 8; i++)
         {
             Transform place = new GameObject("dogtag" + i).transform;
-            place.position = new Vector3(-70f + 20f * i, 4f, 0f);
+            place.position = new Vector3(-70f + 20f * i, 3f, 0f);
             dogtags.Add(place);
         }
 
@@ -246,15 +306,18 @@ public static class Scenes
             gm.dogtagPlaces = dogtags;
             gm.cargos = cargos;
             gm.cargoStartPoint = cargoStart;
-            gm.enemiConvoys = new ConvoyManager[0];
-            gm.targetConvoys = new ConvoyManager[0];
+            gm.enemiConvoys = enemyConvoys;
+            gm.targetConvoys = targetConvoys;
             gm.flag = new GameObject[0];
             gm.flagPos = new Transform[0];
             gm.toBeDefended = defended;
             if (mission.AmbientType == global::Mission.eAmbient.Storm)
+            {
                 gm.thunder = Make<ThunderManager>("Thunder", t => t.rain = Prefabs.Child<ParticleSystem>(t.gameObject, "rain"));
+                gm.maxWindSpeed = 1.5f;
+            }
             gm.gameObject.AddComponent<CameraManager>().groundLayer = 1 << Prefabs.GroundLayer;
         });
-        Game();
+        Game(tutorial);
     }
 }

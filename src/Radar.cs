@@ -31,6 +31,10 @@ public class Radar : MonoBehaviour
     public float alternateTime = 1f;
 
     private readonly List<RadarObject> objects = new List<RadarObject>();
+    /// <summary>
+    /// Set by HighlightEnemies: enemies, also those added later, are shown as wanted enemies.
+    /// </summary>
+    private bool enemiesWanted;
 
     public void Add(GameObject go, eRelation relation)
     {
@@ -43,6 +47,11 @@ public class Radar : MonoBehaviour
             objects.Add(o);
         }
         o.relation = relation;
+        if (enemiesWanted && relation == eRelation.eR_Enemy)
+        {
+            o.relation = eRelation.eR_WantedEnemy;
+            o.highlighted = true;
+        }
         Refresh(o);
     }
 
@@ -75,13 +84,11 @@ public class Radar : MonoBehaviour
 
     public void HighlightEnemies()
     {
+        enemiesWanted = true;
         foreach (RadarObject o in objects)
         {
             if (o.relation == eRelation.eR_Enemy || o.relation == eRelation.eR_WantedEnemy)
-            {
-                o.highlighted = true;
-                Refresh(o);
-            }
+                Add(o.target, eRelation.eR_Enemy);
         }
     }
 

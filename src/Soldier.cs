@@ -170,7 +170,11 @@ public class Soldier : SaveableObject
     void ShowOnRadar(bool show)
     {
         if (show)
+        {
+            // A soldier waiting for the helicopter is a highlighted target, as an unsaved cargo is.
             CGame.gameManager.radar.Add(gameObject, eRelation.eR_Friendly);
+            CGame.gameManager.radar.HighLight(transform, true);
+        }
         else
             CGame.gameManager.radar.Remove(transform);
     }

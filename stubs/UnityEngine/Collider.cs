@@ -8,8 +8,8 @@ namespace UnityEngine
 
     public class PhysicMaterial : Object
     {
-        public float staticFriction = 0.6f, dynamicFriction = 0.6f, bounciness;
-        public PhysicMaterialCombine frictionCombine, bounceCombine;
+        public float staticFriction = 0.6f, dynamicFriction = 0.6f;
+        public PhysicMaterialCombine frictionCombine;
     }
 
     public abstract class Collider : Component
@@ -18,28 +18,9 @@ namespace UnityEngine
 
         public bool enabled = true;
         public bool isTrigger;
-        public PhysicMaterial sharedMaterial;
 
-        /// <summary>Like Unity, reading material gives this collider its own copy of the shared one.</summary>
-        public PhysicMaterial material
-        {
-            get
-            {
-                if (mat == null)
-                {
-                    mat = new PhysicMaterial();
-                    if (sharedMaterial != null)
-                    {
-                        mat.staticFriction = sharedMaterial.staticFriction; mat.dynamicFriction = sharedMaterial.dynamicFriction;
-                        mat.bounciness = sharedMaterial.bounciness; mat.frictionCombine = sharedMaterial.frictionCombine;
-                        mat.bounceCombine = sharedMaterial.bounceCombine;
-                    }
-                    sharedMaterial = mat;
-                }
-                return mat;
-            }
-            set { mat = value; sharedMaterial = value; }
-        }
+        /// <summary>This collider's own material (friction settings are held, not simulated).</summary>
+        public PhysicMaterial material => mat ??= new PhysicMaterial();
 
         /// <summary>The Rigidbody on this object or the nearest parent with one.</summary>
         public Rigidbody attachedRigidbody

@@ -220,7 +220,7 @@ namespace UnityEngine
             return true;
         }
 
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+        static RaycastHit[] Hits(Ray ray, float maxDistance, int layerMask)
         {
             var hits = new List<RaycastHit>();
             foreach (Collider c in LiveColliders())
@@ -230,7 +230,7 @@ namespace UnityEngine
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
-            RaycastHit[] all = RaycastAll(ray, maxDistance, layerMask);
+            RaycastHit[] all = Hits(ray, maxDistance, layerMask);
             hitInfo = all.Length > 0 ? all[0] : default;
             return all.Length > 0;
         }

@@ -19,13 +19,12 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         Vector3 v, w, accel, dv, angAccel, angDv;
-        Vector3? com, tensor;
         bool sleeping;
 
         public float mass = 1f;
         public float drag;
         public float angularDrag = 0.05f;
-        public float maxAngularVelocity = 7f;
+        const float MaxAngularVelocity = 7f;
         public bool useGravity = true;
         public bool isKinematic;
         public bool detectCollisions = true;
@@ -41,35 +40,23 @@ namespace UnityEngine
             set => constraints = value ? constraints | RigidbodyConstraints.FreezeRotation : constraints & ~RigidbodyConstraints.FreezeRotation;
         }
 
-        public Vector3 position { get => transform.position; set => transform.position = value; }
-        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
+        public Vector3 position => transform.position;
 
-        /// <summary>Local centre of mass: set by the game, otherwise the centre of the attached colliders' bounds.</summary>
-        public Vector3 centerOfMass
-        {
-            get
-            {
-                if (com.HasValue) return com.Value;
-                Bounds? b = LocalBounds();
-                return b.HasValue ? b.Value.center : Vector3.zero;
-            }
-            set => com = value;
-        }
+        /// <summary>Local centre of mass: the centre of the attached colliders' box.</summary>
+        public Vector3 centerOfMass { get { Bounds? b = LocalBounds(); return b.HasValue ? b.Value.center : Vector3.zero; } }
 
         public Vector3 worldCenterOfMass => transform.position + transform.rotation * centerOfMass;
 
-        /// <summary>Diagonal inertia tensor: set by the game, otherwise that of a solid box the size of the attached colliders.</summary>
+        /// <summary>Diagonal inertia tensor: that of a solid box the size of the attached colliders.</summary>
         public Vector3 inertiaTensor
         {
             get
             {
-                if (tensor.HasValue) return tensor.Value;
                 Bounds? b = LocalBounds();
                 Vector3 s = b.HasValue ? b.Value.size : Vector3.one;
                 float k = mass / 12f;
                 return Vector3.Max(new Vector3(k * (s.y * s.y + s.z * s.z), k * (s.x * s.x + s.z * s.z), k * (s.x * s.x + s.y * s.y)), Vector3.one * 1e-4f);
             }
-            set => tensor = value;
         }
 
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
@@ -152,7 +139,7 @@ namespace UnityEngine
             ClearForces();
             v *= Mathf.Clamp01(1f - drag * dt);
             w *= Mathf.Clamp01(1f - angularDrag * dt);
-            if (w.magnitude > maxAngularVelocity) w = w.normalized * maxAngularVelocity;
+            if (w.magnitude > MaxAngularVelocity) w = w.normalized * MaxAngularVelocity;
             RigidbodyConstraints c = constraints;
             if ((c & RigidbodyConstraints.FreezePositionX) != 0) v.x = 0f;
             if ((c & RigidbodyConstraints.FreezePositionY) != 0) v.y = 0f;

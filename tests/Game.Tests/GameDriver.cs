@@ -77,18 +77,65 @@ public static class GameDriver
             bool right = !near && v.x < wantVx - 0.5f, left = !near && v.x > wantVx + 0.5f;
             KeyCode[] keys = right ? new[] { KeyCode.D } : left ? new[] { KeyCode.A } : lift ? new[] { KeyCode.A, KeyCode.D } : new KeyCode[0];
             if ((right || left) && !lift && p.y > 3f && v.y < -1f) keys = new[] { KeyCode.A, KeyCode.D };
-            foreach (KeyCode k in new[] { KeyCode.A, KeyCode.D }) Input.SetKey(k, keys.Contains(k));
+            Press(keys);
             Engine.Frame();
-            if (Trace != null && f % 30 == 0) Trace($"f{f} p {p} v {v} landed {Heli.isLanded}");
+            if (Trace != null) Trace($"f{f} p {p} v {v} landed {Heli.isLanded}");
         }
         return Release(false);
     }
 
     static bool Release(bool result)
     {
-        Input.SetKey(KeyCode.A, false);
-        Input.SetKey(KeyCode.D, false);
+        Press(new KeyCode[0]);
         Engine.Frame();
         return result;
+    }
+
+    /// <summary>
+    /// The flight input: keys A (left) and D (right); on a touch platform the left and right
+    /// halves of the screen, as the host's touch command gives them.
+    /// </summary>
+    static void Press(KeyCode[] keys)
+    {
+        bool touch = Application.platform == RuntimePlatform.Android;
+        foreach (KeyCode k in new[] { KeyCode.A, KeyCode.D }) Input.SetKey(k, !touch && keys.Contains(k));
+        if (touch)
+            Input.SetTouches(keys.Select(k => new Touch { fingerId = (int)k, position = new Vector2(k == KeyCode.A ? 200f : Screen.width - 200f, 300f) }).ToArray());
+    }
+
+    static void Run(string command) => Commands.Run(command, TextWriter.Null);
+
+    /// <summary>
+    /// Plays the tutorial on a touch screen: per step what it asks for (hold both halves, let go,
+    /// swipe, hold one side, tap, the checkpoint buttons, fly and land); returns the steps seen.
+    /// </summary>
+    public static System.Collections.Generic.List<Tutorial.eTutorialState> PlayTutorial()
+    {
+        var seen = new System.Collections.Generic.List<Tutorial.eTutorialState>();
+        for (int i = 0; i < 400 && CGame.gameManager.State == GameManager.eState.inprogress; i++)
+        {
+            Tutorial.eTutorialState s = UnityEngine.Object.FindObjectOfType<Tutorial>().currentState;
+            if (seen.LastOrDefault() != s || seen.Count == 0) seen.Add(s);
+            CheckpointGUI cp = CGame.popupLayer.checkpointGUI;
+            switch (s)
+            {
+                case Tutorial.eTutorialState.TakeOff1: case Tutorial.eTutorialState.TakeOff2: Run("touch 100 300 1200 300 10"); break;
+                case Tutorial.eTutorialState.Land2: Run(Heli.GetComponent<Rigidbody>().velocity.y < -2f ? "touch 100 300 1200 300 3" : "frames 3"); break;
+                case Tutorial.eTutorialState.RotateLeft: Run("swipe 1000 300 500 300 10"); Run("frames 20"); break;
+                case Tutorial.eTutorialState.GoLeft: Run("touch 100 300 10"); break;
+                case Tutorial.eTutorialState.Restore: Run("touch 1200 300 5"); break;
+                case Tutorial.eTutorialState.RotateRight: Run("swipe 300 300 800 300 10"); Run("frames 20"); break;
+                case Tutorial.eTutorialState.RotateInfo: FlyTo(60f, 300); break;
+                case Tutorial.eTutorialState.CheckpointMenu when cp != null && !cp.Panel.activeInHierarchy: Run("click CheckpointGUI.OnCheckpointButton"); break;
+                case Tutorial.eTutorialState.CheckpointMenu when cp != null: Run("click CheckpointGUI.OnGetAmmo"); Run("click CheckpointGUI.OnTakeoff lightgray"); break;
+                case Tutorial.eTutorialState.LeftHUD: case Tutorial.eTutorialState.Radar1: case Tutorial.eTutorialState.CheckpointMenu: Run("frames 30"); Run("touch 640 300 2"); break;
+                case Tutorial.eTutorialState.PickUp: FlyTo(32f, 300); Run("frames 60"); break;
+                case Tutorial.eTutorialState.RotateInfo2: case Tutorial.eTutorialState.EndMission: FlyTo(0f, 300); Run("frames 60"); break;
+                case Tutorial.eTutorialState.Destroy when Time.timeScale < 0.5f: Run("frames 30"); Run("touch 640 300 2"); break;
+                case Tutorial.eTutorialState.Destroy: FlyTo(UnityEngine.Object.FindObjectsOfType<TankController>().Max(t => t.transform.position.x) + 18f, 60); break;
+                default: Run("frames 5"); break;
+            }
+        }
+        return seen;
     }
 }
