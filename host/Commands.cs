@@ -8,8 +8,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The typed commands: frames N, click Type.Method [arg], key NAME N, touch X Y [X2 Y2] N, show,
-/// quit. Tests drive the game through the same calls.
+/// The typed commands: frames N, click Type.Method [arg], key NAME[+NAME] N, touch X Y [X2 Y2] N,
+/// swipe X1 Y1 X2 Y2 N, show, quit. Tests drive the game through the same calls.
 /// </summary>
 public static class Commands
 {
@@ -180,6 +180,8 @@ public static class Commands
             foreach (Text t in screen.GetComponentsInChildren<Text>())
                 if (!string.IsNullOrEmpty(t.text) && t.GetComponentInParent<SelectMissionItemGUI>() == null)
                     o.WriteLine("  " + t.name + ": " + t.text.Replace("\n", " / "));
+            if (screen.GetType().GetField("stars")?.GetValue(screen) is GameObject[] stars)
+                o.WriteLine("  stars: " + stars.Count(s => s.activeSelf) + "/" + stars.Length);
             foreach (Image i in screen.GetComponentsInChildren<Image>())
                 if (i.overrideSprite != null && i.GetComponentInParent<SelectMissionItemGUI>() == null)
                     o.WriteLine("  " + i.name + ": <" + i.overrideSprite.name + ">");
@@ -188,6 +190,8 @@ public static class Commands
                     + (item.completed.activeSelf ? ", completed" : "") + ", stars " + item.stars.Count(s => s.activeSelf)
                     + ", dogtags " + CGame.menuLayer.p_SelectMissionGUI.dogTagSprites.IndexOf(item.transform.Find("dogtag").GetComponent<Image>().overrideSprite));
         }
+        if (Prime31.EtceteraAndroid.openAlert != null)
+            o.WriteLine("[alert] " + Prime31.EtceteraAndroid.openAlert);
         GameManager gm = CGame.gameManager;
         if (gm != null && gm.hud != null && gm.hud.GetComponent<Canvas>().enabled)
         {

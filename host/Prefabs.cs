@@ -87,13 +87,13 @@ public static class Prefabs
             {
                 foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsNotSerialized || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null))
+                    if (f.GetCustomAttribute<NonSerializedAttribute>() != null || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null))
                         continue;
                     object value = f.GetValue(mb);
                     if (value == null && f.FieldType.IsArray)
                         f.SetValue(mb, value = Array.CreateInstance(f.FieldType.GetElementType(), 0));
                     else if (value == null && !typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType) && f.FieldType != typeof(string)
-                        && (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>) || f.FieldType.IsSerializable && f.FieldType.IsClass && f.FieldType.Assembly == typeof(CGame).Assembly)
+                        && (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>) || f.FieldType.GetCustomAttribute<SerializableAttribute>() != null && f.FieldType.IsClass && f.FieldType.Assembly == typeof(CGame).Assembly)
                         && f.FieldType.GetConstructor(Type.EmptyTypes) != null)
                         f.SetValue(mb, value = Activator.CreateInstance(f.FieldType));
                     if (!blanks)

@@ -314,7 +314,7 @@ public static class Scenes
             if (mission.AmbientType == global::Mission.eAmbient.Storm)
             {
                 gm.thunder = Make<ThunderManager>("Thunder", t => t.rain = Prefabs.Child<ParticleSystem>(t.gameObject, "rain"));
-                gm.maxWindSpeed = 1.5f;
+                gm.maxWindSpeed = 1f;
             }
             gm.gameObject.AddComponent<CameraManager>().groundLayer = 1 << Prefabs.GroundLayer;
         });

@@ -54,8 +54,6 @@ public static class GameDriver
         return CGame.gameManager;
     }
 
-    public static System.Action<string> Trace;
-
     static Helicopter Heli => CGame.gameManager.helicopter;
 
     /// <summary>
@@ -79,7 +77,6 @@ public static class GameDriver
             if ((right || left) && !lift && p.y > 3f && v.y < -1f) keys = new[] { KeyCode.A, KeyCode.D };
             Press(keys);
             Engine.Frame();
-            if (Trace != null) Trace($"f{f} p {p} v {v} landed {Heli.isLanded}");
         }
         return Release(false);
     }
