@@ -140,14 +140,25 @@ public static class Commands
         Lift(new Vector3(v[0], v[1]));
     }
 
-    /// <summary>One finger dragged from (x1, y1) to (x2, y2) over n frames, then lifted.</summary>
+    /// <summary>
+    /// One finger dragged from (x1, y1) to (x2, y2) over n frames, then lifted; while the start
+    /// screen is up its drag area (HeliRotator, wired by an event trigger) gets the pointer events.
+    /// </summary>
     public static void Swipe(float x1, float y1, float x2, float y2, int n)
     {
+        HeliRotator rotator = UnityEngine.Object.FindObjectOfType<HeliRotator>();
+        var data = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { position = new Vector2(x1, y1) };
+        rotator?.PointerDown(data);
         for (int f = 0; f <= n; f++)
         {
             float k = n == 0 ? 1f : (float)f / n;
-            Hold(new[] { new UnityEngine.Touch { position = new Vector2(x1 + (x2 - x1) * k, y1 + (y2 - y1) * k) } }, 1);
+            Vector2 p = new Vector2(x1 + (x2 - x1) * k, y1 + (y2 - y1) * k);
+            data.delta = p - data.position;
+            data.position = p;
+            if (f > 0) rotator?.PointerDrag(data);
+            Hold(new[] { new UnityEngine.Touch { position = p } }, 1);
         }
+        rotator?.PointerUp(data);
         Lift(new Vector3(x2, y2));
     }
 
@@ -190,6 +201,8 @@ public static class Commands
                     + (item.completed.activeSelf ? ", completed" : "") + ", stars " + item.stars.Count(s => s.activeSelf)
                     + ", dogtags " + CGame.menuLayer.p_SelectMissionGUI.dogTagSprites.IndexOf(item.transform.Find("dogtag").GetComponent<Image>().overrideSprite));
         }
+        if (UnityEngine.Object.FindObjectOfType<HeliRotator>() != null && CGame.gameManager.helicopter != null)
+            o.WriteLine(string.Format(CultureInfo.InvariantCulture, "  helicopter heading {0:0}", CGame.gameManager.helicopter.transform.eulerAngles.y));
         if (Prime31.EtceteraAndroid.openAlert != null)
             o.WriteLine("[alert] " + Prime31.EtceteraAndroid.openAlert);
         GameManager gm = CGame.gameManager;

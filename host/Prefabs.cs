@@ -219,7 +219,7 @@ public static class Prefabs
         return Get<MenuLayer>("MenuLayer", (go, m) =>
         {
             m.p_MainMenuGUI = Screen<MainMenuGUI>("MainMenuGUI", (g, s) => s.Timeleft = Child<Text>(g, "timer/Timeleft"));
-            m.p_StartGameGUI = Screen<StartGameGUI>("StartGameGUI");
+            m.p_StartGameGUI = Screen<StartGameGUI>("StartGameGUI", (g, s) => Child<HeliRotator>(g, "rotator"));
             m.p_SelectMissionGUI = Screen<SelectMissionGUI>("SelectMissionGUI", (g, s) =>
             {
                 s.mapRect = Child<RectTransform>(g, "map");
@@ -369,24 +369,30 @@ public static class Prefabs
             SphereCollider range = Add<SphereCollider>(go);
             range.isTrigger = true;
             w.ammoBox = Child(go, "ammoBox").transform;
-            for (int i = 0; i < 12; i++)
-            {
-                GameObject a = Child(w.ammoBox.gameObject, "ammo" + i, typeof(MeshRenderer), typeof(CapsuleCollider));
-                CapsuleCollider shell = a.GetComponent<CapsuleCollider>();
-                shell.radius = 0.15f;
-                shell.height = 1f;
-                shell.direction = 2;
-                a.tag = "Projectile";
-                a.layer = PlayerAmmoLayer;
-                Add<Rigidbody>(a).isKinematic = true;
-                Ammo ammo = a.AddComponent<Ammo>();
-                ammo.type = type;
-                ammo.speed = 60f;
-                ammo.life = 1f;
-                ammo.damage = type == WeaponInfo.eType.Rocket || type == WeaponInfo.eType.TOW ? 60f : 10f;
-                a.SetActive(false);
-            }
+            Shells(w.ammoBox.gameObject, 12, type, PlayerAmmoLayer, 60f, 1f, type == WeaponInfo.eType.Rocket || type == WeaponInfo.eType.TOW ? 60f : 10f);
         });
+    }
+
+    /// <summary>n projectiles (tag Projectile) waiting inactive in a weapon's ammo box.</summary>
+    public static void Shells(GameObject box, int n, WeaponInfo.eType type, int layer, float speed, float life, float damage)
+    {
+        for (int i = 0; i < n; i++)
+        {
+            GameObject a = Child(box, "ammo" + i, typeof(MeshRenderer), typeof(CapsuleCollider));
+            CapsuleCollider shell = a.GetComponent<CapsuleCollider>();
+            shell.radius = 0.15f;
+            shell.height = 1f;
+            shell.direction = 2;
+            a.tag = "Projectile";
+            a.layer = layer;
+            Add<Rigidbody>(a).isKinematic = true;
+            Ammo ammo = a.AddComponent<Ammo>();
+            ammo.type = type;
+            ammo.speed = speed;
+            ammo.life = life;
+            ammo.damage = damage;
+            a.SetActive(false);
+        }
     }
 
     public static Dogtag Dogtag()

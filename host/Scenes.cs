@@ -112,9 +112,9 @@ public static class Scenes
         return z;
     }
 
-    static Soldier Soldier(float x, SafeZone home)
+    static Soldier Soldier(float x, SafeZone home, Transform parent = null)
     {
-        GameObject go = Box("Soldier", "Soldier", new Vector3(x, 0.5f, 0f), new Vector3(0.5f, 1f, 0.5f), true, GameObject.Find("map/entities").transform);
+        GameObject go = Box("Soldier", "Soldier", new Vector3(x, 0.5f, 0f), new Vector3(0.5f, 1f, 0.5f), true, parent ?? GameObject.Find("map/entities").transform);
         go.SetActive(false);
         go.GetComponent<BoxCollider>().center = new Vector3(0f, 0.5f, 0f);
         go.transform.position = new Vector3(x, 0f, 0f);
@@ -125,7 +125,22 @@ public static class Scenes
         return s;
     }
 
-    static TankController Tank(float x, bool mustBeDestroyed, Transform parent = null)
+    /// <summary>A cage whose collector's seats hold prisoners, freed when it is shot.</summary>
+    static void Cage(float x, SafeZone home, int prisoners)
+    {
+        GameObject go = Box("Cage", "Cage", new Vector3(x, 1f, 0f), new Vector3(2f, 2f, 2f), false);
+        go.SetActive(false);
+        global::Cage c = go.AddComponent<global::Cage>();
+        c.life = 30f;
+        c.collector = Prefabs.Seats(Prefabs.Child(go, "collector"), prisoners, 0.5f);
+        foreach (SoldierCollector.Slot s in c.collector.slots)
+            Soldier(x, home, s.position).name = "Prisoner";
+        Prefabs.Fill(go);
+        c.destroyed.SetActive(false);
+        go.SetActive(true);
+    }
+
+    static TankController Tank(float x, bool mustBeDestroyed, Transform parent = null, bool armed = false)
     {
         GameObject go = Box("Tank", "Tank", new Vector3(x, 1f, 0f), new Vector3(3f, 2f, 4f), false, parent);
         go.SetActive(false);
@@ -139,6 +154,17 @@ public static class Scenes
         t.alive = Prefabs.Child(go, "alive");
         t.destroyed = Prefabs.Child(go, "destroyed");
         t.destroyed.SetActive(false);
+        if (armed)
+        {
+            // the turret: a rocket launcher whose ammo box sits ahead of the hull, rockets homing
+            t.rocketShooter = Prefabs.Child<RocketShooter>(go, "turret");
+            t.rocketShooter.rocketHolder = Prefabs.Child(go, "turret/rocketHolder").transform;
+            t.rocketShooter.ammoBox = Prefabs.Child(go, "turret/rocketHolder/ammoBox").transform;
+            t.rocketShooter.ammoBox.localPosition = new Vector3(0f, 0f, 2.5f);
+            t.rocketShooter.rateOfFire = 3f;
+            t.rocketShooter.targetLocked = true;
+            Prefabs.Shells(t.rocketShooter.ammoBox.gameObject, 3, WeaponInfo.eType.Enemy_Rocket, Prefabs.EnemyAmmoLayer, 15f, 3f, 10f);
+        }
         Prefabs.Fill(go, false);
         go.SetActive(true);
         return t;
@@ -236,8 +262,11 @@ public static class Scenes
         {
             case global::Mission.eMissionMode.Soldier:
             case global::Mission.eMissionMode.Convoj:
-                for (int i = 0; i < targets; i++)
+                int caged = mode == global::Mission.eMissionMode.Soldier && targets >= 10 ? 2 : 0; // the larger soldier missions
+                for (int i = 0; i < targets - caged; i++)
                     Soldier(30f + 1.5f * i, home);
+                if (caged > 0)
+                    Cage(27f, home, caged);
                 break;
             case global::Mission.eMissionMode.Deploy:
             case global::Mission.eMissionMode.DeployFastRope:
@@ -286,7 +315,7 @@ public static class Scenes
         {
             int n = level == 1 ? 3 : targets;
             for (int i = 0; i < n; i++)
-                Tank(-40f - 12f * i, true, tutorial != null ? tutorial.transform.Find("enemies") : null);
+                Tank(-40f - 12f * i, true, tutorial != null ? tutorial.transform.Find("enemies") : null, i == 0 && tutorial == null);
         }
 
         List<Transform> dogtags = new List<Transform>();

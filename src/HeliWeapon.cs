@@ -357,7 +357,7 @@ if (Time.time > timer + rateOfFire)
 			else 
 			{
 				var convoy = other.GetComponent<JeepConvoy>();
-				if (convoy && CGame.gameManager.helicopter.caveIDs.Contains(convoy.caveID))
+				if (convoy ? CGame.gameManager.helicopter.caveIDs.Contains(convoy.caveID) : other.GetComponent<Cage>() != null)
 				{
 					availableTargets.Add(other.transform);
 				}

@@ -25,11 +25,13 @@ public static class GameDriver
         return folder;
     }
 
-    /// <summary>A profile that has finished the tutorial and reached level.</summary>
+    /// <summary>A profile that has finished the tutorial and reached level, with three stars in each mission before it.</summary>
     public static void Reached(int level, int coins = 0)
     {
         PlayerPrefs.SetInt("TUTORIAL_PLAYED", 1);
         User.ActLevel = level;
+        for (int i = 2; i < level; i++)
+            User.Missionrewards[i] = 7;
         User.coins = coins;
         User.Save(true);
     }

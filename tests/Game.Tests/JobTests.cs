@@ -86,6 +86,8 @@ public class JobTests
         Engine.Frames(10);
         Assert.Equal(2, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
         Assert.Contains("[StartGameGUI]", Show());
+        Commands.Run("swipe 900 300 500 300 10", System.IO.TextWriter.Null);
+        Assert.Matches("helicopter heading [1-9]", Show());
     }
 
     [Fact]
@@ -199,6 +201,24 @@ public class JobTests
         Assert.True(FlyTo(0f));
         Engine.Frames(90);
         Assert.Equal(4, gm.saved);
+
+        Boot();
+        Reached(15);
+        gm = Launch(15);
+        FlyTo(25f);
+        Engine.Frames(60);
+        Assert.Null(Object.FindObjectOfType<Cage>());
+        Assert.Contains(gm.helicopter.GetComponentsInChildren<Soldier>(), s => s.name == "Prisoner");
+
+        Boot();
+        Reached(10);
+        gm = Launch(10);
+        Commands.Run("key A+D 30", System.IO.TextWriter.Null);
+        int boarded = gm.onHeli;
+        Assert.True(boarded > 0);
+        FlyTo(40f);
+        Engine.Frames(90);
+        Assert.Equal(boarded, gm.saved);
     }
 
     [Fact]
@@ -250,7 +270,6 @@ public class JobTests
 
         Boot();
         Reached(6);
-        User.Missionrewards[2] = 7;
         gm = Launch(6);
         Assert.True(FlyTo(20f));
         Assert.Equal(1, gm.helicopter.NumberOfSoldiersAndCargoCarried());
@@ -270,6 +289,7 @@ public class JobTests
         FlyTo(-22f);
         Engine.Frames(300);
         Assert.True(gm.destroyed >= 1);
+        Assert.True(gm.health < gm.maxHealth);
         Assert.Contains("savedText: " + gm.destroyed + "/8", Show());
         Assert.True(gm.helicopter.mainWeapons.Sum(w => w.CurrentAmmo) < gm.helicopter.mainWeapons.Sum(w => w.MaxAmmo));
     }
@@ -386,9 +406,6 @@ public class JobTests
     {
         Boot();
         Reached(8);
-        for (int level = 2; level < 8; level++)
-            User.Missionrewards[level] = 7;
-        User.Save(true);
         Launch(7);
         for (int i = 0; i < 4; i++)
         {
