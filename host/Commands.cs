@@ -45,8 +45,17 @@ public static class Commands
                 case "show":
                     output.Write(Show());
                     break;
+                case "pad":
+                    Input.SetJoystickNames(w.Length > 1 && w[1] != "none" ? new[] { string.Join(" ", w.Skip(1)) } : new string[0]);
+                    Engine.Frame();
+                    break;
+                case "alert":
+                    if (!(w.Length > 1 && w[1] == "cancel" ? Prime31.EtceteraAndroidManager.CancelAlert() : Prime31.EtceteraAndroidManager.AnswerAlert(w.Length > 1 ? w[1] : "Ok")))
+                        output.WriteLine("no alert is open");
+                    Engine.Frame();
+                    break;
                 default:
-                    output.WriteLine("unknown command: " + w[0] + " (frames N | click Type.Method [arg] | key NAME[+NAME] N | touch X Y [X2 Y2] N | swipe X1 Y1 X2 Y2 N | show | quit)");
+                    output.WriteLine("unknown command: " + w[0] + " (frames N | click Type.Method [arg] | key NAME[+NAME] N | touch X Y [X2 Y2] N | swipe X1 Y1 X2 Y2 N | pad NAME|none | alert BUTTON|cancel | show | quit)");
                     break;
             }
         }

@@ -9,18 +9,22 @@ using UnityEngine;
 /// </summary>
 public static class GameDriver
 {
-    /// <summary>A new run on an empty profile folder (or the given one) at the menu.</summary>
-    public static string Boot(string folder = null)
+    /// <summary>
+    /// A new run on an empty profile folder (or the given one) at the menu (or the given scene);
+    /// an exception in a script fails the test.
+    /// </summary>
+    public static string Boot(string folder = null, int scene = 0)
     {
         Engine.Quit();
         Engine.Reset();
+        Engine.ThrowExceptions = true;
         SaveableObject.Init();
         folder = folder ?? Path.Combine(Path.GetTempPath(), "jobs-" + Guid.NewGuid().ToString("N"));
         Engine.DataFolder = folder;
         User.started = false;
         User.Load(true);
         Scenes.RegisterAll();
-        Engine.LoadScene(0);
+        Engine.LoadScene(scene);
         Engine.Frame();
         return folder;
     }

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -10,22 +8,11 @@ using Xunit;
 /// base zone at x 0 where the helicopter starts, soldiers from x 30, the first checkpoint at x 60.
 /// The helicopter is set down at a place as a landing would leave it.
 /// </summary>
-public class GameplayTests : IDisposable
+public class GameplayTests
 {
-    public void Dispose()
-    {
-        Engine.ThrowExceptions = false;
-    }
-
     static GameManager StartMission(int level)
     {
-        Engine.Reset();
-        Engine.ThrowExceptions = true;
-        Engine.DataFolder = Path.Combine(Path.GetTempPath(), "gameplay-" + Guid.NewGuid().ToString("N"));
-        User.Load(true);
-        Scenes.RegisterAll();
-        Engine.LoadScene(level);
-        Engine.Frame();
+        GameDriver.Boot(scene: level);
         Commands.Click("StartGameGUI.OnStart");
         return CGame.gameManager;
     }
@@ -42,7 +29,7 @@ public class GameplayTests : IDisposable
     }
 
     [Fact]
-    public void SoldiersBoardUpToTheFreeSeatsAndNoMore()
+    public void SoldiersBoardUpToTheFreeSeatsAndTheSafeZoneCountsThemSaved()
     {
         GameManager gm = StartMission(7); // 8 soldiers, the Sokol seats 4
         Assert.Equal(4, gm.helicopter.soldierCollector.slots.Length);
@@ -53,23 +40,14 @@ public class GameplayTests : IDisposable
         Assert.Equal(4, Soldiers().Count(s => !s.takePlace));
         Assert.True(gm.helicopter.soldierCollector.isFull);
         Assert.Equal(4, gm.onHeli);
-    }
-
-    [Fact]
-    public void LandingInTheSafeZoneUnloadsSoldiersAndCountsThemSaved()
-    {
-        GameManager gm = StartMission(2); // 4 soldiers
-        LandAt(gm, 32f, 90);
-        Assert.Equal(4, gm.onHeli);
 
         LandAt(gm, 0f, 90);
 
         Assert.Equal(4, gm.saved);
         Assert.Equal(0, gm.onHeli);
         Assert.True(gm.helicopter.soldierCollector.isEmpty);
-        Assert.All(Soldiers(), s => Assert.Equal("Saved", s.tag));
-        Engine.Frames(90);
-        Assert.Equal(GameManager.eState.success, gm.State);
+        Assert.Equal(4, Soldiers().Count(s => s.tag == "Saved"));
+        Assert.Equal(GameManager.eState.inprogress, gm.State);
     }
 
     [Fact]

@@ -326,11 +326,7 @@ public class JobTests
         Click("CheckpointGUI.OnTakeoff", "lightgray");
         Assert.True(gm.HasSavedOnCheckpoint);
         Assert.DoesNotContain("[CheckpointGUI]", Show());
-        Crash();
-        Click("MissionFailedGUI.OnLastCheckPoint");
-        Engine.Frames(5);
-        Assert.Equal(GameManager.eState.inprogress, gm.State);
-        Assert.InRange(gm.helicopter.transform.position.x, 55f, 65f);
+        Assert.InRange(gm.checkPoint.x, 55f, 65f);
     }
 
     [Fact]

@@ -1,8 +1,8 @@
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static GameDriver;
 
 /// <summary>
 /// The screens: the back key closes only the screen in front, a dialog's buttons run their
@@ -10,23 +10,6 @@ using Xunit;
 /// </summary>
 public class ScreenTests
 {
-    static void Load(int scene)
-    {
-        Engine.Reset();
-        Engine.ThrowExceptions = true;
-        Engine.DataFolder = Path.Combine(Path.GetTempPath(), "screens-" + Guid.NewGuid().ToString("N"));
-        User.Load(true);
-        Scenes.RegisterAll();
-        Engine.LoadScene(scene);
-        Engine.Frame();
-    }
-
-    static void Click(string handler)
-    {
-        Commands.Click(handler);
-        Engine.Frame();
-    }
-
     static string[] Open()
     {
         return Commands.Screens().Select(s => s.GetType().Name).ToArray();
@@ -35,7 +18,7 @@ public class ScreenTests
     [Fact]
     public void BackKeyClosesTheTopScreenOnly()
     {
-        Load(0);
+        Boot();
         Click("MainMenuGUI.OnOptions");
         CGame.popupLayer.ShowInfoPopupGUI("info");
 
@@ -50,7 +33,7 @@ public class ScreenTests
     [Fact]
     public void DialogButtonsRunTheirCallbackAndClose()
     {
-        Load(0);
+        Boot();
         int yes = 0, no = 0;
         CGame.popupLayer.ShowDialogGUI("t", "d", () => yes++, () => no++, "Y", "N");
         Click("DialogGUI.OnYes");
@@ -70,7 +53,7 @@ public class ScreenTests
     [Fact]
     public void StartScreenSpendsFuelOrOpensTheFuelScreen()
     {
-        Load(7);
+        Boot(scene: 7);
         User.Lifes = 0;
         Click("StartGameGUI.OnStart");
         Assert.Contains("OutOfFuelGUI", Open());
