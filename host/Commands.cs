@@ -81,6 +81,7 @@ public static class Commands
         { "CheckpointGUI.OnCheckpointButton", "CPButton" }, { "MissionFailedGUI.OnLastCheckPoint", "btn_checkpoint" },
         { "MissionCompletedGUI.OnNext", "btn_next" }, { "MissionCompletedGUI.OnRewardDouble", "btn_double" },
         { "MissionCompletedGUI.OnBuyIAPDoubleReward", "btn_iapdouble" },
+        { "ShopPopupGUI.OnBuyFuelCoins5", "LifeBuy5" }, { "OutOfFuelGUI.OnBuyFuelCoins5", "LifeBuy5" },
     };
 
     /// <summary>

@@ -201,8 +201,9 @@ public static class Prefabs
             });
             p.p_MissionDetailsGUI = Screen<MissionDetailsGUI>("MissionDetailsGUI", (g, s) =>
             {
-                Child(g, "Folder/Reward");
-                Child(g, "Folder/Time");
+                s.RewardText = Child<Text>(g, "Folder/Reward/RewardText");
+                s.RewardAmmount = Child<Text>(g, "Folder/Reward/RewardAmmount");
+                s.timeLimit = Child<Text>(g, "Folder/Time/timeLimit");
             });
             p.p_ShopPopupGUI = Screen<ShopPopupGUI>("ShopPopupGUI", (g, s) => s.Timeleft = Child<Text>(g, "timer/Timeleft"));
             p.p_dialogGUI = Screen<DialogGUI>("DialogGUI");

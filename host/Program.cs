@@ -35,6 +35,8 @@ public static class Program
             if (!Commands.Run(line, Console.Out))
                 break;
         }
+        if (!Engine.QuitRequested)
+            Engine.SetFocus(false); // the player leaves the game: it loses the focus first, as on a device
         Engine.Quit();
         return 0;
     }

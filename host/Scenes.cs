@@ -294,7 +294,7 @@ public static class Scenes
                 break;
             case global::Mission.eMissionMode.Escort:
             case global::Mission.eMissionMode.AttackSupply:
-                targetConvoys = new[] { Convoy(mode == global::Mission.eMissionMode.Escort, 3) };
+                targetConvoys = new[] { Convoy(mode == global::Mission.eMissionMode.Escort, targets) };
                 break;
         }
 

@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 
 /// <summary>
-/// Base of every screen: keeps the buttons a gamepad or keyboard can select and the back action,
+/// Base of every screen: selects its first button for a gamepad and keeps its back action,
 /// which the back key (Escape, Android's back button) runs on the screen in front.
 /// </summary>
 public class GUILayer : MonoBehaviour
@@ -14,16 +14,14 @@ public class GUILayer : MonoBehaviour
     private static readonly List<GUILayer> shown = new List<GUILayer>();
     private static int lastBackFrame = -1;
 
-    private List<Button> okButtons = new List<Button>();
     private dClick backAction;
 
     protected void InitOkButtons(List<Button> buttons, dClick back)
     {
-        okButtons = buttons ?? new List<Button>();
         backAction = back;
         // A gamepad starts on the first button, so it can move through the others from there.
-        if (ControlManager.IsControllerConnected && okButtons.Count > 0)
-            okButtons[0].Select();
+        if (ControlManager.IsControllerConnected && buttons != null && buttons.Count > 0)
+            buttons[0].Select();
     }
 
     protected virtual bool IsTopLayer()

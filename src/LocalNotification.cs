@@ -1,6 +1,6 @@
 /// <summary>
-/// Local notification prompt bookkeeping: notifasktimes counts the game's starts (kept in the profile
-/// by User), so CGame can ask for notifications on the third start.
+/// Local notification prompt bookkeeping: notifasktimes counts the prompts answered no (kept in the
+/// profile by User); after the third, CGame asks again at start.
 /// </summary>
 public static class LocalNotification
 {

@@ -35,6 +35,8 @@ public class SafeZone : MonoBehaviour
     void OnTriggerExit(Collider other)
     {
         if (!IsHeli(other)) return;
+        if (checkpointShown && !CGame.Instance.IsTutorial)
+            CGame.popupLayer.CloseCheckpointGUI(false);
         checkpointShown = false;
         if (CGame.gameManager.GetCurrentSafeZone() == this)
             CGame.gameManager.InSafeZone(false, this);

@@ -46,7 +46,7 @@ public class SaveableObject : MonoBehaviour
         savedTransformRotation = transform.rotation;
     }
 
-    /// <summary>Puts back what Save took; subclasses set the rest of their state.</summary>
+    /// <summary>Each subclass puts back its own state from the saved* fields; the base class restores nothing.</summary>
     protected virtual void Reset()
     {
     }

@@ -35,10 +35,15 @@ public class SoldierCollector : MonoBehaviour
         // Soldiers laid out inside the slots (prisoners in a cage) are seated from the start.
         foreach (Slot s in slots)
         {
-            Soldier soldier = s.position.childCount > 0 ? s.position.GetChild(0).GetComponent<Soldier>() : null;
+            Soldier soldier = Seated(s);
             if (soldier) soldier.SitIn(this, s.position);
         }
         Refresh();
+    }
+
+    static Soldier Seated(Slot s)
+    {
+        return s.position.childCount > 0 ? s.position.GetChild(0).GetComponent<Soldier>() : null;
     }
 
     public Transform FreeSlot()
@@ -72,7 +77,7 @@ public class SoldierCollector : MonoBehaviour
     {
         foreach (Slot s in slots)
         {
-            Soldier soldier = s.position.childCount > 0 ? s.position.GetChild(0).GetComponent<Soldier>() : null;
+            Soldier soldier = Seated(s);
             if (soldier && (zone == null || soldier.Accepts(zone)))
                 soldier.GetOut(zone);
         }
@@ -88,7 +93,7 @@ public class SoldierCollector : MonoBehaviour
         float wait = 0f;
         foreach (Slot s in slots)
         {
-            Soldier soldier = s.position.childCount > 0 ? s.position.GetChild(0).GetComponent<Soldier>() : null;
+            Soldier soldier = Seated(s);
             if (soldier)
             {
                 soldier.Release(target, wait);

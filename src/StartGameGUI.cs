@@ -35,7 +35,7 @@ public class StartGameGUI : GUIMenu
 
     private void RefreshFuel()
     {
-        lbl_fuel.text = HasUnlimitedFuel() ? "§" : User.Lifes + "/" + 10;
+        lbl_fuel.text = HasUnlimitedFuel() ? "§" : User.Lifes + "/" + User.MaxLifes;
     }
 
     private void Update()

@@ -95,6 +95,7 @@ public class JobTests
     {
         Boot();
         Reached(2, coins: 50);
+        User.Lifes = 5;
         Click("MainMenuGUI.OnShop");
         Assert.Contains("[ShopPopupGUI]", Show());
         Click("ShopPopupGUI.OnBuy", ((int)eIAP.CoinPack1).ToString());
