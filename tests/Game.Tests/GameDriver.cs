@@ -60,6 +60,20 @@ public static class GameDriver
         return CGame.gameManager;
     }
 
+    /// <summary>
+    /// Plays the first mission (build index 2) to its end: its four soldiers picked up and flown
+    /// back to the base.
+    /// </summary>
+    public static void WinFirstMission()
+    {
+        Reached(2);
+        Launch(2);
+        FlyTo(32f);
+        Engine.Frames(120);
+        FlyTo(0f);
+        Engine.Frames(150);
+    }
+
     static Helicopter Heli => CGame.gameManager.helicopter;
 
     /// <summary>

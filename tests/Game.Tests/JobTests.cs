@@ -226,12 +226,7 @@ public class JobTests
     public void Job15_MissionComplete()
     {
         string folder = Boot();
-        Reached(2);
-        GameManager gm = Launch(2);
-        FlyTo(32f);
-        Engine.Frames(120);
-        FlyTo(0f);
-        Engine.Frames(150);
+        WinFirstMission();
         string result = Show();
         Assert.Contains("[MissionCompletedGUI]", result);
         Assert.Contains("reward: 150", result);
@@ -424,12 +419,7 @@ public class JobTests
     public void Job20_ProgressKept()
     {
         string folder = Boot();
-        Reached(2);
-        GameManager gm = Launch(2);
-        FlyTo(32f);
-        Engine.Frames(120);
-        FlyTo(0f);
-        Engine.Frames(150);
+        WinFirstMission();
         Click("MissionCompletedGUI.OnMenu");
         Engine.Frames(10);
         Click("SelectMissionGUI.OnBack");
