@@ -15,14 +15,14 @@ public static class Prefabs
     static readonly Dictionary<string, GameObject> cache = new Dictionary<string, GameObject>();
 
     /// <summary>The prefab called name, built by build on first use.</summary>
-    public static GameObject Get(string name, Action<GameObject> build)
+    public static GameObject Get(string name, Action<GameObject> build, bool blanks = true)
     {
         if (cache.TryGetValue(name, out GameObject go) && go)
             return go;
         go = Engine.CreatePrefab(name);
         cache[name] = go;
         build(go);
-        Fill(go);
+        Fill(go, blanks);
         return go;
     }
 
@@ -261,13 +261,14 @@ public static class Prefabs
     /// <summary>
     /// The project's layers (Player 8, Ground 9, DynamicEnemy 10 are named in LayerMask) and its
     /// collision matrix: the helicopter's sensors (awake triggers, weapon ranges) and its own
-    /// bullets touch neither the helicopter nor pickups and zones.
+    /// bullets touch neither the helicopter nor pickups and zones; the enemies' rounds pass the enemies.
     /// </summary>
-    public const int PlayerLayer = 8, GroundLayer = 9, PlayerAmmoLayer = 11, SensorLayer = 12, PickupLayer = 13, EnemyAmmoLayer = 14;
+    public const int PlayerLayer = 8, GroundLayer = 9, EnemyLayer = 10, PlayerAmmoLayer = 11, SensorLayer = 12, PickupLayer = 13, EnemyAmmoLayer = 14;
 
     public static void LayerMatrix()
     {
         Physics.IgnoreLayerCollision(PlayerLayer, PlayerAmmoLayer);
+        Physics.IgnoreLayerCollision(EnemyLayer, EnemyAmmoLayer);
         foreach (int l in new[] { PlayerLayer, GroundLayer, PlayerAmmoLayer, SensorLayer, PickupLayer, EnemyAmmoLayer })
             Physics.IgnoreLayerCollision(SensorLayer, l);
     }
@@ -317,13 +318,15 @@ public static class Prefabs
         });
     }
 
-    static AwakeTrigger Trigger(GameObject heli, AwakeTrigger.tType type, float radius)
+    /// <summary>An awake trigger around owner: enemies coming into it attack owner, and drive up to keepDistance.</summary>
+    public static AwakeTrigger Trigger(GameObject owner, AwakeTrigger.tType type, float radius)
     {
-        GameObject t = Child(heli, type + "Trigger");
+        GameObject t = Child(owner, type + "Trigger");
         t.layer = SensorLayer;
         AwakeTrigger a = t.AddComponent<AwakeTrigger>();
         a.awakeType = type;
-        a.awakeObject = heli;
+        a.awakeObject = owner;
+        a.keepDistance = 8f;
         SphereCollider c = t.AddComponent<SphereCollider>();
         c.radius = radius;
         c.isTrigger = true;
@@ -360,18 +363,45 @@ public static class Prefabs
     {
         return Get<HeliWeapon>("Weapon_" + type, (go, w) =>
         {
-            WeaponInfo info = GameSettings.GetWeaponInfo(type);
             w.Type = type;
-            w.rateOfFire = info != null && info.GUI_FireRate > 0f ? 4f : 4f;
+            w.rateOfFire = 4f;
             w.fireDistance = 25f;
             w.fireCone = 1f;
-            w.muzzleMesh = Child(go, "muzzle", typeof(MeshRenderer)).transform;
+            // the gun that turns to the target, with its muzzle and the ammo box the shots leave from
+            w.otherTransform = Child(go, "gun").transform;
+            w.muzzleMesh = Child(go, "gun/muzzle", typeof(MeshRenderer)).transform;
             go.layer = SensorLayer;
             SphereCollider range = Add<SphereCollider>(go);
             range.isTrigger = true;
-            w.ammoBox = Child(go, "ammoBox").transform;
+            w.ammoBox = Child(go, "gun/ammoBox").transform;
             Shells(w.ammoBox.gameObject, 12, type, PlayerAmmoLayer, 60f, 1f, type == WeaponInfo.eType.Rocket || type == WeaponInfo.eType.TOW ? 60f : 10f);
         });
+    }
+
+    /// <summary>An enemy machine gun at path under owner, its rounds waiting in its ammo box.</summary>
+    public static EnemyMG MG(GameObject owner, string path, Vector3 at)
+    {
+        EnemyMG mg = Child<EnemyMG>(owner, path);
+        mg.transform.localPosition = at;
+        mg.rateOfFire = 2f;
+        mg.fireCone = 3f;
+        mg.muzzleMesh = Child(mg.gameObject, "muzzle", typeof(MeshRenderer)).transform;
+        mg.ammoBox = Child(mg.gameObject, "ammoBox").transform;
+        Shells(mg.ammoBox.gameObject, 8, WeaponInfo.eType.Enemy_Shot, EnemyAmmoLayer, 40f, 1.5f, 1f);
+        return mg;
+    }
+
+    /// <summary>An enemy rocket launcher at path under owner: its ammo box sits ahead of the holder, rockets homing.</summary>
+    public static RocketShooter Launcher(GameObject owner, string path)
+    {
+        RocketShooter r = Child<RocketShooter>(owner, path);
+        r.rocketHolder = Child(r.gameObject, "rocketHolder").transform;
+        r.ammoBox = Child(r.gameObject, "rocketHolder/ammoBox").transform;
+        r.ammoBox.localPosition = new Vector3(0f, 0f, 2.5f);
+        r.rateOfFire = 3f;
+        r.targetLocked = true;
+        Shells(r.ammoBox.gameObject, 3, WeaponInfo.eType.Enemy_Rocket, EnemyAmmoLayer, 15f, 3f, 10f);
+        return r;
     }
 
     /// <summary>n projectiles (tag Projectile) waiting inactive in a weapon's ammo box.</summary>

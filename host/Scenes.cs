@@ -140,34 +140,132 @@ public static class Scenes
         go.SetActive(true);
     }
 
-    static TankController Tank(float x, bool mustBeDestroyed, Transform parent = null, bool armed = false)
+    /// <summary>An enemy vehicle: a box of the tag on the enemy layer with its body, upright.</summary>
+    static GameObject Vehicle(string name, string tag, Vector3 position, Vector3 size, Transform parent = null)
     {
-        GameObject go = Box("Tank", "Tank", new Vector3(x, 1f, 0f), new Vector3(3f, 2f, 4f), false, parent);
+        GameObject go = Box(name, tag, position, size, false, parent);
         go.SetActive(false);
+        go.layer = Prefabs.EnemyLayer;
         Rigidbody rb = go.AddComponent<Rigidbody>();
         rb.mass = 20f;
+        rb.constraints = RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationZ;
+        return go;
+    }
+
+    /// <summary>The hidden wreck of a vehicle; its debris clears itself away a while after it shows.</summary>
+    static GameObject Wreck(GameObject go)
+    {
+        GameObject wreck = Prefabs.Child(go, "destroyed");
+        Prefabs.Child<DebrisDestroyer>(wreck, "debris").lifeTime = 10f;
+        wreck.SetActive(false);
+        return wreck;
+    }
+
+    static TankController Tank(float x, bool mustBeDestroyed, Transform parent = null, bool armed = false)
+    {
+        GameObject go = Vehicle("Tank", "Tank", new Vector3(x, 1f, 0f), new Vector3(3f, 2f, 4f), parent);
         TankController t = go.AddComponent<TankController>();
         t.mustBeDestroyed = mustBeDestroyed;
         t.stationary = true;
         t.life = 100f;
         t.coinNum = 3;
         t.alive = Prefabs.Child(go, "alive");
-        t.destroyed = Prefabs.Child(go, "destroyed");
-        t.destroyed.SetActive(false);
+        t.destroyed = Wreck(go);
         if (armed)
-        {
-            // the turret: a rocket launcher whose ammo box sits ahead of the hull, rockets homing
-            t.rocketShooter = Prefabs.Child<RocketShooter>(go, "turret");
-            t.rocketShooter.rocketHolder = Prefabs.Child(go, "turret/rocketHolder").transform;
-            t.rocketShooter.ammoBox = Prefabs.Child(go, "turret/rocketHolder/ammoBox").transform;
-            t.rocketShooter.ammoBox.localPosition = new Vector3(0f, 0f, 2.5f);
-            t.rocketShooter.rateOfFire = 3f;
-            t.rocketShooter.targetLocked = true;
-            Prefabs.Shells(t.rocketShooter.ammoBox.gameObject, 3, WeaponInfo.eType.Enemy_Rocket, Prefabs.EnemyAmmoLayer, 15f, 3f, 10f);
-        }
+            t.rocketShooter = Prefabs.Launcher(go, "turret");
         Prefabs.Fill(go, false);
         go.SetActive(true);
         return t;
+    }
+
+    /// <summary>An enemy jeep with its machine gun; a stationary one is an MG emplacement.</summary>
+    static JeepController Jeep(float x, bool stationary)
+    {
+        GameObject go = Vehicle(stationary ? "MGTurret" : "Jeep", "Jeep", new Vector3(x, 1f, 0f), new Vector3(2f, 2f, 3f));
+        JeepController j = go.AddComponent<JeepController>();
+        j.stationary = stationary;
+        j.mustBeDestroyed = true;
+        j.life = 40f;
+        j.coinNum = 2;
+        j.alive = Prefabs.Child(go, "alive");
+        j.destroyed = Wreck(go);
+        j.enemyMG = Prefabs.MG(go, "alive/mg", new Vector3(0f, 1.5f, 0f));
+        Prefabs.Fill(go, false);
+        go.SetActive(true);
+        return j;
+    }
+
+    /// <summary>An enemy helicopter with its machine gun, hovering over where it starts.</summary>
+    static HelicopterController EnemyHeli(float x)
+    {
+        GameObject go = Vehicle("EnemyHeli", "EnemyHeli", new Vector3(x, 6f, 0f), new Vector3(3f, 1.5f, 3f));
+        go.GetComponent<Rigidbody>().mass = 4f;
+        HelicopterController h = go.AddComponent<HelicopterController>();
+        h.mustBeDestroyed = true;
+        h.life = 60f;
+        h.alive = Prefabs.Child(go, "alive");
+        h.destroyed = Wreck(go);
+        h.enemyMG = Prefabs.MG(go, "alive/mount/mg", new Vector3(0f, -1f, 1.5f));
+        h.enemyMG.transform.parent.localRotation = Quaternion.Euler(40f, 0f, 0f); // the gun's mount looks down
+        Prefabs.Fill(go, false);
+        go.SetActive(true);
+        return h;
+    }
+
+    /// <summary>
+    /// The boss: a fortified tank whose guns come in stages (two machine guns, then a rocket
+    /// launcher); each stage's mount rises out of the hull when the stage begins.
+    /// </summary>
+    static MultiTankController Boss(float x)
+    {
+        GameObject go = Vehicle("Boss", "Tank", new Vector3(x, 1.5f, 0f), new Vector3(6f, 3f, 8f));
+        MultiTankController b = go.AddComponent<MultiTankController>();
+        b.stationary = true;
+        b.mustBeDestroyed = true;
+        b.life = 150f;
+        b.coinNum = 10;
+        b.alive = Prefabs.Child(go, "alive");
+        b.destroyed = Wreck(go);
+        b.Stages = new List<MultiTankController.Stage>
+        {
+            Stage(go, "guns", Prefabs.MG(go, "alive/guns/mg0", new Vector3(1.5f, 0f, 0f)), Prefabs.MG(go, "alive/guns/mg1", new Vector3(-1.5f, 0f, 0f))),
+            Stage(go, "launcher", Prefabs.Launcher(go, "alive/launcher/rockets")),
+        };
+        Prefabs.Fill(go, false);
+        go.SetActive(true);
+        return b;
+    }
+
+    /// <summary>A stage of the boss on its mount: weapons that can be shot (tag EnemyWeapon) and leave wrecks.</summary>
+    static MultiTankController.Stage Stage(GameObject boss, string mount, params EnemyWeapon[] weapons)
+    {
+        Transform m = Prefabs.Child(boss, "alive/" + mount).transform;
+        m.localPosition = new Vector3(0f, 2f, 0f);
+        m.gameObject.AddComponent<BossWeaponSpawner>().start = Prefabs.Child(boss, "alive/" + mount + "_start").transform;
+        foreach (EnemyWeapon w in weapons)
+        {
+            w.tag = "EnemyWeapon";
+            w.gameObject.layer = Prefabs.EnemyLayer;
+            w.gameObject.AddComponent<BoxCollider>().size = new Vector3(1.5f, 1f, 1.5f);
+            w.dead = Prefabs.Child(w.gameObject, "dead");
+            w.dead.SetActive(false);
+        }
+        return new MultiTankController.Stage { weapons = weapons.ToList() };
+    }
+
+    /// <summary>A defended building: on the player's side (tag and layer), so the enemies' rounds hit it; its trigger sets them on it.</summary>
+    static void Bunker(Transform parent, float x)
+    {
+        GameObject go = Box("Bunker", "Player", new Vector3(x, 1.5f, 0f), new Vector3(4f, 3f, 4f), false, parent);
+        go.SetActive(false);
+        go.layer = Prefabs.PlayerLayer;
+        TargetObject t = go.AddComponent<TargetObject>();
+        t.alive = Prefabs.Child(go, "alive");
+        t.destroyed = Prefabs.Child(go, "destroyed");
+        t.destroyed.SetActive(false);
+        Prefabs.Trigger(go, AwakeTrigger.tType.Enemies, 25f);
+        Prefabs.Fill(go, false);
+        go.SetActive(true);
     }
 
     static GameObject Cargo(string name, Vector3 position, GameObject home, Transform parent = null)
@@ -186,48 +284,92 @@ public static class Scenes
     static Transform[] Waypoints(Transform convoy, params float[] xs)
     {
         GameObject holder = Prefabs.Child(convoy.gameObject, "waypoints");
-        return xs.Select((x, i) => Box("wp" + i, "Waypoint", new Vector3(x, 1f, 0f), new Vector3(2f, 6f, 20f), true, holder.transform).transform).ToArray();
+        Transform[] wps = xs.Select((x, i) => Box("wp" + i, "Waypoint", new Vector3(x, 1f, 0f), new Vector3(2f, 6f, 20f), true, holder.transform).transform).ToArray();
+        foreach (Transform wp in wps)
+            wp.gameObject.layer = Prefabs.PickupLayer; // no sensor takes it for a waypoint reached
+        return wps;
     }
 
     /// <summary>
-    /// The convoy of jeeps (the root "ConvoyManager" the jeeps look up) driving left from the
-    /// base: friendly ("Player") to escort, or the enemy supply ("Convoy") to stop.
+    /// A convoy vehicle: friendly ("Player", enemies near it attack it) to escort, or an enemy one
+    /// ("Convoy") with its gun, and with seats and a soldier trigger when it takes soldiers away.
     /// </summary>
-    static ConvoyManager Convoy(bool friendly, int count)
+    static JeepConvoy ConvoyJeep(Transform convoy, string name, float x, bool friendly, bool capture)
+    {
+        GameObject go = Box(name, friendly ? "Player" : "Convoy", new Vector3(x, 1f, 0f), new Vector3(2f, 2f, 3f), false, convoy);
+        go.layer = friendly ? Prefabs.PlayerLayer : Prefabs.EnemyLayer;
+        Rigidbody rb = go.AddComponent<Rigidbody>();
+        rb.mass = 5f;
+        rb.constraints = RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationZ;
+        JeepConvoy j = go.AddComponent<JeepConvoy>();
+        j.life = 40f;
+        j.alive = Prefabs.Child(go, "alive");
+        j.destroyed = Wreck(go);
+        if (friendly)
+            Prefabs.Trigger(go, AwakeTrigger.tType.Enemies, 20f);
+        else
+            j.enemyMG = Prefabs.MG(go, "alive/mg", new Vector3(0f, 1.5f, 0f));
+        if (capture)
+        {
+            j.collector = Prefabs.Seats(Prefabs.Child(go, "collector"), 2, 1.5f);
+            j.soldierTrigger = Prefabs.Child<SoldierCapturer>(go, "soldierTrigger");
+            SphereCollider c = j.soldierTrigger.gameObject.AddComponent<SphereCollider>();
+            c.radius = 8f;
+            c.isTrigger = true;
+            j.collector.gameObject.layer = j.soldierTrigger.gameObject.layer = Prefabs.SensorLayer;
+        }
+        Prefabs.Fill(go, false);
+        return j;
+    }
+
+    /// <summary>
+    /// The convoy (the root "ConvoyManager" the vehicles look up) of count vehicles from x along
+    /// the route: friendly to escort, the enemy supply to stop, or vehicles that take soldiers
+    /// away, a new one coming from the start for each one lost.
+    /// </summary>
+    static ConvoyManager Convoy(bool friendly, int count, float x, float[] route, bool capture = false)
     {
         return Make<ConvoyManager>("ConvoyManager", cm =>
         {
-            cm.waypoints = Waypoints(cm.transform, -30f, -90f, -150f);
+            cm.waypoints = Waypoints(cm.transform, route);
             GameObject convoy = Prefabs.Child(cm.gameObject, "convoy");
             typeof(ConvoyManager).GetField("newConvoy", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(cm, convoy);
             for (int i = 0; i < count; i++)
+                ConvoyJeep(convoy.transform, "Jeep" + i, x - 5f * i, friendly, capture);
+            if (capture)
             {
-                GameObject go = Box("Jeep" + i, friendly ? "Player" : "Convoy", new Vector3(-6f - 5f * i, 1f, 0f), new Vector3(2f, 2f, 3f), false, convoy.transform);
-                go.layer = friendly ? Prefabs.PlayerLayer : 0;
-                go.AddComponent<Rigidbody>().mass = 5f;
-                JeepConvoy j = go.AddComponent<JeepConvoy>();
-                j.life = 40f;
-                j.alive = Prefabs.Child(go, "alive");
-                j.destroyed = Prefabs.Child(go, "destroyed");
-                j.destroyed.SetActive(false);
-                go.GetComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationZ;
-                Prefabs.Fill(go, false);
+                cm.convoyPrefabs = new[] { Prefabs.Get("HostageConvoy", g => ConvoyJeep(g.transform, "Jeep", 0f, false, true), false) };
+                cm.convoySpawnPoint = Prefabs.Child(cm.gameObject, "spawn").transform;
+                cm.convoySpawnPoint.position = new Vector3(x, 0f, 0f);
             }
         });
     }
 
-    /// <summary>Enemy tanks driving at the defended object (close air support waves).</summary>
-    static EnemyConvoyManager EnemyConvoy(int wave, float x)
+    /// <summary>
+    /// An enemy convoy: an armed tank from x along the route, holding its fire until it comes
+    /// into the zone around the route's end.
+    /// </summary>
+    static EnemyConvoyManager EnemyConvoy(string name, float x, params float[] route)
     {
-        return Make<EnemyConvoyManager>("EnemyConvoy" + wave, cm =>
+        return Make<EnemyConvoyManager>(name, cm =>
         {
-            cm.waypoints = Waypoints(cm.transform, -30f, -25f);
+            cm.waypoints = Waypoints(cm.transform, route);
             cm.respawnCount = 0;
-            TankController t = Tank(x, true, cm.transform);
+            TankController t = Tank(x, true, cm.transform, true);
             t.stationary = false;
             cm.members = new[] { t.gameObject };
             cm.memberPrefabs = new GameObject[0];
+            cm.fireAllowedTrigger = Make<FireAllowedTrigger>("fireAllowed", f => Trigger(f.gameObject, route.Last(), 20f), cm.transform);
         });
+    }
+
+    /// <summary>A trigger zone across the mission area at x.</summary>
+    static void Trigger(GameObject go, float x, float width)
+    {
+        go.transform.position = new Vector3(x, 0f, 0f);
+        BoxCollider c = go.AddComponent<BoxCollider>();
+        c.size = new Vector3(width, 400f, 60f);
+        c.isTrigger = true;
     }
 
     /// <summary>
@@ -256,6 +398,16 @@ public static class Scenes
         List<GameObject> cargos = new List<GameObject>();
         Transform cargoStart = new GameObject("cargoStartPoint").transform;
         cargoStart.position = new Vector3(20f, 1f, 0f);
+        // the borders of the mission area push back what comes into them; some scenery is left out on a slow device
+        foreach (float side in new[] { -1f, 1f })
+            Make<Border>("Border", b =>
+            {
+                Trigger(b.gameObject, 260f * side, 20f);
+                b.gameObject.layer = Prefabs.PickupLayer;
+                b.transform.rotation = Quaternion.Euler(0f, side < 0f ? 180f : 0f, 0f);
+            }, map.transform);
+        Make<DestroyOnSlowDevice>("palms", null, map.transform);
+
         TargetOjectContainer defended = null;
         ConvoyManager[] targetConvoys = new ConvoyManager[0], enemyConvoys = new ConvoyManager[0];
         switch (mode)
@@ -267,6 +419,8 @@ public static class Scenes
                     Soldier(30f + 1.5f * i, home);
                 if (caged > 0)
                     Cage(27f, home, caged);
+                if (mode == global::Mission.eMissionMode.Convoj) // enemy vehicles come for the soldiers and drive off with them
+                    Convoy(false, 2, 80f, new[] { 25f, 160f }, true);
                 break;
             case global::Mission.eMissionMode.Deploy:
             case global::Mission.eMissionMode.DeployFastRope:
@@ -289,12 +443,20 @@ public static class Scenes
             case global::Mission.eMissionMode.CloseAirSupport:
                 defended = Make<TargetOjectContainer>("Defended");
                 defended.transform.position = new Vector3(-20f, 0f, 0f);
-                Make<TargetObject>("Bunker", null, defended.transform);
-                enemyConvoys = new ConvoyManager[] { EnemyConvoy(0, -70f), EnemyConvoy(1, -90f) };
+                Bunker(defended.transform, -20f);
+                enemyConvoys = new ConvoyManager[] { EnemyConvoy("EnemyConvoy0", -70f, -30f, -25f), EnemyConvoy("EnemyConvoy1", -90f, -30f, -25f) };
                 break;
             case global::Mission.eMissionMode.Escort:
             case global::Mission.eMissionMode.AttackSupply:
-                targetConvoys = new[] { Convoy(mode == global::Mission.eMissionMode.Escort, targets) };
+                bool escort = mode == global::Mission.eMissionMode.Escort;
+                ConvoyManager convoy = Convoy(escort, targets, -6f, new[] { -30f, -90f, -150f });
+                targetConvoys = new[] { convoy };
+                if (escort)
+                {
+                    // an ambush ahead, hidden until the convoy (or the helicopter) comes by
+                    enemyConvoys = new ConvoyManager[] { EnemyConvoy("Ambush", -125f, -100f, -95f) };
+                    Make<ConvoyActivator>("ConvoyActivator", a => { a.objectToActivate = enemyConvoys[0].gameObject; Trigger(a.gameObject, -60f, 4f); }, convoy.transform);
+                }
                 break;
         }
 
@@ -311,11 +473,27 @@ public static class Scenes
             });
             Prefabs.Child(tutorial.gameObject, "enemies").SetActive(false);
         }
-        if (mission.IsAttackMission() || level == 1)
+        if (level == 1)
         {
-            int n = level == 1 ? 3 : targets;
-            for (int i = 0; i < n; i++)
-                Tank(-40f - 12f * i, true, tutorial != null ? tutorial.transform.Find("enemies") : null, i == 0 && tutorial == null);
+            for (int i = 0; i < 3; i++)
+                Tank(-40f - 12f * i, true, tutorial.transform.Find("enemies"));
+        }
+        else if (mode == global::Mission.eMissionMode.PrecisionStrike && targets == 1)
+            Boss(-60f);
+        else if (mission.IsAttackMission())
+        {
+            // tanks, jeeps, MG emplacements and helicopters in turn
+            for (int i = 0; i < targets; i++)
+            {
+                float x = -40f - 12f * i;
+                switch (i % 4)
+                {
+                    case 0: Tank(x, true, null, true); break;
+                    case 1: Jeep(x, false); break;
+                    case 2: Jeep(x, true); break;
+                    default: EnemyHeli(x); break;
+                }
+            }
         }
 
         List<Transform> dogtags = new List<Transform>();

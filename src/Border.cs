@@ -12,7 +12,7 @@ public class Border : MonoBehaviour
 	private void OnTriggerStay(Collider other)
 	{
 		// Pushes along the border's negative right axis; scaling by mass gives every body the same
-		// 40 units/s² acceleration. Throws if the collider has no Rigidbody.
-		other.GetComponent<Rigidbody>().AddForce(-tr.right * 40f * other.GetComponent<Rigidbody>().mass);
+		// 40 units/s² acceleration. The body may sit above the collider (the helicopter's is on its root).
+		other.attachedRigidbody.AddForce(-tr.right * 40f * other.attachedRigidbody.mass);
 	}
 }

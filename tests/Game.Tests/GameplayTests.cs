@@ -83,20 +83,16 @@ public class GameplayTests
     }
 
     [Fact]
-    public void DamageOnABuildingLowersTheDefendedHealthUntilTheMissionFails()
+    public void EnemyTanksDestroyTheDefendedBuildingsAndTheMissionIsLost()
     {
-        GameManager gm = StartMission(12); // close air support
-        Engine.Frame();
-        TargetObject building = gm.toBeDefended.GetComponentInChildren<TargetObject>();
-        float full = gm.toBeDefended.GetFullHealth();
+        GameManager gm = StartMission(12); // close air support; the helicopter stays at the base
+        for (int i = 0; i < 3000 && gm.State == GameManager.eState.inprogress; i++)
+            Engine.Frame();
 
-        building.AddHealth(-40f);
-        Assert.Equal(full - 40f, gm.toBeDefended.GetHealth());
-
-        building.AddHealth(-1000f);
-        Engine.Frame();
-        Assert.Equal(0f, gm.toBeDefended.GetHealth());
         Assert.Equal(GameManager.eState.failed, gm.State);
-        Assert.Equal(GameManager.eDeathType.FriendlyBuildingsDestroyed, gm.deathType);
+        Assert.Equal(0f, gm.toBeDefended.GetHealth());
+        Assert.Equal(gm.maxHealth, gm.health);
+        Engine.Frames(300);
+        Assert.Contains("lbl_deathType: The buildings you defended were destroyed.", GameDriver.Show());
     }
 }

@@ -279,15 +279,15 @@ public class JobTests
     public void Job12_Combat()
     {
         Boot();
-        Reached(5);
-        GameManager gm = Launch(5);
-        Assert.Equal(HelicopterInfo.ePurpose.Attack, gm.helicopter.Purpose);
-        FlyTo(-22f);
-        Engine.Frames(300);
-        Assert.True(gm.destroyed >= 1);
+        Reached(13);
+        GameManager gm = Launch(13);
+        int ammo = gm.helicopter.mainWeapons.Sum(w => w.CurrentAmmo);
+        Engine.Frames(150);
+        // the enemy supply convoy drives by the base off the guns' rest line: only aimed fire stops it
+        Assert.Equal(5, gm.destroyed);
+        Assert.Equal(GameManager.eState.success, gm.State);
+        Assert.True(gm.helicopter.mainWeapons.Sum(w => w.CurrentAmmo) < ammo);
         Assert.True(gm.health < gm.maxHealth);
-        Assert.Contains("savedText: " + gm.destroyed + "/8", Show());
-        Assert.True(gm.helicopter.mainWeapons.Sum(w => w.CurrentAmmo) < gm.helicopter.mainWeapons.Sum(w => w.MaxAmmo));
     }
 
     [Fact]
