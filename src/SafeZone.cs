@@ -56,7 +56,7 @@ public class SafeZone : MonoBehaviour
                 gm.InSafeZone(true, this);
             if (!h.isLanded)
             {
-                checkpointShown = false;
+                checkpointShown = checkpointShown && CGame.popupLayer.checkpointGUI;
                 return;
             }
             if (h.soldierCollector && h.soldierCollector.gameObject.activeInHierarchy)

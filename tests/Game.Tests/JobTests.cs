@@ -316,6 +316,10 @@ public class JobTests
         Assert.True(FlyTo(60f));
         Engine.Frames(5);
         Assert.Contains("[CheckpointGUI]", Show());
+        Assert.True(FlyTo(40f));
+        Assert.DoesNotContain("[CheckpointGUI]", Show());
+        Assert.True(FlyTo(60f));
+        Engine.Frames(5);
         Click("CheckpointGUI.OnCheckpointButton");
         Click("CheckpointGUI.OnCheckpoint");
         Assert.True(User.coins < 500);
