@@ -224,7 +224,7 @@ public static class Commands
                 if (!string.IsNullOrEmpty(t.text))
                     o.WriteLine("  " + t.name + ": " + t.text);
         }
-        o.WriteLine("coins " + User.coins + "  fuel " + (User.HasIAP_fuel ? "unlimited" : User.Lifes + "/10") + "  level " + User.ActLevel + "  stars " + User.CollectedStars);
+        o.WriteLine("coins " + User.coins + "  fuel " + User.Lifes + "/" + User.MaxLifes + "  level " + User.ActLevel + "  stars " + User.CollectedStars);
         return o.ToString();
     }
 

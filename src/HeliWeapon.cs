@@ -332,8 +332,8 @@ if (Time.time > timer + rateOfFire)
 
 	private void OnTriggerEnter(Collider other)
 	{
-		// Enemies count only in a cave listed for the player's helicopter; multi-stage tanks also
-		// need every stage beaten.
+		// Enemies and convoys count only in a cave listed for the player's helicopter, multi-stage
+		// tanks only with every stage beaten; cages and enemy weapons count wherever they are.
 		if (other.gameObject.tag == "Tank" || other.gameObject.tag == "Jeep" || other.gameObject.tag == "Convoy" || other.gameObject.tag == "Cage" || other.gameObject.tag == "EnemyHeli")
 		{
 			var enemy = other.gameObject.GetComponent<EnemyController>();

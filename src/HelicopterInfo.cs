@@ -70,12 +70,13 @@ public class HelicopterInfo
 	static List<HelicopterInfo> _helicopterInfos = null;
 
 	/// <summary>
-	/// The same list as GameSettings.Helicopters.
+	/// Nothing here assigns _helicopterInfos, so these lookups rely on code elsewhere filling the
+	/// list.
 	/// </summary>
 	[System.Obsolete("GameSettings.Helicopters-t használjuk helyette.")]
 	public static List<HelicopterInfo> HelicopterInfos
 	{
-		get { return GameSettings.Helicopters; }
+		get { return _helicopterInfos; }
 	}
 
 	[System.Obsolete("Gamesettings.GetHelicopterInfoByUnlockLevel használjuk helyette.")]

@@ -37,7 +37,7 @@ public class WeaponInfo
 
 	/// <summary>
 	/// firerate, aoe and accuracy do not map to their names: accuracy is stored as GUI_FireRate,
-	/// while firerate and aoe are not stored. Ammo is set by GameSettings.
+	/// while firerate and aoe are not stored. Ammo stays 0.
 	/// </summary>
 	public WeaponInfo(eType type, string name, float firerate, float damage, float aoe, float accuracy, int unlocklevel, int price = 0)
 	{
@@ -60,14 +60,14 @@ public class WeaponInfo
 
 
 	/// <summary>
-	/// The obsolete lookups read GameSettings.Weapons.
+	/// Nothing here assigns this list; the obsolete lookups depend on it being filled elsewhere.
 	/// </summary>
 	static List<WeaponInfo> _weaponInfos = null;
 	
 	[System.Obsolete("GameSettings.Weapons-t használjuk helyette.")]
 	public static List<WeaponInfo> WeaponInfos
 	{
-		get { return GameSettings.Weapons; }
+		get { return _weaponInfos; }
 	}
 	
 	[System.Obsolete("Gamesettings.GetWeaponInfoByUnlockLevel-t használjuk helyette.")]

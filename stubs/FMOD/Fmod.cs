@@ -24,7 +24,6 @@ namespace FMOD.Studio
         float value;
 
         public RESULT setValue(float value) { this.value = value; return RESULT.OK; }
-        public RESULT getValue(out float value) { value = this.value; return RESULT.OK; }
     }
 
     public class EventInstance
@@ -58,12 +57,6 @@ namespace FMOD.Studio
         public RESULT getPaused(out bool paused)
         {
             paused = this.paused;
-            return Do(null);
-        }
-
-        public RESULT get3DAttributes(out ATTRIBUTES_3D attributes)
-        {
-            attributes = this.attributes;
             return Do(null);
         }
 

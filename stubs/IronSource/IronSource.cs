@@ -1,12 +1,11 @@
-// Stand-in for the IronSource ads SDK's entry points (not the SDK): init hands the app key and ad units to the ads
-// stand-in, Services.AdNetwork.
+// Stand-in for the IronSource ads SDK's entry points (not the SDK): init has nothing to set up, since the ads stand-in,
+// Services.AdNetwork, needs no app key.
 public class IronSource
 {
     public static readonly IronSource Agent = new IronSource();
 
     public void init(string appKey, params string[] adUnits)
     {
-        Services.AdNetwork.Init(appKey, adUnits);
     }
 }
 

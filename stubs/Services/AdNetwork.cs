@@ -7,15 +7,6 @@ namespace Services
     public static class AdNetwork
     {
         public static bool VideoAvailable, FullscreenAvailable, OfferwallAvailable;
-        public static string AppKey;
-        public static string[] AdUnits = new string[0];
-        public static int FullscreenShown, FullscreenRequests;
-
-        public static void Init(string appKey, string[] adUnits)
-        {
-            AppKey = appKey;
-            AdUnits = adUnits;
-        }
 
         /// <summary>Answers later with finished, or cancelled when no video was there to show.</summary>
         public static void ShowVideo(Action finished, Action cancelled)
@@ -27,17 +18,12 @@ namespace Services
 
         public static void ShowFullscreen()
         {
-            if (FullscreenAvailable)
-            {
-                FullscreenAvailable = false;
-                FullscreenShown++;
-            }
+            FullscreenAvailable = false;
         }
 
         /// <summary>Asks for an interstitial; no ad fills the request here.</summary>
         public static void RequestFullscreen()
         {
-            FullscreenRequests++;
         }
     }
 }

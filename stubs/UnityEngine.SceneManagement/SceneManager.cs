@@ -8,14 +8,10 @@ namespace UnityEngine.SceneManagement
 
         public int buildIndex { get; }
         public string name { get; }
-        public bool isLoaded => buildIndex >= 0;
-        public bool IsValid() => buildIndex >= 0;
     }
 
     public static class SceneManager
     {
-        public static int sceneCountInBuildSettings => Engine.scenes.Count;
-
         public static Scene GetActiveScene() => Engine.activeScene;
 
         public static void LoadScene(int sceneBuildIndex) => Engine.RequestLoad(sceneBuildIndex);

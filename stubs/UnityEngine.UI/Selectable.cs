@@ -1,7 +1,4 @@
-// Stand-in for Unity UI's Selectable, Navigation, Button and Toggle (not the engine itself): state holders; a Button's
-// onClick listeners run when it is clicked while active and interactable.
-using System;
-using System.Collections.Generic;
+// Stand-in for Unity UI's Selectable, Navigation, Button and Toggle (not the engine itself): state holders.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -18,8 +15,6 @@ namespace UnityEngine.UI
         public bool interactable = true;
         public Navigation navigation = new Navigation { mode = Navigation.Mode.Automatic };
 
-        public bool IsInteractable() => interactable && enabled && gameObject.activeInHierarchy;
-
         public virtual void Select()
         {
             if (EventSystem.current)
@@ -29,30 +24,9 @@ namespace UnityEngine.UI
 
     public class Button : Selectable
     {
-        public class ButtonClickedEvent
-        {
-            readonly List<Action> listeners = new List<Action>();
-
-            public void AddListener(Action call) => listeners.Add(call);
-            public void RemoveListener(Action call) => listeners.Remove(call);
-            public void RemoveAllListeners() => listeners.Clear();
-            public void Invoke() { foreach (Action call in listeners.ToArray()) call(); }
-        }
-
-        // Listeners added at run time belong to this button only; a clone starts with none.
-        [NonSerialized] ButtonClickedEvent m_OnClick;
-
-        public ButtonClickedEvent onClick => m_OnClick ??= new ButtonClickedEvent();
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (IsInteractable())
-                onClick.Invoke();
-        }
     }
 
     public class Toggle : Selectable
     {
-        public bool isOn;
     }
 }

@@ -36,8 +36,6 @@ namespace UnityEngine
 
         public AnimationState this[string name] => States.TryGetValue(name, out AnimationState s) ? s : null;
 
-        public bool isPlaying { get { foreach (AnimationState s in States.Values) if (s.enabled) return true; return false; } }
-
         public void AddClip(AnimationClip clip, string newName)
         {
             clipNames.Add(newName);
@@ -61,8 +59,6 @@ namespace UnityEngine
         }
 
         public void CrossFade(string animation, float fadeLength) => Play(animation);
-
-        public bool IsPlaying(string name) => this[name]?.enabled == true;
     }
 
     public class Animator : Behaviour
@@ -73,9 +69,7 @@ namespace UnityEngine
         public string currentState { get; private set; }
 
         public void SetBool(string name, bool value) => (bools ??= new Dictionary<string, bool>())[name] = value;
-        public bool GetBool(string name) => bools != null && bools.TryGetValue(name, out bool v) && v;
         public void SetTrigger(string name) => (triggers ??= new HashSet<string>()).Add(name);
-        public void ResetTrigger(string name) => triggers?.Remove(name);
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => currentState = stateName;
     }
 }

@@ -12,12 +12,8 @@ namespace UnityEngine
     public static class Application
     {
         public static int targetFrameRate = -1;
-        public static bool runInBackground;
 
         public static RuntimePlatform platform => Engine.Platform;
-        public static bool isMobilePlatform => Engine.Platform == RuntimePlatform.Android || Engine.Platform == RuntimePlatform.IPhonePlayer;
-        public static bool isEditor => false;
-        public static string persistentDataPath => Engine.DataFolder;
 
         public static void Quit() => Engine.QuitRequested = true;
         public static void OpenURL(string url) => Engine.Log("OpenURL: " + url);
@@ -29,7 +25,6 @@ namespace UnityEngine
         public static int height { get; private set; } = 720;
         public static bool fullScreen = true;
         public static int sleepTimeout = SleepTimeout.SystemSetting;
-        public static float dpi = 96f;
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {
@@ -55,7 +50,6 @@ namespace UnityEngine
         static int level = 3;
 
         public static string[] names => new[] { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
-        public static int GetQualityLevel() => level;
         public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => level = Mathf.Clamp(index, 0, names.Length - 1);
     }
 }

@@ -28,7 +28,6 @@ namespace UnityEngine
         }
 
         public static void SetGlobalFloat(int nameID, float value) => globalFloats[nameID] = value;
-        public static float GetGlobalFloat(int nameID) => globalFloats.TryGetValue(nameID, out float v) ? v : 0f;
     }
 
     public class Material : Object

@@ -21,9 +21,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) => go.GetComponentsInChildren(includeInactive, result);
         public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
-
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) =>
-            go.SendMessage(methodName, value, options);
     }
 
     public class Behaviour : Component
@@ -40,7 +37,5 @@ namespace UnityEngine
                 if (this is MonoBehaviour b) Engine.Sync(b);
             }
         }
-
-        public bool isActiveAndEnabled => m_Enabled && go.activeInHierarchy;
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's Debug, Gizmos and GUILayout (not the engine itself): Debug prints through Engine.Log;
-// there is no scene view or immediate-mode GUI: Gizmos draws nothing, GUILayout keeps the last label.
+// there is no scene view or immediate-mode GUI: Gizmos and GUILayout draw nothing.
 namespace UnityEngine
 {
     public static class Debug
@@ -19,9 +19,7 @@ namespace UnityEngine
 
     public static class GUILayout
     {
-        public static string lastLabel;
-
-        // No immediate-mode GUI on screen: the last label is kept.
-        public static void Label(string text) => lastLabel = text;
+        // No immediate-mode GUI on screen.
+        public static void Label(string text) { }
     }
 }

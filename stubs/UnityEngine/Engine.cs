@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine's player loop (not the engine itself, and not a Unity type): the only non-Unity
 // surface, used by the host and the tests. It keeps the objects, calls the scripts' messages by name through
 // reflection (whatever their access, base classes too), runs frames, destroys, scene loads and prefabs.
-// See notes/ENGINE_API.md.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -160,7 +159,6 @@ namespace UnityEngine
             foreach (GameObject g in objects.ToArray())
                 if (!g.destroyed && g.transform.parent == null && !g.asset && !g.keep) DestroyNow(g);
             activeScene = new Scene(index, scenes[index].name);
-            Time.levelTimeD = 0;
             suppress++;
             try { scenes[index].build(); }
             catch (Exception e) { Report(e); }

@@ -137,8 +137,6 @@ namespace UnityEngine
                 Engine.Log($"SendMessage {methodName} has no receiver!");
         }
 
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
-
         /// <summary>By name ("GameManager") or path ("/GameManager", "PopupLayer(Clone)/OptionsGUI(Clone)/btn/led"); a
         /// leading '/' asks for a root. Active scene objects only.</summary>
         public static GameObject Find(string name)
@@ -157,8 +155,5 @@ namespace UnityEngine
 
         public static GameObject[] FindGameObjectsWithTag(string tag) =>
             Engine.Live().Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
-
-        public static GameObject FindWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
     }
 }

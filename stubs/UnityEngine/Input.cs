@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's Input, KeyCode, Touch and TouchPhase (not the engine itself): the host sets what is
-// held (keys, named buttons, axes, touches, mouse); each frame takes that state, and Down/Up and touch phases come from
-// the change against the previous frame, as in Unity.
+// held (keys, touches, mouse); each frame takes that state, and Down/Up and touch phases come from the change against
+// the previous frame, as in Unity. No named button or axis is ever held.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -48,8 +48,6 @@ namespace UnityEngine
 
         // Host side: the state for the next frames (until changed).
         public static void SetKey(KeyCode key, bool down) { if (down) heldKeys.Add(key); else heldKeys.Remove(key); }
-        public static void SetButton(string buttonName, bool down) { if (down) heldButtons.Add(buttonName); else heldButtons.Remove(buttonName); }
-        public static void SetAxis(string axisName, float value) => axes[axisName] = Mathf.Clamp(value, -1f, 1f);
         public static void SetJoystickNames(params string[] names) => joysticks = names.ToArray();
         public static void SetMouse(Vector3 position, bool button0) { heldMouse = position; heldMouse0 = button0; }
 
@@ -100,12 +98,8 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) => keys.Contains(key) && !lastKeys.Contains(key);
         public static bool GetKeyUp(KeyCode key) => !keys.Contains(key) && lastKeys.Contains(key);
         public static bool GetButton(string buttonName) => buttons.Contains(buttonName);
-        public static bool GetButtonDown(string buttonName) => buttons.Contains(buttonName) && !lastButtons.Contains(buttonName);
         public static bool GetButtonUp(string buttonName) => !buttons.Contains(buttonName) && lastButtons.Contains(buttonName);
         public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out float v) ? v : 0f;
-        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
-        public static bool GetMouseButton(int button) => button == 0 && mouse0;
-        public static bool GetMouseButtonDown(int button) => button == 0 && mouse0 && !lastMouse0;
         public static bool GetMouseButtonUp(int button) => button == 0 && !mouse0 && lastMouse0;
         public static string[] GetJoystickNames() => joysticks.ToArray();
 

@@ -10,8 +10,6 @@ namespace UnityEngine
     {
         [NonSerialized] internal bool engAwoken, engOn, engStarted;
 
-        public static void print(object message) => Debug.Log(message);
-
         /// <summary>Runs at once up to its first yield; refused (null) on an inactive object, as in Unity.</summary>
         public Coroutine StartCoroutine(IEnumerator routine) => Begin(routine, null);
 
@@ -52,6 +50,5 @@ namespace UnityEngine
             Engine.invokes.Add(new Engine.Invocation { owner = this, method = methodName, at = Time.timeD + time, repeat = repeatRate });
         public void CancelInvoke() => Engine.CancelInvokes(this, null);
         public void CancelInvoke(string methodName) => Engine.CancelInvokes(this, methodName);
-        public bool IsInvoking(string methodName) => Engine.invokes.Exists(i => i.owner == this && i.method == methodName);
     }
 }

@@ -18,8 +18,6 @@ namespace UnityEngine
             set { if (this is Component c && !ReferenceEquals(c.go, null)) c.go.m_Name = value; else m_Name = value; }
         }
 
-        public int GetInstanceID() => id;
-
         internal static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed;
 
         public static implicit operator bool(Object o) => !IsNull(o);

@@ -5,18 +5,14 @@ namespace UnityEngine
     public static class Time
     {
         static float m_TimeScale = 1f;
-        internal static double timeD, fixedTimeD, unscaledTimeD, levelTimeD;
+        internal static double timeD, fixedTimeD, unscaledTimeD;
         internal static float delta, unscaledDelta;
         internal static bool inFixedStep;
 
         public static float time => (float)(inFixedStep ? fixedTimeD : timeD);
         public static float deltaTime => inFixedStep ? fixedDeltaTime : delta;
-        public static float smoothDeltaTime => deltaTime;
         public static float unscaledTime => (float)unscaledTimeD;
         public static float unscaledDeltaTime => unscaledDelta;
-        public static float realtimeSinceStartup => (float)unscaledTimeD;
-        public static float timeSinceLevelLoad => (float)levelTimeD;
-        public static float fixedTime => (float)fixedTimeD;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float maximumDeltaTime { get; set; } = 1f / 3f;
         public static int frameCount { get; internal set; }
@@ -29,7 +25,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            timeD = fixedTimeD = unscaledTimeD = levelTimeD = 0;
+            timeD = fixedTimeD = unscaledTimeD = 0;
             delta = unscaledDelta = 0f;
             m_TimeScale = 1f;
             fixedDeltaTime = 0.02f;
@@ -43,7 +39,6 @@ namespace UnityEngine
             unscaledTimeD += unscaled;
             delta = System.Math.Min(unscaled, maximumDeltaTime) * m_TimeScale;
             timeD += delta;
-            levelTimeD += delta;
         }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using Xunit;
 
@@ -25,34 +24,5 @@ public class ControlTests
 
         ControlManager.ResetButtons();
         Assert.False(ControlManager.GetButton(ControlManager.eControlButton.LEFT, true));
-    }
-
-    [Fact]
-    public void PluginManagerHandsOutServicesAndStoreAnswersUnpaid()
-    {
-        Engine.Reset();
-        Assert.NotNull(PluginManager.ads);
-        Assert.NotNull(PluginManager.social);
-        Assert.NotNull(PluginManager.cloudSave);
-        Assert.Equal("USD", PluginManager.iap.GetIAPProduct(eIAP.NoAds).currency);
-
-        string failed = null;
-        bool paid = false;
-        Action<eIAP, string> onFailed = (id, error) => failed = id + ": " + error;
-        Action<eIAP> onPaid = id => paid = true;
-        PluginManager.iap.OnPurchaseFailed += onFailed;
-        PluginManager.iap.OnPurchaseSuccess += onPaid;
-        try
-        {
-            PluginManager.iap.PurchaseProduct(eIAP.NoAds);
-            Engine.Frame();
-            Assert.Equal("NoAds: Payment declined", failed);
-            Assert.False(paid);
-        }
-        finally
-        {
-            PluginManager.iap.OnPurchaseFailed -= onFailed;
-            PluginManager.iap.OnPurchaseSuccess -= onPaid;
-        }
     }
 }

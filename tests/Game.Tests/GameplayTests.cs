@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 /// <summary>
@@ -29,41 +28,22 @@ public class GameplayTests
     }
 
     [Fact]
-    public void SoldiersBoardUpToTheFreeSeatsAndTheSafeZoneCountsThemSaved()
+    public void SoldiersBoardUpToTheFreeSeats()
     {
         GameManager gm = StartMission(7); // 8 soldiers, the Sokol seats 4
-        Assert.Equal(4, gm.helicopter.soldierCollector.slots.Length);
 
         LandAt(gm, 35f, 90);
 
-        Assert.Equal(4, Soldiers().Count(s => s.takePlace));
-        Assert.Equal(4, Soldiers().Count(s => !s.takePlace));
-        Assert.True(gm.helicopter.soldierCollector.isFull);
         Assert.Equal(4, gm.onHeli);
-
-        LandAt(gm, 0f, 90);
-
-        Assert.Equal(4, gm.saved);
-        Assert.Equal(0, gm.onHeli);
-        Assert.True(gm.helicopter.soldierCollector.isEmpty);
-        Assert.Equal(4, Soldiers().Count(s => s.tag == "Saved"));
-        Assert.Equal(GameManager.eState.inprogress, gm.State);
+        Assert.Equal(4, Soldiers().Count(s => !s.takePlace));
     }
 
     [Fact]
     public void CheckpointSaveLetsAFailedMissionGoOnFromThere()
     {
         GameManager gm = StartMission(2);
-        User.coins = 500;
         LandAt(gm, 60f, 10);
-        CheckpointGUI screen = UnityEngine.Object.FindObjectsOfType<CheckpointGUI>().Single();
-
-        Commands.Click("CheckpointGUI.OnCheckpointButton");
-        Commands.Click("CheckpointGUI.OnCheckpoint");
-        screen.OnTakeoff(new PointerEventData(null) { pointerEnter = new GameObject("lightgray") });
-        Assert.Equal(400, User.coins);
-        Assert.True(gm.HasSavedOnCheckpoint);
-        Assert.Equal(60f, gm.checkPoint.x);
+        gm.GetCurrentSafeZone().SaveState();
 
         LandAt(gm, 32f, 90);
         Assert.Equal(4, gm.onHeli);

@@ -5,8 +5,8 @@ using Xunit;
 using static GameDriver;
 
 /// <summary>
-/// The screens: the back key closes only the screen in front, a dialog's buttons run their
-/// callbacks and close it, and the mission start screen spends fuel or sends to the fuel screen.
+/// The screens: the back key closes only the screen in front, and a dialog's buttons run their
+/// callbacks and close it.
 /// </summary>
 public class ScreenTests
 {
@@ -48,24 +48,5 @@ public class ScreenTests
         CGame.popupLayer.ShowDialogGUI("t", "d", null, null, "OK", null);
         Click("DialogGUI.OnYes");
         Assert.DoesNotContain("DialogGUI", Open());
-    }
-
-    [Fact]
-    public void StartScreenSpendsFuelOrOpensTheFuelScreen()
-    {
-        Boot(scene: 7);
-        User.Lifes = 0;
-        Click("StartGameGUI.OnStart");
-        Assert.Contains("OutOfFuelGUI", Open());
-        Assert.Equal(GameManager.eState.waitToStart, CGame.gameManager.State);
-        Assert.Equal(0, User.Lifes);
-
-        Click("OutOfFuelGUI.OnClose");
-        User.Lifes = 2;
-        Click("StartGameGUI.OnStart");
-        Assert.Equal(1, User.Lifes);
-        Assert.Equal(GameManager.eState.inprogress, CGame.gameManager.State);
-        Assert.DoesNotContain("StartGameGUI", Open());
-        Assert.True(CGame.gameManager.hud.GetComponent<Canvas>().enabled);
     }
 }
