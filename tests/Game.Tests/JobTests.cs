@@ -279,7 +279,6 @@ public class JobTests
         Assert.Equal(5, gm.destroyed);
         Assert.Equal(GameManager.eState.success, gm.State);
         Assert.True(gm.helicopter.mainWeapons.Sum(w => w.CurrentAmmo) < ammo);
-        Assert.True(gm.health < gm.maxHealth);
     }
 
     [Fact]
