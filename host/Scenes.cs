@@ -140,18 +140,6 @@ public static class Scenes
         go.SetActive(true);
     }
 
-    /// <summary>An enemy vehicle: a box of the tag on the enemy layer with its body, upright.</summary>
-    static GameObject Vehicle(string name, string tag, Vector3 position, Vector3 size, Transform parent = null)
-    {
-        GameObject go = Box(name, tag, position, size, false, parent);
-        go.SetActive(false);
-        go.layer = Prefabs.EnemyLayer;
-        Rigidbody rb = go.AddComponent<Rigidbody>();
-        rb.mass = 20f;
-        rb.constraints = RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationZ;
-        return go;
-    }
-
     /// <summary>The hidden wreck of a vehicle; its debris clears itself away a while after it shows.</summary>
     static GameObject Wreck(GameObject go)
     {
@@ -161,55 +149,59 @@ public static class Scenes
         return wreck;
     }
 
-    static TankController Tank(float x, bool mustBeDestroyed, Transform parent = null, bool armed = false)
+    /// <summary>
+    /// An enemy to be destroyed: a box of the tag on the enemy layer with its body (upright), its
+    /// alive model and its wreck; set gives it the rest before it wakes.
+    /// </summary>
+    static T Enemy<T>(string name, string tag, Vector3 position, Vector3 size, float life, Action<T> set, Transform parent = null) where T : EnemyController
     {
-        GameObject go = Vehicle("Tank", "Tank", new Vector3(x, 1f, 0f), new Vector3(3f, 2f, 4f), parent);
-        TankController t = go.AddComponent<TankController>();
-        t.mustBeDestroyed = mustBeDestroyed;
-        t.stationary = true;
-        t.life = 100f;
-        t.coinNum = 3;
-        t.alive = Prefabs.Child(go, "alive");
-        t.destroyed = Wreck(go);
-        if (armed)
-            t.rocketShooter = Prefabs.Launcher(go, "turret");
+        GameObject go = Box(name, tag, position, size, false, parent);
+        go.SetActive(false);
+        go.layer = Prefabs.EnemyLayer;
+        Rigidbody rb = go.AddComponent<Rigidbody>();
+        rb.mass = 20f;
+        rb.constraints = RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationZ;
+        T e = go.AddComponent<T>();
+        e.mustBeDestroyed = true;
+        e.life = life;
+        e.alive = Prefabs.Child(go, "alive");
+        e.destroyed = Wreck(go);
+        set(e);
         Prefabs.Fill(go, false);
         go.SetActive(true);
-        return t;
+        return e;
+    }
+
+    static TankController Tank(float x, Transform parent = null, bool armed = false)
+    {
+        return Enemy<TankController>("Tank", "Tank", new Vector3(x, 1f, 0f), new Vector3(3f, 2f, 4f), 100f, t =>
+        {
+            t.stationary = true;
+            if (armed)
+                t.rocketShooter = Prefabs.Launcher(t.gameObject, "turret");
+        }, parent);
     }
 
     /// <summary>An enemy jeep with its machine gun; a stationary one is an MG emplacement.</summary>
     static JeepController Jeep(float x, bool stationary)
     {
-        GameObject go = Vehicle(stationary ? "MGTurret" : "Jeep", "Jeep", new Vector3(x, 1f, 0f), new Vector3(2f, 2f, 3f));
-        JeepController j = go.AddComponent<JeepController>();
-        j.stationary = stationary;
-        j.mustBeDestroyed = true;
-        j.life = 40f;
-        j.coinNum = 2;
-        j.alive = Prefabs.Child(go, "alive");
-        j.destroyed = Wreck(go);
-        j.enemyMG = Prefabs.MG(go, "alive/mg", new Vector3(0f, 1.5f, 0f));
-        Prefabs.Fill(go, false);
-        go.SetActive(true);
-        return j;
+        return Enemy<JeepController>(stationary ? "MGTurret" : "Jeep", "Jeep", new Vector3(x, 1f, 0f), new Vector3(2f, 2f, 3f), 40f, j =>
+        {
+            j.stationary = stationary;
+            j.coinNum = 2;
+            j.enemyMG = Prefabs.MG(j.gameObject, "alive/mg", new Vector3(0f, 1.5f, 0f));
+        });
     }
 
     /// <summary>An enemy helicopter with its machine gun, hovering over where it starts.</summary>
     static HelicopterController EnemyHeli(float x)
     {
-        GameObject go = Vehicle("EnemyHeli", "EnemyHeli", new Vector3(x, 6f, 0f), new Vector3(3f, 1.5f, 3f));
-        go.GetComponent<Rigidbody>().mass = 4f;
-        HelicopterController h = go.AddComponent<HelicopterController>();
-        h.mustBeDestroyed = true;
-        h.life = 60f;
-        h.alive = Prefabs.Child(go, "alive");
-        h.destroyed = Wreck(go);
-        h.enemyMG = Prefabs.MG(go, "alive/mount/mg", new Vector3(0f, -1f, 1.5f));
-        h.enemyMG.transform.parent.localRotation = Quaternion.Euler(40f, 0f, 0f); // the gun's mount looks down
-        Prefabs.Fill(go, false);
-        go.SetActive(true);
-        return h;
+        return Enemy<HelicopterController>("EnemyHeli", "EnemyHeli", new Vector3(x, 6f, 0f), new Vector3(3f, 1.5f, 3f), 60f, h =>
+        {
+            h.GetComponent<Rigidbody>().mass = 4f;
+            h.enemyMG = Prefabs.MG(h.gameObject, "alive/mount/mg", new Vector3(0f, -1f, 1.5f));
+            h.enemyMG.transform.parent.localRotation = Quaternion.Euler(40f, 0f, 0f); // the gun's mount looks down
+        });
     }
 
     /// <summary>
@@ -218,22 +210,16 @@ public static class Scenes
     /// </summary>
     static MultiTankController Boss(float x)
     {
-        GameObject go = Vehicle("Boss", "Tank", new Vector3(x, 1.5f, 0f), new Vector3(6f, 3f, 8f));
-        MultiTankController b = go.AddComponent<MultiTankController>();
-        b.stationary = true;
-        b.mustBeDestroyed = true;
-        b.life = 150f;
-        b.coinNum = 10;
-        b.alive = Prefabs.Child(go, "alive");
-        b.destroyed = Wreck(go);
-        b.Stages = new List<MultiTankController.Stage>
+        return Enemy<MultiTankController>("Boss", "Tank", new Vector3(x, 1.5f, 0f), new Vector3(6f, 3f, 8f), 150f, b =>
         {
-            Stage(go, "guns", Prefabs.MG(go, "alive/guns/mg0", new Vector3(1.5f, 0f, 0f)), Prefabs.MG(go, "alive/guns/mg1", new Vector3(-1.5f, 0f, 0f))),
-            Stage(go, "launcher", Prefabs.Launcher(go, "alive/launcher/rockets")),
-        };
-        Prefabs.Fill(go, false);
-        go.SetActive(true);
-        return b;
+            b.stationary = true;
+            b.coinNum = 10;
+            b.Stages = new List<MultiTankController.Stage>
+            {
+                Stage(b.gameObject, "guns", Prefabs.MG(b.gameObject, "alive/guns/mg0", new Vector3(1.5f, 0f, 0f)), Prefabs.MG(b.gameObject, "alive/guns/mg1", new Vector3(-1.5f, 0f, 0f))),
+                Stage(b.gameObject, "launcher", Prefabs.Launcher(b.gameObject, "alive/launcher/rockets")),
+            };
+        });
     }
 
     /// <summary>A stage of the boss on its mount: weapons that can be shot (tag EnemyWeapon) and leave wrecks.</summary>
@@ -355,7 +341,7 @@ public static class Scenes
         {
             cm.waypoints = Waypoints(cm.transform, route);
             cm.respawnCount = 0;
-            TankController t = Tank(x, true, cm.transform, true);
+            TankController t = Tank(x, cm.transform, true);
             t.stationary = false;
             cm.members = new[] { t.gameObject };
             cm.memberPrefabs = new GameObject[0];
@@ -476,7 +462,7 @@ public static class Scenes
         if (level == 1)
         {
             for (int i = 0; i < 3; i++)
-                Tank(-40f - 12f * i, true, tutorial.transform.Find("enemies"));
+                Tank(-40f - 12f * i, tutorial.transform.Find("enemies"));
         }
         else if (mode == global::Mission.eMissionMode.PrecisionStrike && targets == 1)
             Boss(-60f);
@@ -488,7 +474,7 @@ public static class Scenes
                 float x = -40f - 12f * i;
                 switch (i % 4)
                 {
-                    case 0: Tank(x, true, null, true); break;
+                    case 0: Tank(x, null, true); break;
                     case 1: Jeep(x, false); break;
                     case 2: Jeep(x, true); break;
                     default: EnemyHeli(x); break;
