@@ -311,10 +311,11 @@ public static class Scenes
     /// <summary>
     /// The convoy (the root "ConvoyManager" the vehicles look up) of count vehicles from x along
     /// the route: friendly to escort, the enemy supply to stop, or vehicles that take soldiers
-    /// away, a new one coming from the start for each one lost.
+    /// away, a new one coming from x = spawn for each one lost.
     /// </summary>
-    static ConvoyManager Convoy(bool friendly, int count, float x, float[] route, bool capture = false)
+    static ConvoyManager Convoy(bool friendly, int count, float x, float[] route, float? spawn = null)
     {
+        bool capture = spawn.HasValue;
         return Make<ConvoyManager>("ConvoyManager", cm =>
         {
             cm.waypoints = Waypoints(cm.transform, route);
@@ -326,7 +327,7 @@ public static class Scenes
             {
                 cm.convoyPrefabs = new[] { Prefabs.Get("HostageConvoy", g => ConvoyJeep(g.transform, "Jeep", 0f, false, true), false) };
                 cm.convoySpawnPoint = Prefabs.Child(cm.gameObject, "spawn").transform;
-                cm.convoySpawnPoint.position = new Vector3(x, 0f, 0f);
+                cm.convoySpawnPoint.position = new Vector3(spawn.Value, 0f, 0f);
             }
         });
     }
@@ -405,8 +406,8 @@ public static class Scenes
                     Soldier(30f + 1.5f * i, home);
                 if (caged > 0)
                     Cage(27f, home, caged);
-                if (mode == global::Mission.eMissionMode.Convoj) // enemy vehicles come for the soldiers and drive off with them
-                    Convoy(false, 2, 80f, new[] { 25f, 160f }, true);
+                if (mode == global::Mission.eMissionMode.Convoj) // enemy vehicles come for the soldiers and drive off with them, new ones from beyond the guns' reach of the base
+                    Convoy(false, 2, 80f, new[] { 25f, 160f }, -40f);
                 break;
             case global::Mission.eMissionMode.Deploy:
             case global::Mission.eMissionMode.DeployFastRope:
@@ -435,7 +436,8 @@ public static class Scenes
             case global::Mission.eMissionMode.Escort:
             case global::Mission.eMissionMode.AttackSupply:
                 bool escort = mode == global::Mission.eMissionMode.Escort;
-                ConvoyManager convoy = Convoy(escort, targets, -6f, new[] { -30f, -90f, -150f });
+                // the escorted convoy starts at the base; the supply convoy out of the guns' reach from it, so the player must chase it
+                ConvoyManager convoy = escort ? Convoy(true, targets, -6f, new[] { -30f, -90f, -150f }) : Convoy(false, targets, -40f, new[] { -80f, -130f, -190f });
                 targetConvoys = new[] { convoy };
                 if (escort)
                 {

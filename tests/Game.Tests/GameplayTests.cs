@@ -62,17 +62,18 @@ public class GameplayTests
         Assert.All(Soldiers(), s => Assert.InRange(s.transform.position.x, 30f, 35f));
     }
 
-    [Fact]
-    public void EnemyTanksDestroyTheDefendedBuildingsAndTheMissionIsLost()
+    [Theory]
+    [InlineData(12, "The buildings you defended were destroyed.")] // close air support: the tanks reach the bunker
+    [InlineData(13, "The enemy convoy got away.")] // supply: the convoy reaches the end of its route
+    public void TheMissionIsLostWhileTheHelicopterStaysAtTheBase(int level, string cause)
     {
-        GameManager gm = StartMission(12); // close air support; the helicopter stays at the base
-        for (int i = 0; i < 3000 && gm.State == GameManager.eState.inprogress; i++)
+        GameManager gm = StartMission(level);
+        for (int i = 0; i < 4000 && gm.State == GameManager.eState.inprogress; i++)
             Engine.Frame();
 
         Assert.Equal(GameManager.eState.failed, gm.State);
-        Assert.Equal(0f, gm.toBeDefended.GetHealth());
         Assert.Equal(gm.maxHealth, gm.health);
         Engine.Frames(300);
-        Assert.Contains("lbl_deathType: The buildings you defended were destroyed.", GameDriver.Show());
+        Assert.Contains("lbl_deathType: " + cause, GameDriver.Show());
     }
 }

@@ -274,11 +274,15 @@ public class JobTests
         Reached(13);
         GameManager gm = Launch(13);
         int ammo = gm.helicopter.mainWeapons.Sum(w => w.CurrentAmmo);
+        // the enemy supply convoy sets off beyond the guns' reach of the base: the helicopter goes
+        // after it and sets down on its route, off the guns' rest line, where only aimed fire stops it
+        FlyTo(-70f);
         Engine.Frames(150);
-        // the enemy supply convoy drives by the base off the guns' rest line: only aimed fire stops it
         Assert.Equal(5, gm.destroyed);
-        Assert.Equal(GameManager.eState.success, gm.State);
+        Assert.True(gm.health < gm.helicopter.maxHealth);
         Assert.True(gm.helicopter.mainWeapons.Sum(w => w.CurrentAmmo) < ammo);
+        FlyTo(0f);
+        Assert.Equal(GameManager.eState.success, gm.State);
     }
 
     [Fact]
