@@ -47,6 +47,8 @@ public class Ammo : MonoBehaviour
 
 	private float areaRate;
 
+	private Coroutine rotation;
+
 	/// <summary>
 	/// Detaches from its parent at wake so flight is in world space; the parent and local start
 	/// position are kept for reset in Deactivate.
@@ -92,6 +94,10 @@ public class Ammo : MonoBehaviour
 			myParticle.Play();
 		}
 		r.enabled = true;
+		if (audio_rocket_sound == null && type == WeaponInfo.eType.Enemy_Rocket)
+		{
+			audio_rocket_sound = SoundManager.Instance.GetEvent(SoundManager.eSoundType.Enemy_Rocket);
+		}
 		if (audio_rocket_sound != null && User.IsSoundEnabled)
 		{
 			audio_rocket_sound.start();
@@ -99,7 +105,7 @@ public class Ammo : MonoBehaviour
 		if (type == WeaponInfo.eType.GrenadeLauncherNose)
 		{
 			// Nose grenades tip 90 degrees about local X over 4 seconds.
-			StartCoroutine(this.RotateObject(base.transform.rotation, Quaternion.Euler(base.transform.rotation.eulerAngles + Vector3.right * 90f), 4f));
+			rotation = StartCoroutine(this.RotateObject(base.transform.rotation, Quaternion.Euler(base.transform.rotation.eulerAngles + Vector3.right * 90f), 4f));
 		}
 	}
 
@@ -223,7 +229,10 @@ public class Ammo : MonoBehaviour
 				}
 			}
 			StartCoroutine(Deactivate());
-			StopCoroutine(this.RotateObject(base.transform.rotation, Quaternion.Euler(base.transform.rotation.eulerAngles + Vector3.forward * 90f), 0.25f));
+			if (rotation != null)
+			{
+				StopCoroutine(rotation);
+			}
 		}
 	}
 
@@ -256,7 +265,10 @@ public class Ammo : MonoBehaviour
 				}
 			}
 			StartCoroutine(Deactivate());
-			StopCoroutine(this.RotateObject(base.transform.rotation, Quaternion.Euler(base.transform.rotation.eulerAngles + Vector3.forward * 90f), 0.25f));
+			if (rotation != null)
+			{
+				StopCoroutine(rotation);
+			}
 			if (areaDamageRadius > 0f)
 			{
 				AreaDamage(base.transform.position, other);

@@ -44,7 +44,7 @@ public class BuildPoint : SafeZone
 		{
 			CGame.gameManager.radar.Add(gameObject, eRelation.eR_Neutral);
 			
-			Rigidbody rb = matchingCargo.GetComponent<Rigidbody>();
+			Rigidbody rb = matchingCargo ? matchingCargo.GetComponent<Rigidbody>() : null;
 			
 			if (rb)
 			{

@@ -13,7 +13,7 @@ public class ConvoyManager : SaveableObject
 	public Transform convoySpawnPoint;
 	public GameObject[] convoyPrefabs;
     public GameObject[] members;
-	JeepConvoy[] jeeps;
+	JeepConvoy[] jeeps = new JeepConvoy[0];
 	public int index;
 	[SerializeField]
 	GameObject newConvoy;
@@ -116,8 +116,6 @@ public class ConvoyManager : SaveableObject
 	public virtual bool IsAlive()
 	{
 		int count = 0;
-		// Throws if jeeps was never built, which happens when no convoy existed at Awake and none
-		// has spawned since.
 		for (int i = 0; i < jeeps.Length; i++)
 		{
 			if (!jeeps[i].IsKilled()) count++;
@@ -162,6 +160,8 @@ public class ConvoyManager : SaveableObject
     protected int saved_respawnCount = 0;
     protected int saved_index = 0;
     protected GameObject[] saved_members;
+    JeepConvoy[] saved_jeeps;
+    GameObject saved_newConvoy;
     protected bool saved_activeInHeirarchy = false;
 
 	protected override void Save()
@@ -169,10 +169,11 @@ public class ConvoyManager : SaveableObject
         base.Save();
         saved_respawnCount = respawnCount;
         saved_index = index;
-        // Copies only the member references; the jeeps, newConvoy and the state of each member
-        // aren't saved.
+        // Copies the member, jeep and convoy references; each member keeps its own state.
         saved_members = new GameObject[members.Length];
         members.CopyTo(saved_members, 0);
+        saved_jeeps = (JeepConvoy[])jeeps.Clone();
+        saved_newConvoy = newConvoy;
         saved_activeInHeirarchy = this.gameObject.activeInHierarchy;
 	}
 
@@ -183,6 +184,8 @@ public class ConvoyManager : SaveableObject
         index = saved_index;
         members = new GameObject[saved_members.Length];
         saved_members.CopyTo(members, 0);
+        jeeps = (JeepConvoy[])saved_jeeps.Clone();
+        newConvoy = saved_newConvoy;
         this.gameObject.SetActive(saved_activeInHeirarchy);
 	}
 }

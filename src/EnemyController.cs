@@ -269,6 +269,7 @@ public class EnemyController : SaveableObject
         if (d < lastShootTargetDistance || target == null)
         {
             lastShootTargetDistance = d;
+            this.shootTarget = target;
             return true;
         }
         return false;

@@ -108,14 +108,13 @@ public class EnemyConvoyManager : ConvoyManager
     }
 
     /// <summary>
-    /// Members that never had a controller leave null entries here, which these loops call into
-    /// without a check.
+    /// Members that never had a controller leave null entries here, which these loops pass over.
     /// </summary>
     public override bool IsAlive()
     {
         for (int i = 0; i < enemies.Length; ++i)
         {
-            if (!enemies[i].IsKilled())
+            if (enemies[i] && !enemies[i].IsKilled())
             {
                 return true;
             }
@@ -141,15 +140,15 @@ public class EnemyConvoyManager : ConvoyManager
         if (members.Length != memberPrefabs.Length)
         {
             enemies = new EnemyController[memberPrefabs.Length];
+            members = new GameObject[memberPrefabs.Length];
         }
 
         for (int i = 0; i < memberPrefabs.Length; ++i)
         {
-            // Writes into members by prefab index, so members must have at least
-            // memberPrefabs.Length slots.
+            // Prefabs beyond the placed members take the spawn points again from the first one.
             members[i] = Instantiate(memberPrefabs[i]);
-            members[i].transform.position = spawnpoints[i].position;
-            members[i].transform.rotation = spawnpoints[i].rotation;
+            members[i].transform.position = spawnpoints[i % spawnpoints.Length].position;
+            members[i].transform.rotation = spawnpoints[i % spawnpoints.Length].rotation;
         }
 
         this.Init();
@@ -164,7 +163,7 @@ public class EnemyConvoyManager : ConvoyManager
 
         for (int azon = 0; azon < enemies.Length; ++azon)
         {
-            if (!enemies[azon].IsKilled())
+            if (enemies[azon] && !enemies[azon].IsKilled())
             {
                 ++i;
             }
@@ -179,7 +178,7 @@ public class EnemyConvoyManager : ConvoyManager
 
         for (int azon = 0; azon < enemies.Length; ++azon)
         {
-            if (enemies[azon].IsKilled())
+            if (enemies[azon] && enemies[azon].IsKilled())
             {
                 ++i;
             }

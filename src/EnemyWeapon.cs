@@ -47,13 +47,11 @@ public class EnemyWeapon : SaveableObject
     protected override void Start()
     {
         base.Start();
+        // The full lives are kept for the smoke ratio, with or without a dead object.
+        max_lives = lives;
         if (dead != null)
         {
             GetTransforms(dead.transform);
-
-            // max_lives is set only when a dead object exists; without one it stays 0 and the
-            // smoke ratio divides by zero.
-            max_lives = lives;
 
             if (smoke)
             {

@@ -32,6 +32,7 @@ public class GameManager : SaveableObject
 	private float windSpeed;
 	
 	public float maxWindSpeed = 1000f;
+	float baseMaxWindSpeed;
 
 	[SerializeField]
 	private float windAcceleration;	
@@ -224,6 +225,7 @@ public class GameManager : SaveableObject
 	public void Init()
 	{
 		User.gamestartend = true;
+		baseMaxWindSpeed = maxWindSpeed;
 
 		allcheckp = 0;
 		GameObject[] checkpoints = GameObject.FindGameObjectsWithTag("Checkpoint");
@@ -380,7 +382,7 @@ public class GameManager : SaveableObject
 				break;
 			case Mission.eMissionMode.PrecisionStrike:
 				int targetCount = 0;
-				for (int i = 0; i < enemies.Length; i++)
+				for (int i = 0; enemies != null && i < enemies.Length; i++)
 				{
 					if (enemies[i].mustBeDestroyed)
 						targetCount++;
@@ -1634,6 +1636,7 @@ public class GameManager : SaveableObject
 			hud.SetHeliAct(onHeli);
             hud.UpdateCoins();
 
+			maxWindSpeed = baseMaxWindSpeed;
 			if (helicopter.Type == HelicopterInfo.eType.Moonpod)
 				maxWindSpeed *= 4f / 30f; // remare: just documenting the origin of this 7.5f
 

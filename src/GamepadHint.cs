@@ -82,11 +82,12 @@ public class GamepadHint : MonoBehaviour
             // overlay loads.
             if (!visible)
             {
-                StartCoroutine(Hide());
+                StartCoroutine("Hide");
                 User.firstStartHint = true;
             }
             else
             {
+                StopCoroutine("Hide");
                 canvas.gameObject.SetActive(visible);
                 group.alpha = 1;
             }

@@ -445,7 +445,7 @@ if (Time.time > timer + rateOfFire)
 			
 			// Resets the interval; the next shot needs Time.time > now + rateOfFire.
 			timer = Time.time;
-			StartCoroutine(Muzzle());
+			StartCoroutine("Muzzle");
 			
 			heli.ammo[Type] --;
 			CurrentAmmo--; 
@@ -510,7 +510,7 @@ if (Time.time > timer + rateOfFire)
 	{
 		DestroyVoices();
 		
-		StopCoroutine(Muzzle());
+		StopCoroutine("Muzzle");
 		if (ShellCasingParticle != null)
 		{
 			ShellCasingParticle.emissionRate = 0;  // stop

@@ -357,7 +357,6 @@ public class Helicopter : MonoBehaviour {
             destroyed_rb[i].transform.localPosition = destroyed_rigidbodies[i].localPosition;
             destroyed_rb[i].transform.localRotation = destroyed_rigidbodies[i].localRotation;
             destroyed_rb[i].Sleep();
-            destroyed_rb[i].transform.rotation = Quaternion.Euler(0f, 0f, 0f);
         }
 
         destroyed.transform.localPosition = destroyed_transform.localPosition;

@@ -79,6 +79,8 @@ public class HelicopterController : EnemyController
             {
                 checkpoints[i] = Checkpoints[i].position;
             }
+            // The climb's arrival moves on from the last one, so the patrol starts at the first.
+            nextcp = checkpoints.Length - 1;
         }
     }
 
@@ -192,6 +194,7 @@ public class HelicopterController : EnemyController
                     // Overshoot test: if the sign of the dot product flips after the step, the
                     // target was passed, so the helicopter snaps onto it and advances to the next
                     // checkpoint.
+                    mPos = tr.position;
                     float prevDir = Vector3.Dot(tPos - tr.position, tPos - mPos);
                     tr.position += (tPos - mPos).normalized * Time.deltaTime * speed;
                     if (Mathf.Sign((Vector3.Dot(tPos - tr.position, tPos - mPos))) != Mathf.Sign(prevDir))
@@ -373,8 +376,8 @@ public class HelicopterController : EnemyController
                 }
             }
 
-            // Deactivation also triggers OnDisable, which unregisters from the camera and releases
-            // audio a second time.
+            // Deactivation also triggers OnDisable, which unregisters from the camera; the audio is
+            // already released.
             gameObject.SetActive(false);
             CGame.gameManager.radar.Remove(gameObject.transform);
            
@@ -399,9 +402,11 @@ public class HelicopterController : EnemyController
         if (audio_movement != null)
         {
             audio_movement.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
-            // The handle is not cleared after release, so Update's null check does not recreate
-            // the sound after this.
+            // The handle is cleared after release, so Update's null check recreates the sound
+            // when it is enabled again.
             audio_movement.release();
+            audio_movement = null;
+            audio_movement_distance = null;
         }
     }
 

@@ -70,13 +70,12 @@ public class HelicopterInfo
 	static List<HelicopterInfo> _helicopterInfos = null;
 
 	/// <summary>
-	/// Nothing here assigns _helicopterInfos, so these lookups rely on code elsewhere filling the
-	/// list.
+	/// Nothing here assigns _helicopterInfos, so these lookups read GameSettings' list.
 	/// </summary>
 	[System.Obsolete("GameSettings.Helicopters-t használjuk helyette.")]
 	public static List<HelicopterInfo> HelicopterInfos
 	{
-		get { return _helicopterInfos; }
+		get { return _helicopterInfos ?? GameSettings.Helicopters; }
 	}
 
 	[System.Obsolete("Gamesettings.GetHelicopterInfoByUnlockLevel használjuk helyette.")]

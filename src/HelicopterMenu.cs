@@ -16,8 +16,8 @@ public class HelicopterMenu : MonoBehaviour
     private Rigidbody rb;
 
     /// <summary>
-    /// These statics are shared by every HelicopterMenu. AddWeapons resets count, then fills slots
-    /// from index 0.
+    /// These statics are shared by every HelicopterMenu. AddWeapons sizes the array to this
+    /// model's positions and resets count, then fills slots from index 0.
     /// </summary>
     static HeliWeapon[] heliweapons = new HeliWeapon[10];
     static int count = 0;
@@ -63,6 +63,7 @@ public class HelicopterMenu : MonoBehaviour
     public void AddWeapons()
     {
         count = 0;
+        heliweapons = new HeliWeapon[MainWeaponPositions.Length + WingInnerWeaponPositions.Length + WingMiddleWeaponPositions.Length + WingOuterWeaponPositions.Length];
         if (MainWeaponPositions.Length > 0)
         {
             // Passing false picks a main weapon. Purpose decides between the attack and non-attack

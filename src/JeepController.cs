@@ -250,9 +250,11 @@ public class JeepController : EnemyController
         if (audio_movement != null)
         {
             audio_movement.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
-            // The handle is not cleared after release, so Update's null check does not recreate
-            // the sound after this.
+            // The handle is cleared after release, so Update's null check recreates the sound
+            // when it is enabled again.
             audio_movement.release();
+            audio_movement = null;
+            audio_movement_distance = null;
         }
     }
 

@@ -63,12 +63,12 @@ public class MainMenuGUI : GUIMenu
         currentLifes = User.Lifes;
         // Lives are always shown against a maximum of 10.
         Lifes.text = currentLifes + "/"+10;
+        Lifes.color = currentLifes == 0 ? Color.red : currentLifes <= 3 ? Color.yellow : Color.white;
         // Random.Range excludes 16, so keys SLOGAN_1 to SLOGAN_15 must exist.
         int selection = UnityEngine.Random.Range(1, 16);
         lbl_slogan.text = Localization.Localize("SLOGAN_" + selection);
         Money.text = User.coins.ToString();
-        // Only alertButtonClickedEvent is removed in OnDestroy, so the cancel handler stays
-        // attached across menu rebuilds.
+        // Both handlers are removed in OnDestroy, so none stays attached across menu rebuilds.
         EtceteraAndroidManager.alertButtonClickedEvent += ExitGame;
         EtceteraAndroidManager.alertCancelledEvent += CancelExit;
         // The quit handler asks for confirmation and saves before quitting.
@@ -108,12 +108,12 @@ public class MainMenuGUI : GUIMenu
 
     IEnumerator CloseMoreGamesOpen()
     {
-        // The one second counts down by fixedDeltaTime per frame, so its real duration depends on
-        // frame rate and not on time scale.
+        // The one second counts down in unscaled time, so it lasts one second at any frame rate
+        // and time scale.
         float sec = 1f;
         while (sec > 0)
         {
-            sec -= Time.fixedDeltaTime;
+            sec -= Time.unscaledDeltaTime;
             yield return null;
         }
         moregamesopen = false;
@@ -128,6 +128,7 @@ public class MainMenuGUI : GUIMenu
     {
         base.OnDestroy();
         EtceteraAndroidManager.alertButtonClickedEvent -= ExitGame;
+        EtceteraAndroidManager.alertCancelledEvent -= CancelExit;
     }
 
 

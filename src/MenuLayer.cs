@@ -99,9 +99,7 @@ public class MenuLayer : MonoBehaviour
     {
         if (startGameGUI != null)
         {
-            // The start game screen is only deactivated, not destroyed, so each Show leaves the
-            // old object in the scene.
-            startGameGUI.gameObject.SetActive(false);
+            Destroy(startGameGUI.gameObject);
         }
         startGameGUI = null;
 

@@ -201,9 +201,6 @@ public class MissionCompletedGUI : GUIPopup
         CGame.popupLayer.CloseMissionFailedGUI();
 
         User.Save(true);
-        // The scene is reloaded here, and the call inside OpenCompletedGUI can reload it a second
-        // time.
-        CGame.Instance.ChangeApplicationLevel((CGame.eApplicationLevel)SceneManager.GetActiveScene().buildIndex);
         SaveableObject.Init();
 
         OpenCompletedGUI(() => CGame.Instance.ChangeApplicationLevel((CGame.eApplicationLevel)SceneManager.GetActiveScene().buildIndex));

@@ -64,7 +64,7 @@ public class OptionsGUI : GUIPopup
 			// The label key depends on the platform, so Android shows the "gpgs" text and every
 			// other platform shows "gamecenter".
 			lbl_gameServices.text = Localization.Localize(Application.platform == RuntimePlatform.Android ? "gpgs" : "gamecenter");
-			if (PluginManager.social.IsLoggedIn())
+			if (PluginManager.social != null && PluginManager.social.IsLoggedIn())
 				gameServices.sprite = gameservices_on;
 			else
 				gameServices.sprite = gameservices_off;
@@ -159,7 +159,7 @@ public class OptionsGUI : GUIPopup
     /// </summary>
     private void FixedUpdate()
         {
-		if (PluginManager.social.IsLoggedIn())
+		if (PluginManager.social != null && PluginManager.social.IsLoggedIn())
 			gameServices.sprite = gameservices_on;
 		else
 			gameServices.sprite = gameservices_off;

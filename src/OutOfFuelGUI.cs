@@ -63,8 +63,11 @@ public class OutOfFuelGUI : GUIPopup
         // ***********************************************************************
         public void OnClose()
         {
-            // Clears the flag so that a video can be requested again after the popup is reopened.
+            // Clears the flag and the video handler so that a video can be requested again after
+            // the popup is reopened.
             User.watchingvideo = false;
+            if (PluginManager.ads != null)
+                PluginManager.ads.OnVideoFinished -= videofinished;
             SoundManager.Instance.PlayGUIBack();
             CGame.popupLayer.CloseOutOfFuelGUI();
         }
@@ -165,14 +168,13 @@ public class OutOfFuelGUI : GUIPopup
             SoundManager.Instance.PlayGUITap();
 
 
-            // The handlers are attached before the availability check, and every purchase result
+            // The handlers are attached only for a purchase that starts, and every purchase result
             // detaches all three, so no handler stays attached twice.
-            PluginManager.iap.OnPurchaseSuccess += OnPurchaseSuccess;
-            PluginManager.iap.OnPurchaseFailed += OnPurchaseFailed;
-            PluginManager.iap.OnPurchaseCancelled += OnPurchaseCancelled;
-         
-            if (PluginManager.iap.IsAvailable())
+            if (PluginManager.iap != null && PluginManager.iap.IsAvailable())
             {
+                PluginManager.iap.OnPurchaseSuccess += OnPurchaseSuccess;
+                PluginManager.iap.OnPurchaseFailed += OnPurchaseFailed;
+                PluginManager.iap.OnPurchaseCancelled += OnPurchaseCancelled;
                 PluginManager.iap.PurchaseProduct(eIAP.Fuel);
             }
             else

@@ -339,10 +339,9 @@ public class PopupLayer : MonoBehaviour
         if (offerGUI != null)
         {
             offerGUI.gameObject.SetActive(false);
+            // Closing an open offer goes on to the mission failed screen with the stored result.
+            ShowMissionFailedGUI(results);
         }
-		// Closing the offer always opens the mission failed screen with the stored result, even if
-		// no offer was open.
-		ShowMissionFailedGUI(results);
         offerGUI = null;
     }
 
@@ -400,7 +399,8 @@ public class PopupLayer : MonoBehaviour
 
     public void ShowWaitGUI(string type)
     {
-        CloseCreditsGUI();
+        if (waitGUI != null)
+            Destroy(waitGUI.gameObject);
         waitGUI = Instantiate(p_WaitGUI);
         waitGUI.transform.SetParent(transform);
         waitGUI.Init(type);

@@ -47,7 +47,7 @@ public class RocketShooter : EnemyWeapon
 
     private void Update()
     {
-        if (isActive && CGame.gameManager.isHeliAlive && target)
+        if (isActive && CGame.gameManager != null && CGame.gameManager.isHeliAlive && target)
         {
             // One shot is allowed every rateOfFire seconds after the last shot or activation.
             if (Time.time > timer + rateOfFire)
@@ -71,7 +71,7 @@ public class RocketShooter : EnemyWeapon
             }
         }
 
-        if (!CGame.gameManager.isHeliAlive && rHLine != null)
+        if (CGame.gameManager != null && !CGame.gameManager.isHeliAlive && rHLine != null)
         {
             if (rHLine.enabled == true)
             {

@@ -39,10 +39,10 @@ public class SelectMissionGUI : GUIMenu
 
         // Needs at least 41 mission items, otherwise this index throws.
         float space = selectMissionItemGUIs[40].GetComponent<RectTransform>().anchoredPosition.x;
-        int actualIndex = User.LastLevelPlayed - 1;
+        int actualIndex = Mathf.Max(User.LastLevelPlayed - 1, 0);
 
         // Clamps the last played level to the item count, e.g. level 60 with 50 items gives index
-        // 49; level 0 would give -1 and throw.
+        // 49; level 0 gives index 0.
         actualIndex = actualIndex < selectMissionItemGUIs.Count ? actualIndex : selectMissionItemGUIs.Count - 1;
 
         RectTransform actual = selectMissionItemGUIs[actualIndex].GetComponent<RectTransform>();

@@ -54,7 +54,7 @@ public class SelectMissionItemGUI : MonoBehaviour
 
     private void Update()
     {
-        if (User.ActLevel != mission.Level)
+        if (mission == null || User.ActLevel != mission.Level)
             return;
 
         t+= Time.unscaledDeltaTime;

@@ -168,16 +168,15 @@ public class ShopPopupGUI : GUIPopup
 		
 		if(PluginManager.iap.IsAvailable())
 		{
+			PluginManager.iap.OnPurchaseSuccess += OnPurchaseSuccess;
+			PluginManager.iap.OnPurchaseFailed += OnPurchaseFailed;
+			PluginManager.iap.OnPurchaseCancelled += OnPurchaseCancelled;
 			PluginManager.iap.PurchaseProduct(eIAP.NoAds);
 		}
 		else
 		{
 			CGame.popupLayer.ShowStoreNotAvaliablePopup();
 		}
-		
-		PluginManager.iap.OnPurchaseSuccess += OnPurchaseSuccess;
-		PluginManager.iap.OnPurchaseFailed += OnPurchaseFailed;
-		PluginManager.iap.OnPurchaseCancelled += OnPurchaseCancelled;
 	}
 	
 	void OnPurchaseSuccess(eIAP id)
@@ -306,11 +305,11 @@ public class ShopPopupGUI : GUIPopup
 		}
 		else
 		{
-			PluginManager.iap.OnPurchaseSuccess += OnPurchaseSuccess;
-			PluginManager.iap.OnPurchaseFailed += OnPurchaseFailed;
-			PluginManager.iap.OnPurchaseCancelled += OnPurchaseCancelled;
 			if(PluginManager.iap.IsAvailable())
 			{
+				PluginManager.iap.OnPurchaseSuccess += OnPurchaseSuccess;
+				PluginManager.iap.OnPurchaseFailed += OnPurchaseFailed;
+				PluginManager.iap.OnPurchaseCancelled += OnPurchaseCancelled;
 				PluginManager.iap.PurchaseProduct((eIAP)item);				
 			}
 			else
@@ -325,11 +324,11 @@ public class ShopPopupGUI : GUIPopup
 	{
 		CGame.popupLayer.CloseDialogGUI();
 
-		PluginManager.iap.OnPurchaseSuccess += OnPurchaseSuccess;
-		PluginManager.iap.OnPurchaseFailed += OnPurchaseFailed;
-		PluginManager.iap.OnPurchaseCancelled += OnPurchaseCancelled;
 		if(PluginManager.iap.IsAvailable())
 		{
+			PluginManager.iap.OnPurchaseSuccess += OnPurchaseSuccess;
+			PluginManager.iap.OnPurchaseFailed += OnPurchaseFailed;
+			PluginManager.iap.OnPurchaseCancelled += OnPurchaseCancelled;
 			PluginManager.iap.PurchaseProduct((eIAP)item);
 		}
 		else

@@ -269,7 +269,8 @@ public class SoundManager : MonoBehaviour {
 		}
 
 		// if sound is disabled by options.
-		if(type == eSoundType.Music_Ingame_Desert || type == eSoundType.Music_Ingame_Skandinav || type ==  eSoundType.Music_Ingame_Tajga || type == eSoundType.Music_Menu_2) {
+		if(type == eSoundType.Music_Ingame_Desert || type == eSoundType.Music_Ingame_Skandinav || type ==  eSoundType.Music_Ingame_Tajga || type == eSoundType.Music_Menu_2
+			|| type == eSoundType.Music_Ingame || type == eSoundType.Music_Ingame_2 || type == eSoundType.Music_Menu || type == eSoundType.Music_End) {
 			if (!User.IsMusicEnabled) {
 				return null;
 			}
@@ -304,7 +305,8 @@ public class SoundManager : MonoBehaviour {
 		}
 
 		// if sound is disabled by options.
-		if(type == eSoundType.Music_Ingame_Desert || type == eSoundType.Music_Ingame_Skandinav || type ==  eSoundType.Music_Ingame_Tajga || type == eSoundType.Music_Menu_2) {
+		if(type == eSoundType.Music_Ingame_Desert || type == eSoundType.Music_Ingame_Skandinav || type ==  eSoundType.Music_Ingame_Tajga || type == eSoundType.Music_Menu_2
+			|| type == eSoundType.Music_Ingame || type == eSoundType.Music_Ingame_2 || type == eSoundType.Music_Menu || type == eSoundType.Music_End) {
 			if (!User.IsMusicEnabled) {
 				return;
 			}

@@ -240,10 +240,12 @@ public class TankController : EnemyController
 	}
 
 	private void DestroyVoices() {
-		// Stop and release are done together; the handle field itself is left unchanged.
+		// Stop and release are done together, and the handle is cleared so Update can recreate it.
 		if (audio_movement != null) {
 			audio_movement.stop (FMOD.Studio.STOP_MODE.IMMEDIATE);
 			audio_movement.release ();
+			audio_movement = null;
+			audio_movement_distance = null;
 		}
 	}
 	

@@ -60,14 +60,14 @@ public class WeaponInfo
 
 
 	/// <summary>
-	/// Nothing here assigns this list; the obsolete lookups depend on it being filled elsewhere.
+	/// Nothing here assigns this list; the obsolete lookups read GameSettings' list in its place.
 	/// </summary>
 	static List<WeaponInfo> _weaponInfos = null;
 	
 	[System.Obsolete("GameSettings.Weapons-t használjuk helyette.")]
 	public static List<WeaponInfo> WeaponInfos
 	{
-		get { return _weaponInfos; }
+		get { return _weaponInfos ?? GameSettings.Weapons; }
 	}
 	
 	[System.Obsolete("Gamesettings.GetWeaponInfoByUnlockLevel-t használjuk helyette.")]

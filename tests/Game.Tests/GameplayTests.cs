@@ -9,9 +9,12 @@ using Xunit;
 /// </summary>
 public class GameplayTests
 {
+    /// <summary>The mission's scene loaded after the menu, as the game starts it, and its start screen passed.</summary>
     static GameManager StartMission(int level)
     {
-        GameDriver.Boot(scene: level);
+        GameDriver.Boot();
+        Engine.LoadScene(level);
+        Engine.Frame();
         Commands.Click("StartGameGUI.OnStart");
         return CGame.gameManager;
     }
