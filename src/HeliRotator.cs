@@ -31,7 +31,7 @@ public class HeliRotator : MonoBehaviour
             if(Mathf.Abs(pData.delta.x) >= 1f)
             {
                 lerpTime = Mathf.Clamp01(lerpTime + Time.deltaTime);
-                pos.rotation = Quaternion.Lerp(pos.rotation, Quaternion.Euler(targetRot), lerpTime);
+                pos.rotation = Quaternion.Euler(Vector3.Lerp(pos.rotation.eulerAngles, targetRot, lerpTime));
             }
         }
 	}

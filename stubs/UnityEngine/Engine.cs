@@ -248,16 +248,19 @@ namespace UnityEngine
         }
 
         /// <summary>Brings one script in line with its object's active state and its enabled flag: Awake the first time
-        /// the object is active, then OnEnable/OnDisable on change; coroutines stop when the object goes inactive.</summary>
+        /// the object is active, then OnEnable/OnDisable on change (not while Awake runs, as when it reparents the
+        /// object: OnEnable comes after it); coroutines stop when the object goes inactive.</summary>
         internal static void Sync(MonoBehaviour b)
         {
-            if (suppress > 0 || b.destroyed) return;
+            if (suppress > 0 || b.destroyed || b.engAwaking) return;
             bool active = b.gameObject.activeInHierarchy;
             if (active && !b.engAwoken)
             {
                 b.engAwoken = true;
                 behaviours.Add(b);
+                b.engAwaking = true;
                 Call(b, "Awake");
+                b.engAwaking = false;
                 if (b.destroyed) return;
                 active = b.gameObject.activeInHierarchy;
             }

@@ -8,7 +8,7 @@ namespace UnityEngine
 {
     public class MonoBehaviour : Behaviour
     {
-        [NonSerialized] internal bool engAwoken, engOn, engStarted;
+        [NonSerialized] internal bool engAwoken, engAwaking, engOn, engStarted;
 
         /// <summary>Runs at once up to its first yield; refused (null) on an inactive object, as in Unity.</summary>
         public Coroutine StartCoroutine(IEnumerator routine) => Begin(routine, null);

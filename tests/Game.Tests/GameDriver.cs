@@ -120,6 +120,14 @@ public static class GameDriver
             Input.SetTouches(keys.Select(k => new Touch { fingerId = (int)k, position = new Vector2(k == KeyCode.A ? 200f : Screen.width - 200f, 300f) }).ToArray());
     }
 
+    /// <summary>Whether the sound event that the object keeps in its private field is playing.</summary>
+    public static bool Playing(object owner, string field)
+    {
+        var sound = (FMOD.Studio.EventInstance)owner.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
+        FMOD.Studio.PLAYBACK_STATE state = FMOD.Studio.PLAYBACK_STATE.STOPPED;
+        return sound != null && sound.getPlaybackState(out state) == FMOD.RESULT.OK && state == FMOD.Studio.PLAYBACK_STATE.PLAYING;
+    }
+
     static void Run(string command) => Commands.Run(command, TextWriter.Null);
 
     /// <summary>

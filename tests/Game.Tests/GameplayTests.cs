@@ -10,9 +10,10 @@ using Xunit;
 public class GameplayTests
 {
     /// <summary>The mission's scene loaded after the menu, as the game starts it, and its start screen passed.</summary>
-    static GameManager StartMission(int level)
+    static GameManager StartMission(int level, int reached = 1)
     {
         GameDriver.Boot();
+        User.ActLevel = reached;
         Engine.LoadScene(level);
         Engine.Frame();
         Commands.Click("StartGameGUI.OnStart");
@@ -44,7 +45,8 @@ public class GameplayTests
     [Fact]
     public void CheckpointSaveLetsAFailedMissionGoOnFromThere()
     {
-        GameManager gm = StartMission(2);
+        GameManager gm = StartMission(2, reached: 34); // the Moonpod, whose wind limit is cut
+        float windLimit = gm.maxWindSpeed;
         LandAt(gm, 60f, 10);
         gm.GetCurrentSafeZone().SaveState();
 
@@ -58,6 +60,7 @@ public class GameplayTests
         Commands.Click("MissionFailedGUI.OnLastCheckPoint");
 
         Assert.Equal(GameManager.eState.inprogress, gm.State);
+        Assert.Equal(windLimit, gm.maxWindSpeed);
         Assert.True(gm.helicopter.gameObject.activeSelf);
         Assert.Equal(60f, gm.helicopter.transform.position.x);
         Assert.Equal(gm.helicopter.maxHealth, gm.health);
@@ -71,9 +74,14 @@ public class GameplayTests
     public void TheMissionIsLostWhileTheHelicopterStaysAtTheBase(int level, string cause)
     {
         GameManager gm = StartMission(level);
+        int silentRockets = 0;
         for (int i = 0; i < 4000 && gm.State == GameManager.eState.inprogress; i++)
+        {
             Engine.Frame();
+            silentRockets += UnityEngine.Object.FindObjectsOfType<Ammo>().Count(a => a.type == WeaponInfo.eType.Enemy_Rocket && a.GetComponent<Renderer>().enabled && !GameDriver.Playing(a, "audio_rocket_sound"));
+        }
 
+        Assert.Equal(0, silentRockets);
         Assert.Equal(GameManager.eState.failed, gm.State);
         Assert.Equal(gm.maxHealth, gm.health);
         Engine.Frames(300);

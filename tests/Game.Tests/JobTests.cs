@@ -43,6 +43,10 @@ public class JobTests
         Assert.Contains("SoundsButton: <SwitchOff>", Show());
         Assert.Contains("ADVANCED FLIGHT ON", Show());
         Assert.Null(CGame.Instance.audio_menumusic);
+        Click("OptionsGUI.OnSaveToCloud");
+        Click("OptionsGUI.OnSaveToCloud");
+        Engine.Frames(90);
+        Assert.DoesNotContain("[WaitGUI]", Show());
         Click("OptionsGUI.OnClose");
         Assert.Contains("[MainMenuGUI]", Show());
         Boot(folder);
@@ -265,6 +269,7 @@ public class JobTests
         Engine.Frames(60);
         Assert.Contains("savedText: 1/3", Show());
         Assert.Equal("BuildPoint1", Object.FindObjectsOfType<BuildPoint>().Single().name);
+        Assert.All(Resources.FindObjectsOfTypeAll<BuildPoint>().Where(b => !b.gameObject.activeSelf), b => Assert.Null(gm.radar.GetRadarObject(b.transform)));
     }
 
     [Fact]
@@ -343,6 +348,20 @@ public class JobTests
         Click("DialogGUI.OnNo");
         Engine.Frames(10);
         Assert.Contains("[StartGameGUI]", Show());
+
+        Engine.GraphicsDeviceName = "Adreno (TM) 540"; // a fast device plays the vehicles' engines
+        Boot();
+        Reached(13);
+        Launch(13);
+        for (int i = 0; i < 2; i++)
+        {
+            Click("HUD.OnPause");
+            Click("PauseGUI.OnSound");
+            Click("PauseGUI.OnResume");
+            Engine.Frames(5);
+        }
+        Assert.All(Object.FindObjectsOfType<EnemyController>().Where(e => e is TankController || e is HelicopterController), e => Assert.True(Playing(e, "audio_movement")));
+        Engine.GraphicsDeviceName = "Stand-in Graphics Device";
     }
 
     [Fact]
@@ -408,6 +427,7 @@ public class JobTests
         Assert.Equal(5, TimeManager.Instance.playTimes);
         Crash();
         Assert.Contains("[IngameOfferGUI]", Show());
+        Assert.DoesNotContain("[MissionFailedGUI]", Show());
         Click("IngameOfferGUI.ClosePopup");
         Assert.DoesNotContain("[IngameOfferGUI]", Show());
         Assert.Contains("[MissionFailedGUI]", Show());
