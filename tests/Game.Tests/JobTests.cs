@@ -4,7 +4,7 @@ using Xunit;
 using static GameDriver;
 
 /// <summary>
-/// One test per job of shared/JOBS.md: the scenes come from the host's builders, the player acts
+/// One test per job the game offers: the scenes come from the host's builders, the player acts
 /// through the host's click/key/touch commands, and the checks read what the screen shows (show)
 /// or what the profile keeps after a restart.
 /// </summary>
@@ -12,7 +12,7 @@ using static GameDriver;
 public class JobTests
 {
     [Fact]
-    public void Job01_StartTheGame()
+    public void StartTheGame()
     {
         Engine.GraphicsDeviceName = "Adreno (TM) 540";
         string folder = Boot();
@@ -31,7 +31,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job02_Options()
+    public void Options()
     {
         string folder = Boot();
         Click("MainMenuGUI.OnOptions");
@@ -57,7 +57,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job03_MissionMap()
+    public void MissionMap()
     {
         Boot();
         Reached(2);
@@ -79,7 +79,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job04_LaunchAMission()
+    public void LaunchAMission()
     {
         Boot();
         Reached(2);
@@ -95,7 +95,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job05_Shop()
+    public void Shop()
     {
         Boot();
         Reached(2, coins: 50);
@@ -116,7 +116,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job06_Quit()
+    public void Quit()
     {
         string folder = Boot();
         Reached(2, coins: 70);
@@ -129,7 +129,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job07_Tutorial()
+    public void Tutorial()
     {
         Engine.Platform = RuntimePlatform.Android;
         try
@@ -158,7 +158,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job08_MissionStart()
+    public void MissionStart()
     {
         Boot();
         Reached(2);
@@ -180,7 +180,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job09_Fly()
+    public void Fly()
     {
         Boot();
         Reached(2);
@@ -194,7 +194,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job10_Soldiers()
+    public void Soldiers()
     {
         Boot();
         Reached(15);
@@ -220,7 +220,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job15_MissionComplete()
+    public void MissionComplete()
     {
         string folder = Boot();
         WinFirstMission();
@@ -249,7 +249,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job11_CargoAndBuilding()
+    public void CargoAndBuilding()
     {
         Boot();
         Reached(3);
@@ -273,7 +273,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job12_Combat()
+    public void Combat()
     {
         Boot();
         Reached(13);
@@ -291,7 +291,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job13_DamageAndFailure()
+    public void DamageAndFailure()
     {
         Boot();
         Reached(2);
@@ -307,7 +307,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job14_Checkpoints()
+    public void Checkpoints()
     {
         Boot();
         Reached(2, coins: 500);
@@ -329,7 +329,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job16_Pause()
+    public void Pause()
     {
         Boot();
         Reached(2);
@@ -365,7 +365,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job17_OutOfFuel()
+    public void OutOfFuel()
     {
         Boot();
         Reached(2, coins: 400);
@@ -387,7 +387,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job18_CoinsAndDogtags()
+    public void CoinsAndDogtags()
     {
         string folder = Boot();
         Reached(5);
@@ -411,7 +411,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job19_IngameOffer()
+    public void IngameOffer()
     {
         Boot();
         Reached(8);
@@ -434,7 +434,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job20_ProgressKept()
+    public void ProgressKept()
     {
         string folder = Boot();
         WinFirstMission();
