@@ -1563,7 +1563,7 @@ public class GameManager : SaveableObject
 	#region indicator
 	void InitHUD()
 	{
-		hud = Instantiate(p_HUD) as HUD;
+		hud = Instantiate(p_HUD);
 		hud.transform.SetParent(transform,false);		
 		
 		hud.transform.localPosition = new Vector3(0f, 0f, 0f);
@@ -1973,7 +1973,7 @@ public class GameManager : SaveableObject
 
             for (int i = 0; i < coinNum; i++)
             {
-                GameObject gb = (GameObject)GameObject.Instantiate(coin_obj);
+                GameObject gb = GameObject.Instantiate(coin_obj);
                 gb.transform.parent = _parent;
                 gb.transform.localRotation = Quaternion.Euler(0f, 0f, 0f);
                 gb.transform.localPosition = Vector3.up;
@@ -2265,7 +2265,7 @@ public class GameManager : SaveableObject
 	            // Two ropes from prefab 3 hang 0.8 below the helicopter. Sides 1 and -1 mirror
 	            // them. The collectors already present are reused, so carried soldiers are not
 	            // lost.
-	            rope = Instantiate(ropePrefabs[ropeID], helicopter.transform.position - helicopter.transform.up * 0.8f, this.transform.rotation) as GameObject;
+	            rope = Instantiate(ropePrefabs[ropeID], helicopter.transform.position - helicopter.transform.up * 0.8f, this.transform.rotation);
 	            helicopter.ropeSoldier1 = rope;
 
 	            Transform hookModel = rope.transform.Find("hook").Find("hookModel");
@@ -2287,7 +2287,7 @@ public class GameManager : SaveableObject
 	            helicopter.ropeSoldierCollector1 = collector.GetComponent<SoldierCollector>();
                 CreateRopeSave(rope.transform);
 
-                rope = Instantiate(ropePrefabs[ropeID], helicopter.transform.position - helicopter.transform.up * 0.8f, this.transform.rotation) as GameObject;
+                rope = Instantiate(ropePrefabs[ropeID], helicopter.transform.position - helicopter.transform.up * 0.8f, this.transform.rotation);
 	            helicopter.ropeSoldier2 = rope;
                  hookModel = rope.transform.Find("hook").Find("hookModel");
                 hookModel.parent.GetComponent<CargoCollector>().SetSide(-1);
@@ -2348,7 +2348,7 @@ public class GameManager : SaveableObject
         if (type != HelicopterInfo.eType.None)
         {
             // clone the choosen helicopter
-            helicopter = Instantiate(Storage.Instance.GetHelicopterPrefab(type), new Vector3(0f, 1f, 0f), transform.rotation) as Helicopter;
+            helicopter = Instantiate(Storage.Instance.GetHelicopterPrefab(type), new Vector3(0f, 1f, 0f), transform.rotation);
             User.ActHelicopterType = type;
             helicopter.transform.position = helicopter.GetInitialPosition();
 
@@ -2385,7 +2385,7 @@ public class GameManager : SaveableObject
             // non-attack helicopters.
             if (mission.Mode != Mission.eMissionMode.DeployFastRope)
             {
-                rope = Instantiate(ropePrefabs[ropeID], helicopter.transform.position - helicopter.transform.up * 0.8f, this.transform.rotation) as GameObject;
+                rope = Instantiate(ropePrefabs[ropeID], helicopter.transform.position - helicopter.transform.up * 0.8f, this.transform.rotation);
                 helicopter.cargoCollector = rope.transform.Find("hook").GetComponent<CargoCollector>();
                 helicopter.cargoCollector.ResetLocalpositions();
                 CreateRopeSave(rope.transform);
@@ -2474,7 +2474,7 @@ public class GameManager : SaveableObject
                             // one gun on each side. Other helicopters fit every main gun at
                             // 0,180,180.
                             Vector3 ang = helicopter.Purpose == HelicopterInfo.ePurpose.Cargo || helicopter.Purpose == HelicopterInfo.ePurpose.Attack2 ? ((i % 2) == 0 ? angles1 : angles1 + new Vector3(0, 180, 0)) : angles2;
-                            HeliWeapon cloned = Instantiate(Storage.Instance.GetWeaponPrefab(type), helicopter.transform.position + helicopter.MainWeaponPositions[i], Quaternion.Euler(ang)) as HeliWeapon;
+                            HeliWeapon cloned = Instantiate(Storage.Instance.GetWeaponPrefab(type), helicopter.transform.position + helicopter.MainWeaponPositions[i], Quaternion.Euler(ang));
 
                             cloned.transform.parent = helicopter.playable.transform;
                             cloned.transform.localPosition = helicopter.MainWeaponPositions[i];
@@ -2516,7 +2516,7 @@ public class GameManager : SaveableObject
 
                     for (int i = 0; i < helicopter.WingInnerWeaponPositions.Length; i++)
                     {
-                        HeliWeapon cloned = Instantiate(Storage.Instance.GetWeaponPrefab(type), helicopter.transform.position + helicopter.WingInnerWeaponPositions[i], Quaternion.Euler(0, 180, 180)) as HeliWeapon;
+                        HeliWeapon cloned = Instantiate(Storage.Instance.GetWeaponPrefab(type), helicopter.transform.position + helicopter.WingInnerWeaponPositions[i], Quaternion.Euler(0, 180, 180));
                         
                         cloned.transform.parent = helicopter.playable.transform;
                         cloned.transform.localPosition = helicopter.WingInnerWeaponPositions[i];
@@ -2560,7 +2560,7 @@ public class GameManager : SaveableObject
                     
                     for (int i = 0; i < helicopter.WingMiddleWeaponPositions.Length; i++)
                     {
-                        HeliWeapon cloned = Instantiate(Storage.Instance.GetWeaponPrefab(type), helicopter.transform.position + helicopter.WingMiddleWeaponPositions[i], Quaternion.Euler(0, 180, 180)) as HeliWeapon;
+                        HeliWeapon cloned = Instantiate(Storage.Instance.GetWeaponPrefab(type), helicopter.transform.position + helicopter.WingMiddleWeaponPositions[i], Quaternion.Euler(0, 180, 180));
                         cloned.transform.parent = helicopter.playable.transform;
                         cloned.transform.localPosition = helicopter.WingMiddleWeaponPositions[i];
                         if (helicopter.Type == HelicopterInfo.eType.Ufo)
@@ -2601,7 +2601,7 @@ public class GameManager : SaveableObject
                     
                     for (int i = 0; i < helicopter.WingOuterWeaponPositions.Length; i++)
                     {
-                        HeliWeapon cloned = Instantiate(Storage.Instance.GetWeaponPrefab(type), helicopter.transform.position + helicopter.WingOuterWeaponPositions[i], Quaternion.Euler(0, 180, 180)) as HeliWeapon;
+                        HeliWeapon cloned = Instantiate(Storage.Instance.GetWeaponPrefab(type), helicopter.transform.position + helicopter.WingOuterWeaponPositions[i], Quaternion.Euler(0, 180, 180));
                         cloned.transform.parent = helicopter.playable.transform;
                         cloned.transform.localPosition = helicopter.WingOuterWeaponPositions[i];
                         cloned.transform.localRotation = helicopter.Type == HelicopterInfo.eType.Ufo ? Quaternion.Euler(90, 0, 0) : Quaternion.Euler(0, 180, 180);
