@@ -1160,18 +1160,18 @@ public class GameManager : SaveableObject
             }
 
             //Prevent the heli from falling over
-            float angle2 = hR.transform.rotation.eulerAngles.y;
-            if (angle2 > 180)
-                angle2 -= 360;
-            angle2 *= Mathf.Deg2Rad;
-            hR.AddTorque(hR.transform.up * (-angle2 * hR.inertiaTensor.y));
-            angle2 = hR.transform.rotation.eulerAngles.x;
-            if (angle2 > 180)
-                angle2 -= 360;
-            angle2 *= Mathf.Deg2Rad;
+            float angle = hR.transform.rotation.eulerAngles.y;
+            if (angle > 180)
+                angle -= 360;
+            angle *= Mathf.Deg2Rad;
+            hR.AddTorque(hR.transform.up * (-angle * hR.inertiaTensor.y));
+            angle = hR.transform.rotation.eulerAngles.x;
+            if (angle > 180)
+                angle -= 360;
+            angle *= Mathf.Deg2Rad;
             // Pitch correction is divided by the step length, so it cancels the whole pitch in
             // about one physics step. Yaw correction uses no division and is much softer.
-            hR.AddTorque(hR.transform.right * (-angle2 * hR.inertiaTensor.x / DT));
+            hR.AddTorque(hR.transform.right * (-angle * hR.inertiaTensor.x / DT));
 
             //remove left movement				
             hT.position = new Vector3(hT.position.x, hT.position.y, 0f);
@@ -1327,31 +1327,31 @@ public class GameManager : SaveableObject
 			|| mission.Mode == Mission.eMissionMode.Cargo) 
 		{
 			radar.radarMode = eRadarMode.eRM_ShowTargets;
-			int catchable = helicopter.NumberOfSoldiersAndCargoCarried();
+			int carried = helicopter.NumberOfSoldiersAndCargoCarried();
 			int fullCapacity = helicopter.NumberOfSoldiersOrCargoCapacity();
 			
 			// A full hold, or carrying everyone still left, sends the radar to the landing zone. A
 			// partial load alternates.
-			if (fullCapacity == catchable)
+			if (fullCapacity == carried)
 				radar.radarMode = eRadarMode.eRM_ShowLandingZone;
-			else if (soldiers.Length == catchable + saved)
+			else if (soldiers.Length == carried + saved)
 				radar.radarMode = eRadarMode.eRM_ShowLandingZone;
-			else if(catchable > 0)
+			else if(carried > 0)
 				radar.radarMode = eRadarMode.eRM_Alternating;
 		}
 		
 		if (mission.Mode == Mission.eMissionMode.Build)
 		{
 			radar.radarMode = eRadarMode.eRM_ShowTargets;
-			int catchable = helicopter.NumberOfSoldiersAndCargoCarried();
+			int carried = helicopter.NumberOfSoldiersAndCargoCarried();
 			
 			// Build carries one cargo at a time, so one on board means head for the drop site.
-			if (catchable == 1)
+			if (carried == 1)
 				radar.radarMode = eRadarMode.eRM_ShowLandingZone;
-			else if (soldiers.Length == catchable + saved)
+			else if (soldiers.Length == carried + saved)
 				radar.radarMode = eRadarMode.eRM_ShowLandingZone;
 			
-			if (catchable == 0)
+			if (carried == 0)
                 radar.radarMode = eRadarMode.eRM_ShowTargets;
 		}
 	}
@@ -2457,8 +2457,8 @@ public class GameManager : SaveableObject
                     GameObject.Destroy(mainWeapons[i].gameObject);
             
             mainWeapons.Clear();
-            Vector3 angles1 = new Vector3(0, -90, 0);
-            Vector3 angles2 = new Vector3(0, 180, 180);
+            Vector3 doorGunAngles = new Vector3(0, -90, 0);
+            Vector3 mainGunAngles = new Vector3(0, 180, 180);
 
             if (type != WeaponInfo.eType.None)
             {
@@ -2473,7 +2473,7 @@ public class GameManager : SaveableObject
                             // For door-gun helicopters, even slots face -90° and odd slots +90°,
                             // one gun on each side. Other helicopters fit every main gun at
                             // 0,180,180.
-                            Vector3 ang = helicopter.Purpose == HelicopterInfo.ePurpose.Cargo || helicopter.Purpose == HelicopterInfo.ePurpose.Attack2 ? ((i % 2) == 0 ? angles1 : angles1 + new Vector3(0, 180, 0)) : angles2;
+                            Vector3 ang = helicopter.Purpose == HelicopterInfo.ePurpose.Cargo || helicopter.Purpose == HelicopterInfo.ePurpose.Attack2 ? ((i % 2) == 0 ? doorGunAngles : doorGunAngles + new Vector3(0, 180, 0)) : mainGunAngles;
                             HeliWeapon cloned = Instantiate(Storage.Instance.GetWeaponPrefab(type), helicopter.transform.position + helicopter.MainWeaponPositions[i], Quaternion.Euler(ang));
 
                             cloned.transform.parent = helicopter.playable.transform;
@@ -3069,12 +3069,12 @@ public class GameManager : SaveableObject
             cargos.Add(saved_cargos[i]);
             saved_cargos[i].SetActive(false);
 
-            var e = saved_cargos[i].GetComponent<global::Cargo>();
-            if (e)
+            var cargo = saved_cargos[i].GetComponent<global::Cargo>();
+            if (cargo)
             {
-                for (int j = 0; j < e.safeZones.Count; j++)
+                for (int j = 0; j < cargo.safeZones.Count; j++)
                 {
-                    e.safeZones[j].gameObject.SetActive(false);
+                    cargo.safeZones[j].gameObject.SetActive(false);
                 }
             }
         }
@@ -3083,12 +3083,12 @@ public class GameManager : SaveableObject
         {
             cargos[0].SetActive(true);
 
-            var e = saved_cargos[0].GetComponent<global::Cargo>();
-            if (e)
+            var cargo = saved_cargos[0].GetComponent<global::Cargo>();
+            if (cargo)
             {
-                for (int j = 0; j < e.safeZones.Count; j++)
+                for (int j = 0; j < cargo.safeZones.Count; j++)
                 {
-                    e.safeZones[j].gameObject.SetActive(true);
+                    cargo.safeZones[j].gameObject.SetActive(true);
                 }
             }
         }
