@@ -2134,15 +2134,15 @@ public class GameManager : SaveableObject
     }
     #endregion
 
-    public void InSafeZone(bool i, SafeZone s)
+    public void InSafeZone(bool inside, SafeZone zone)
     {
-        isInSafeZone = i;
+        isInSafeZone = inside;
 
-        if (i) currentSafeZone = s;
+        if (inside) currentSafeZone = zone;
         else currentSafeZone = null;
     }
 
-    public void InBaseZone(bool i)
+    public void InBaseZone(bool inside)
     {
     }
 
