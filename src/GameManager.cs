@@ -2252,7 +2252,6 @@ public class GameManager : SaveableObject
             for (int i = 0; i < ropes.Count; i++)
                 if (ropes[i]._object)
                 {
-                    Vector3 pos = ropes[i].position;
                     ropes[i]._object.gameObject.SetActive(false);
                 }
         }
@@ -2378,8 +2377,7 @@ public class GameManager : SaveableObject
         //if Heli is created
         if (mission.Mode == Mission.eMissionMode.Cargo || mission.Mode == Mission.eMissionMode.Build || mission.Mode == Mission.eMissionMode.DeployFastRope)
         {
-            int ropeID = 0;
-            ropeID = 1;
+            int ropeID = 1;
 
             // Cargo and Build use one hook rope. Fast-rope uses two soldier ropes, and only for
             // non-attack helicopters.
