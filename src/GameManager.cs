@@ -1214,7 +1214,7 @@ public class GameManager : SaveableObject
 	
 	public bool IsMissionCompleted()
 	{	
-		bool completed = isMissionCompleted();
+		bool completed = IsMissionGoalMet();
 		if (completed)
 		{
 			// frame is cleared in LateUpdate. The timer then drops once per frame even when this
@@ -1241,7 +1241,7 @@ public class GameManager : SaveableObject
         return false;
 	}
 
-    private bool isMissionCompleted()
+    private bool IsMissionGoalMet()
     {
         if (State == eState.inprogress)
         {
