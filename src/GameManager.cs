@@ -3122,7 +3122,7 @@ public class GameManager : SaveableObject
             // value itself is ignored, and nothing changes at 0.
             if (GetCombinedAmmo() != 0)
             {
-                SetCombinedAmmo();
+                TakeOneRound();
             }
         }
     }
@@ -3135,7 +3135,7 @@ public class GameManager : SaveableObject
         return ammo;
     }
     
-    static void SetCombinedAmmo()
+    static void TakeOneRound()
     {
         for (int i = 0; i < CGame.gameManager.helicopter.mainWeapons.Count; i++)
             if (CGame.gameManager.helicopter.mainWeapons[i].CurrentAmmo != 0)
