@@ -1160,18 +1160,18 @@ public class GameManager : SaveableObject
             }
 
             //Prevent the heli from falling over
-            float angle2 = hR.transform.rotation.eulerAngles.y;
-            if (angle2 > 180)
-                angle2 -= 360;
-            angle2 *= Mathf.Deg2Rad;
-            hR.AddTorque(hR.transform.up * (-angle2 * hR.inertiaTensor.y));
-            angle2 = hR.transform.rotation.eulerAngles.x;
-            if (angle2 > 180)
-                angle2 -= 360;
-            angle2 *= Mathf.Deg2Rad;
+            float angle = hR.transform.rotation.eulerAngles.y;
+            if (angle > 180)
+                angle -= 360;
+            angle *= Mathf.Deg2Rad;
+            hR.AddTorque(hR.transform.up * (-angle * hR.inertiaTensor.y));
+            angle = hR.transform.rotation.eulerAngles.x;
+            if (angle > 180)
+                angle -= 360;
+            angle *= Mathf.Deg2Rad;
             // Pitch correction is divided by the step length, so it cancels the whole pitch in
             // about one physics step. Yaw correction uses no division and is much softer.
-            hR.AddTorque(hR.transform.right * (-angle2 * hR.inertiaTensor.x / DT));
+            hR.AddTorque(hR.transform.right * (-angle * hR.inertiaTensor.x / DT));
 
             //remove left movement				
             hT.position = new Vector3(hT.position.x, hT.position.y, 0f);
@@ -1214,7 +1214,7 @@ public class GameManager : SaveableObject
 	
 	public bool IsMissionCompleted()
 	{	
-		bool completed = isMissionCompleted();
+		bool completed = IsMissionGoalMet();
 		if (completed)
 		{
 			// frame is cleared in LateUpdate. The timer then drops once per frame even when this
@@ -1241,7 +1241,7 @@ public class GameManager : SaveableObject
         return false;
 	}
 
-    private bool isMissionCompleted()
+    private bool IsMissionGoalMet()
     {
         if (State == eState.inprogress)
         {
@@ -1327,31 +1327,31 @@ public class GameManager : SaveableObject
 			|| mission.Mode == Mission.eMissionMode.Cargo) 
 		{
 			radar.radarMode = eRadarMode.eRM_ShowTargets;
-			int catchable = helicopter.NumberOfSoldiersAndCargoCarried();
+			int carried = helicopter.NumberOfSoldiersAndCargoCarried();
 			int fullCapacity = helicopter.NumberOfSoldiersOrCargoCapacity();
 			
 			// A full hold, or carrying everyone still left, sends the radar to the landing zone. A
 			// partial load alternates.
-			if (fullCapacity == catchable)
+			if (fullCapacity == carried)
 				radar.radarMode = eRadarMode.eRM_ShowLandingZone;
-			else if (soldiers.Length == catchable + saved)
+			else if (soldiers.Length == carried + saved)
 				radar.radarMode = eRadarMode.eRM_ShowLandingZone;
-			else if(catchable > 0)
+			else if(carried > 0)
 				radar.radarMode = eRadarMode.eRM_Alternating;
 		}
 		
 		if (mission.Mode == Mission.eMissionMode.Build)
 		{
 			radar.radarMode = eRadarMode.eRM_ShowTargets;
-			int catchable = helicopter.NumberOfSoldiersAndCargoCarried();
+			int carried = helicopter.NumberOfSoldiersAndCargoCarried();
 			
 			// Build carries one cargo at a time, so one on board means head for the drop site.
-			if (catchable == 1)
+			if (carried == 1)
 				radar.radarMode = eRadarMode.eRM_ShowLandingZone;
-			else if (soldiers.Length == catchable + saved)
+			else if (soldiers.Length == carried + saved)
 				radar.radarMode = eRadarMode.eRM_ShowLandingZone;
 			
-			if (catchable == 0)
+			if (carried == 0)
                 radar.radarMode = eRadarMode.eRM_ShowTargets;
 		}
 	}
@@ -1563,7 +1563,7 @@ public class GameManager : SaveableObject
 	#region indicator
 	void InitHUD()
 	{
-		hud = Instantiate(p_HUD) as HUD;
+		hud = Instantiate(p_HUD);
 		hud.transform.SetParent(transform,false);		
 		
 		hud.transform.localPosition = new Vector3(0f, 0f, 0f);
@@ -1973,7 +1973,7 @@ public class GameManager : SaveableObject
 
             for (int i = 0; i < coinNum; i++)
             {
-                GameObject gb = (GameObject)GameObject.Instantiate(coin_obj);
+                GameObject gb = GameObject.Instantiate(coin_obj);
                 gb.transform.parent = _parent;
                 gb.transform.localRotation = Quaternion.Euler(0f, 0f, 0f);
                 gb.transform.localPosition = Vector3.up;
@@ -2134,15 +2134,15 @@ public class GameManager : SaveableObject
     }
     #endregion
 
-    public void InSafeZone(bool i, SafeZone s)
+    public void InSafeZone(bool inside, SafeZone zone)
     {
-        isInSafeZone = i;
+        isInSafeZone = inside;
 
-        if (i) currentSafeZone = s;
+        if (inside) currentSafeZone = zone;
         else currentSafeZone = null;
     }
 
-    public void InBaseZone(bool i)
+    public void InBaseZone(bool inside)
     {
     }
 
@@ -2252,7 +2252,6 @@ public class GameManager : SaveableObject
             for (int i = 0; i < ropes.Count; i++)
                 if (ropes[i]._object)
                 {
-                    Vector3 pos = ropes[i].position;
                     ropes[i]._object.gameObject.SetActive(false);
                 }
         }
@@ -2265,7 +2264,7 @@ public class GameManager : SaveableObject
 	            // Two ropes from prefab 3 hang 0.8 below the helicopter. Sides 1 and -1 mirror
 	            // them. The collectors already present are reused, so carried soldiers are not
 	            // lost.
-	            rope = Instantiate(ropePrefabs[ropeID], helicopter.transform.position - helicopter.transform.up * 0.8f, this.transform.rotation) as GameObject;
+	            rope = Instantiate(ropePrefabs[ropeID], helicopter.transform.position - helicopter.transform.up * 0.8f, this.transform.rotation);
 	            helicopter.ropeSoldier1 = rope;
 
 	            Transform hookModel = rope.transform.Find("hook").Find("hookModel");
@@ -2287,7 +2286,7 @@ public class GameManager : SaveableObject
 	            helicopter.ropeSoldierCollector1 = collector.GetComponent<SoldierCollector>();
                 CreateRopeSave(rope.transform);
 
-                rope = Instantiate(ropePrefabs[ropeID], helicopter.transform.position - helicopter.transform.up * 0.8f, this.transform.rotation) as GameObject;
+                rope = Instantiate(ropePrefabs[ropeID], helicopter.transform.position - helicopter.transform.up * 0.8f, this.transform.rotation);
 	            helicopter.ropeSoldier2 = rope;
                  hookModel = rope.transform.Find("hook").Find("hookModel");
                 hookModel.parent.GetComponent<CargoCollector>().SetSide(-1);
@@ -2348,7 +2347,7 @@ public class GameManager : SaveableObject
         if (type != HelicopterInfo.eType.None)
         {
             // clone the choosen helicopter
-            helicopter = Instantiate(Storage.Instance.GetHelicopterPrefab(type), new Vector3(0f, 1f, 0f), transform.rotation) as Helicopter;
+            helicopter = Instantiate(Storage.Instance.GetHelicopterPrefab(type), new Vector3(0f, 1f, 0f), transform.rotation);
             User.ActHelicopterType = type;
             helicopter.transform.position = helicopter.GetInitialPosition();
 
@@ -2378,14 +2377,13 @@ public class GameManager : SaveableObject
         //if Heli is created
         if (mission.Mode == Mission.eMissionMode.Cargo || mission.Mode == Mission.eMissionMode.Build || mission.Mode == Mission.eMissionMode.DeployFastRope)
         {
-            int ropeID = 0;
-            ropeID = 1;
+            int ropeID = 1;
 
             // Cargo and Build use one hook rope. Fast-rope uses two soldier ropes, and only for
             // non-attack helicopters.
             if (mission.Mode != Mission.eMissionMode.DeployFastRope)
             {
-                rope = Instantiate(ropePrefabs[ropeID], helicopter.transform.position - helicopter.transform.up * 0.8f, this.transform.rotation) as GameObject;
+                rope = Instantiate(ropePrefabs[ropeID], helicopter.transform.position - helicopter.transform.up * 0.8f, this.transform.rotation);
                 helicopter.cargoCollector = rope.transform.Find("hook").GetComponent<CargoCollector>();
                 helicopter.cargoCollector.ResetLocalpositions();
                 CreateRopeSave(rope.transform);
@@ -2457,8 +2455,8 @@ public class GameManager : SaveableObject
                     GameObject.Destroy(mainWeapons[i].gameObject);
             
             mainWeapons.Clear();
-            Vector3 angles1 = new Vector3(0, -90, 0);
-            Vector3 angles2 = new Vector3(0, 180, 180);
+            Vector3 doorGunAngles = new Vector3(0, -90, 0);
+            Vector3 mainGunAngles = new Vector3(0, 180, 180);
 
             if (type != WeaponInfo.eType.None)
             {
@@ -2473,8 +2471,8 @@ public class GameManager : SaveableObject
                             // For door-gun helicopters, even slots face -90° and odd slots +90°,
                             // one gun on each side. Other helicopters fit every main gun at
                             // 0,180,180.
-                            Vector3 ang = helicopter.Purpose == HelicopterInfo.ePurpose.Cargo || helicopter.Purpose == HelicopterInfo.ePurpose.Attack2 ? ((i % 2) == 0 ? angles1 : angles1 + new Vector3(0, 180, 0)) : angles2;
-                            HeliWeapon cloned = Instantiate(Storage.Instance.GetWeaponPrefab(type), helicopter.transform.position + helicopter.MainWeaponPositions[i], Quaternion.Euler(ang)) as HeliWeapon;
+                            Vector3 ang = helicopter.Purpose == HelicopterInfo.ePurpose.Cargo || helicopter.Purpose == HelicopterInfo.ePurpose.Attack2 ? ((i % 2) == 0 ? doorGunAngles : doorGunAngles + new Vector3(0, 180, 0)) : mainGunAngles;
+                            HeliWeapon cloned = Instantiate(Storage.Instance.GetWeaponPrefab(type), helicopter.transform.position + helicopter.MainWeaponPositions[i], Quaternion.Euler(ang));
 
                             cloned.transform.parent = helicopter.playable.transform;
                             cloned.transform.localPosition = helicopter.MainWeaponPositions[i];
@@ -2516,7 +2514,7 @@ public class GameManager : SaveableObject
 
                     for (int i = 0; i < helicopter.WingInnerWeaponPositions.Length; i++)
                     {
-                        HeliWeapon cloned = Instantiate(Storage.Instance.GetWeaponPrefab(type), helicopter.transform.position + helicopter.WingInnerWeaponPositions[i], Quaternion.Euler(0, 180, 180)) as HeliWeapon;
+                        HeliWeapon cloned = Instantiate(Storage.Instance.GetWeaponPrefab(type), helicopter.transform.position + helicopter.WingInnerWeaponPositions[i], Quaternion.Euler(0, 180, 180));
                         
                         cloned.transform.parent = helicopter.playable.transform;
                         cloned.transform.localPosition = helicopter.WingInnerWeaponPositions[i];
@@ -2560,7 +2558,7 @@ public class GameManager : SaveableObject
                     
                     for (int i = 0; i < helicopter.WingMiddleWeaponPositions.Length; i++)
                     {
-                        HeliWeapon cloned = Instantiate(Storage.Instance.GetWeaponPrefab(type), helicopter.transform.position + helicopter.WingMiddleWeaponPositions[i], Quaternion.Euler(0, 180, 180)) as HeliWeapon;
+                        HeliWeapon cloned = Instantiate(Storage.Instance.GetWeaponPrefab(type), helicopter.transform.position + helicopter.WingMiddleWeaponPositions[i], Quaternion.Euler(0, 180, 180));
                         cloned.transform.parent = helicopter.playable.transform;
                         cloned.transform.localPosition = helicopter.WingMiddleWeaponPositions[i];
                         if (helicopter.Type == HelicopterInfo.eType.Ufo)
@@ -2601,7 +2599,7 @@ public class GameManager : SaveableObject
                     
                     for (int i = 0; i < helicopter.WingOuterWeaponPositions.Length; i++)
                     {
-                        HeliWeapon cloned = Instantiate(Storage.Instance.GetWeaponPrefab(type), helicopter.transform.position + helicopter.WingOuterWeaponPositions[i], Quaternion.Euler(0, 180, 180)) as HeliWeapon;
+                        HeliWeapon cloned = Instantiate(Storage.Instance.GetWeaponPrefab(type), helicopter.transform.position + helicopter.WingOuterWeaponPositions[i], Quaternion.Euler(0, 180, 180));
                         cloned.transform.parent = helicopter.playable.transform;
                         cloned.transform.localPosition = helicopter.WingOuterWeaponPositions[i];
                         cloned.transform.localRotation = helicopter.Type == HelicopterInfo.eType.Ufo ? Quaternion.Euler(90, 0, 0) : Quaternion.Euler(0, 180, 180);
@@ -3069,12 +3067,12 @@ public class GameManager : SaveableObject
             cargos.Add(saved_cargos[i]);
             saved_cargos[i].SetActive(false);
 
-            var e = saved_cargos[i].GetComponent<global::Cargo>();
-            if (e)
+            var cargo = saved_cargos[i].GetComponent<global::Cargo>();
+            if (cargo)
             {
-                for (int j = 0; j < e.safeZones.Count; j++)
+                for (int j = 0; j < cargo.safeZones.Count; j++)
                 {
-                    e.safeZones[j].gameObject.SetActive(false);
+                    cargo.safeZones[j].gameObject.SetActive(false);
                 }
             }
         }
@@ -3083,12 +3081,12 @@ public class GameManager : SaveableObject
         {
             cargos[0].SetActive(true);
 
-            var e = saved_cargos[0].GetComponent<global::Cargo>();
-            if (e)
+            var cargo = saved_cargos[0].GetComponent<global::Cargo>();
+            if (cargo)
             {
-                for (int j = 0; j < e.safeZones.Count; j++)
+                for (int j = 0; j < cargo.safeZones.Count; j++)
                 {
-                    e.safeZones[j].gameObject.SetActive(true);
+                    cargo.safeZones[j].gameObject.SetActive(true);
                 }
             }
         }
@@ -3124,7 +3122,7 @@ public class GameManager : SaveableObject
             // value itself is ignored, and nothing changes at 0.
             if (GetCombinedAmmo() != 0)
             {
-                SetCombinedAmmo();
+                TakeOneRound();
             }
         }
     }
@@ -3137,7 +3135,7 @@ public class GameManager : SaveableObject
         return ammo;
     }
     
-    static void SetCombinedAmmo()
+    static void TakeOneRound()
     {
         for (int i = 0; i < CGame.gameManager.helicopter.mainWeapons.Count; i++)
             if (CGame.gameManager.helicopter.mainWeapons[i].CurrentAmmo != 0)
