@@ -452,9 +452,9 @@ public class Tutorial : MonoBehaviour
         // of oscillating around it.
         if (this.goalTimeScale != this.currentTimeScale)
         {
-            float num = Mathf.Sign(this.goalTimeScale - this.currentTimeScale);
-            this.currentTimeScale += num * Time.unscaledDeltaTime * this.scalingTime;
-            if (Mathf.Sign(this.goalTimeScale - this.currentTimeScale) != num)
+            float rampDirection = Mathf.Sign(this.goalTimeScale - this.currentTimeScale);
+            this.currentTimeScale += rampDirection * Time.unscaledDeltaTime * this.scalingTime;
+            if (Mathf.Sign(this.goalTimeScale - this.currentTimeScale) != rampDirection)
             {
                 this.currentTimeScale = this.goalTimeScale;
             }
@@ -758,16 +758,16 @@ public class Tutorial : MonoBehaviour
     /// alignment. Otherwise it moves the description onto the target's "TextHolder" child, which
     /// the target must have.
     /// </summary>
-    private void FitDescription(GameObject o = null, TextAnchor align = TextAnchor.MiddleLeft)
+    private void FitDescription(GameObject target = null, TextAnchor align = TextAnchor.MiddleLeft)
     {
-        if (!o)
+        if (!target)
         {
             CGame.popupLayer.tutorialGUI.Description.transform.position = defaultDescPos;
             CGame.popupLayer.tutorialGUI.Description.alignment = TextAnchor.UpperCenter;
         }
         else
         {
-            CGame.popupLayer.tutorialGUI.Description.transform.position = o.transform.Find("TextHolder").position;
+            CGame.popupLayer.tutorialGUI.Description.transform.position = target.transform.Find("TextHolder").position;
             CGame.popupLayer.tutorialGUI.Description.alignment = align;
         }
     }
