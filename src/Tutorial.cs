@@ -89,7 +89,7 @@ public class Tutorial : MonoBehaviour
     private bool downDirectionOK;
     private Transform closest;
     private int show_step;
-    private GameObject rad;
+    private GameObject closestRadarObject;
     private bool show;
     /// <summary>
     /// Taps still to be swallowed before Radar1Method reacts. ToucheCount decreases it by one per
@@ -1452,7 +1452,7 @@ public class Tutorial : MonoBehaviour
     private void ShowEnemy()
     {
         // GetRadarObject runs even when show_step is past 1, before the early return.
-        rad = CGame.gameManager.radar.GetRadarObject(closest);
+        closestRadarObject = CGame.gameManager.radar.GetRadarObject(closest);
         if (this.show_step > 1)
         {
             return;
@@ -1460,7 +1460,7 @@ public class Tutorial : MonoBehaviour
 
         if (closest && Mathf.Abs(closest.position.x - CGame.gameManager.helicopter.transform.position.x) < 30f)
         {
-            if (rad)
+            if (closestRadarObject)
             {
                 if (!this.show)
                 {
