@@ -1365,13 +1365,13 @@ public class Tutorial : MonoBehaviour
             enemiesTransform.gameObject.SetActive(true);
             // Picks the enemy child nearest along x. If none is within 10000 units, or the group
             // is empty, closest keeps its previous value.
-            float distance = 10000;
+            float closestDistance = 10000;
             for (int i = 0; i < enemiesTransform.childCount; i++)
             {
                 float dist = Mathf.Abs(enemiesTransform.GetChild(i).transform.position.x - CGame.gameManager.helicopter.transform.position.x);
-                if (dist < distance)
+                if (dist < closestDistance)
                 {
-                    distance = dist;
+                    closestDistance = dist;
                     closest = enemiesTransform.GetChild(i).transform;
                 }
             }
@@ -1424,13 +1424,13 @@ public class Tutorial : MonoBehaviour
                 CGame.gameManager.hud.radar.radarMode = eRadarMode.eRM_ShowTargets;
                 Transform enemiesTransform = this.gameObject.transform.Find("enemies");
                 enemiesTransform.gameObject.SetActive(true);
-                float distance = 10000;
+                float closestDistance = 10000;
                 for (int i = 0; i < enemiesTransform.childCount; i++)
                 {
                     float dist = Mathf.Abs(enemiesTransform.GetChild(i).transform.position.x - CGame.gameManager.helicopter.transform.position.x);
-                    if (dist < distance)
+                    if (dist < closestDistance)
                     {
-                        distance = dist;
+                        closestDistance = dist;
                         closest = enemiesTransform.GetChild(i).transform;
                     }
                 }
