@@ -399,8 +399,8 @@ public class Helicopter : MonoBehaviour {
         if (Type == HelicopterInfo.eType.Moonpod || Type == HelicopterInfo.eType.Ufo) {
             Vector3 force = CGame.gameManager.ControllerForce();
 
-            float magnitude = 0f;
-            int magestricCounter = 0;
+            float maxStrength = 0f;
+            int emittingJets = 0;
             for (int i = 0; i < engineParticles.Count; i++) {
                 var main = engineParticles[i].main;
                 var particleX = engineParticles[i].transform.position.x - transform.position.x;
@@ -418,17 +418,17 @@ public class Helicopter : MonoBehaviour {
                 var emission = engineParticles[i].emission;
                 emission.enabled = strength > 0.1f;
                 if (emission.enabled) {
-                    if (magnitude < strength) {
-                        magnitude = strength;
+                    if (maxStrength < strength) {
+                        maxStrength = strength;
                     }
-                    magestricCounter += 1;
+                    emittingJets += 1;
                 }
             }
 
             // Half of the thruster value comes from the strongest jet: strength 10 or more gives
             // 0.5, strength 5 gives 0.25. The other half is added only when more than two jets are
             // emitting, so the range is 0 to 1.
-            float thrusterForce = Mathf.Clamp(magnitude / 10, 0f, 1f) * 0.5f + (magestricCounter > 2 ? 0.5f : 0) ;
+            float thrusterForce = Mathf.Clamp(maxStrength / 10, 0f, 1f) * 0.5f + (emittingJets > 2 ? 0.5f : 0) ;
 
             if (thrower != null) {
                 thrower.setValue(thrusterForce);
