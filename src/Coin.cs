@@ -16,7 +16,7 @@ public class Coin : MonoBehaviour
 
 	private float timer = 0.5f;
 
-	private float radius;
+	private float sqrSuckRadius;
 
 	private void Start()
 	{
@@ -32,9 +32,9 @@ public class Coin : MonoBehaviour
 		tr = base.transform;
 		helibody = CGame.gameManager.helicopter.GetComponent<Rigidbody>();
 		heliTransform = helibody.GetComponent<Transform>();
-		// Overrides any Inspector value; radius is computed but FixedUpdate never reads it.
+		// Overrides any Inspector value; sqrSuckRadius is computed but FixedUpdate never reads it.
 		suckRadius = 10000f;
-		radius = suckRadius * suckRadius;
+		sqrSuckRadius = suckRadius * suckRadius;
 	}
 
 	private void FixedUpdate()
@@ -44,15 +44,15 @@ public class Coin : MonoBehaviour
 			helibody = CGame.gameManager.helicopter.GetComponent<Rigidbody>();
 			heliTransform = helibody.GetComponent<Transform>();
 		}
-		Vector3 v = heliTransform.position - tr.position;
-		float sqrMagnitude = v.sqrMagnitude;
+		Vector3 toHeli = heliTransform.position - tr.position;
+		float sqrMagnitude = toHeli.sqrMagnitude;
 		// Attraction starts only after 0.5 seconds so the spawn burst is visible.
 		if (timer < 0f && CGame.gameManager.State == GameManager.eState.inprogress)
 		{
-			Vector3 v2 = rb.velocity - helibody.velocity;
+			Vector3 relativeVelocity = rb.velocity - helibody.velocity;
 			// Steers toward 25 units/s relative to the helicopter, cancelling relative velocity
 			// each step, so the coin tracks even a fast helicopter.
-			rb.AddForce((v.normalized * 25f - v2) * rb.mass / Time.fixedDeltaTime);
+			rb.AddForce((toHeli.normalized * 25f - relativeVelocity) * rb.mass / Time.fixedDeltaTime);
 		}
 		timer -= Time.fixedDeltaTime;
 	}
