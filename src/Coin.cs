@@ -45,7 +45,6 @@ public class Coin : MonoBehaviour
 			heliTransform = helibody.GetComponent<Transform>();
 		}
 		Vector3 toHeli = heliTransform.position - tr.position;
-		float sqrMagnitude = toHeli.sqrMagnitude;
 		// Attraction starts only after 0.5 seconds so the spawn burst is visible.
 		if (timer < 0f && CGame.gameManager.State == GameManager.eState.inprogress)
 		{
