@@ -89,7 +89,7 @@ public class Tutorial : MonoBehaviour
     private bool downDirectionOK;
     private Transform closest;
     private int show_step;
-    private GameObject rad;
+    private GameObject closestRadarObject;
     private bool show;
     /// <summary>
     /// Taps still to be swallowed before Radar1Method reacts. ToucheCount decreases it by one per
@@ -452,9 +452,9 @@ public class Tutorial : MonoBehaviour
         // of oscillating around it.
         if (this.goalTimeScale != this.currentTimeScale)
         {
-            float num = Mathf.Sign(this.goalTimeScale - this.currentTimeScale);
-            this.currentTimeScale += num * Time.unscaledDeltaTime * this.scalingTime;
-            if (Mathf.Sign(this.goalTimeScale - this.currentTimeScale) != num)
+            float rampDirection = Mathf.Sign(this.goalTimeScale - this.currentTimeScale);
+            this.currentTimeScale += rampDirection * Time.unscaledDeltaTime * this.scalingTime;
+            if (Mathf.Sign(this.goalTimeScale - this.currentTimeScale) != rampDirection)
             {
                 this.currentTimeScale = this.goalTimeScale;
             }
@@ -758,16 +758,16 @@ public class Tutorial : MonoBehaviour
     /// alignment. Otherwise it moves the description onto the target's "TextHolder" child, which
     /// the target must have.
     /// </summary>
-    private void FitDescription(GameObject o = null, TextAnchor align = TextAnchor.MiddleLeft)
+    private void FitDescription(GameObject target = null, TextAnchor align = TextAnchor.MiddleLeft)
     {
-        if (!o)
+        if (!target)
         {
             CGame.popupLayer.tutorialGUI.Description.transform.position = defaultDescPos;
             CGame.popupLayer.tutorialGUI.Description.alignment = TextAnchor.UpperCenter;
         }
         else
         {
-            CGame.popupLayer.tutorialGUI.Description.transform.position = o.transform.Find("TextHolder").position;
+            CGame.popupLayer.tutorialGUI.Description.transform.position = target.transform.Find("TextHolder").position;
             CGame.popupLayer.tutorialGUI.Description.alignment = align;
         }
     }
@@ -1365,13 +1365,13 @@ public class Tutorial : MonoBehaviour
             enemiesTransform.gameObject.SetActive(true);
             // Picks the enemy child nearest along x. If none is within 10000 units, or the group
             // is empty, closest keeps its previous value.
-            float distance = 10000;
+            float closestDistance = 10000;
             for (int i = 0; i < enemiesTransform.childCount; i++)
             {
                 float dist = Mathf.Abs(enemiesTransform.GetChild(i).transform.position.x - CGame.gameManager.helicopter.transform.position.x);
-                if (dist < distance)
+                if (dist < closestDistance)
                 {
-                    distance = dist;
+                    closestDistance = dist;
                     closest = enemiesTransform.GetChild(i).transform;
                 }
             }
@@ -1424,13 +1424,13 @@ public class Tutorial : MonoBehaviour
                 CGame.gameManager.hud.radar.radarMode = eRadarMode.eRM_ShowTargets;
                 Transform enemiesTransform = this.gameObject.transform.Find("enemies");
                 enemiesTransform.gameObject.SetActive(true);
-                float distance = 10000;
+                float closestDistance = 10000;
                 for (int i = 0; i < enemiesTransform.childCount; i++)
                 {
                     float dist = Mathf.Abs(enemiesTransform.GetChild(i).transform.position.x - CGame.gameManager.helicopter.transform.position.x);
-                    if (dist < distance)
+                    if (dist < closestDistance)
                     {
-                        distance = dist;
+                        closestDistance = dist;
                         closest = enemiesTransform.GetChild(i).transform;
                     }
                 }
@@ -1452,7 +1452,7 @@ public class Tutorial : MonoBehaviour
     private void ShowEnemy()
     {
         // GetRadarObject runs even when show_step is past 1, before the early return.
-        rad = CGame.gameManager.radar.GetRadarObject(closest);
+        closestRadarObject = CGame.gameManager.radar.GetRadarObject(closest);
         if (this.show_step > 1)
         {
             return;
@@ -1460,7 +1460,7 @@ public class Tutorial : MonoBehaviour
 
         if (closest && Mathf.Abs(closest.position.x - CGame.gameManager.helicopter.transform.position.x) < 30f)
         {
-            if (rad)
+            if (closestRadarObject)
             {
                 if (!this.show)
                 {
