@@ -45,7 +45,7 @@ public class Ammo : MonoBehaviour
 
 	private Transform target;
 
-	private float areaRate;
+	private float sqrAreaDamageRadius;
 
 	private Coroutine rotation;
 
@@ -73,7 +73,7 @@ public class Ammo : MonoBehaviour
 			audio_rocket_sound = SoundManager.Instance.GetEvent(SoundManager.eSoundType.Enemy_Rocket);
 		}
 		// Squared radius, compared against squared distances in AreaDamage to avoid square roots.
-		areaRate = areaDamageRadius * areaDamageRadius;
+		sqrAreaDamageRadius = areaDamageRadius * areaDamageRadius;
 	}
 
 	/// <summary>
@@ -131,10 +131,9 @@ public class Ammo : MonoBehaviour
 			// rotationSpeed, so it arcs rather than snapping.
 			if (target != null)
 			{
-				Vector3 vector = target.position - tr.position;
-				Quaternion quaternion = Quaternion.LookRotation(vector);
+				Quaternion targetRotation = Quaternion.LookRotation(target.position - tr.position);
 				tr.Translate(Vector3.forward * Time.deltaTime * speed);
-				tr.rotation = Quaternion.Slerp(tr.rotation, quaternion, Time.deltaTime * rotationSpeed);
+				tr.rotation = Quaternion.Slerp(tr.rotation, targetRotation, Time.deltaTime * rotationSpeed);
 			}
 			else
 			{
@@ -286,32 +285,32 @@ public class Ammo : MonoBehaviour
 	{
 		int layer = LayerMask.NameToLayer("DynamicEnemy");
 		// The exclude collider is skipped, so the directly hit object takes no splash.
-		Collider[] array = Physics.OverlapSphere(position, areaDamageRadius);
-		for (int i = 0; i < array.Length; i++)
+		Collider[] hits = Physics.OverlapSphere(position, areaDamageRadius);
+		for (int i = 0; i < hits.Length; i++)
 		{
-			if (exclude == array[i])
+			if (exclude == hits[i])
 			{
 				continue;
 			}
-			float b = (base.transform.position - array[i].transform.position).sqrMagnitude;
-			// Linear falloff in squared distance: with radius 10 and a hit 5 away, num = 1 -
+			float sqrDistance = (base.transform.position - hits[i].transform.position).sqrMagnitude;
+			// Linear falloff in squared distance: with radius 10 and a hit 5 away, falloff = 1 -
 			// 25/100 = 0.75.
-			float num = 1f - Mathf.Min(1f, b / areaRate);
-			if (!(num == 0f))
+			float falloff = 1f - Mathf.Min(1f, sqrDistance / sqrAreaDamageRadius);
+			if (!(falloff == 0f))
 			{
-				if (array[i].gameObject.tag == "Tank" || array[i].gameObject.tag == "Jeep")
+				if (hits[i].gameObject.tag == "Tank" || hits[i].gameObject.tag == "Jeep")
 				{
 					// Assumes every Tank or Jeep tagged collider carries EnemyController;
 					// otherwise this throws.
-					array[i].gameObject.GetComponent<EnemyController>().AddDamage(0f - damage * num);
+					hits[i].gameObject.GetComponent<EnemyController>().AddDamage(0f - damage * falloff);
 				}
-				if (array[i].gameObject.tag == "Convoy")
+				if (hits[i].gameObject.tag == "Convoy")
 				{
-					array[i].gameObject.GetComponent<JeepConvoy>().AddDamage(0f - damage * num);
+					hits[i].gameObject.GetComponent<JeepConvoy>().AddDamage(0f - damage * falloff);
 				}
-				if (array[i].gameObject.tag == "EnemyWeapon")
+				if (hits[i].gameObject.tag == "EnemyWeapon")
 				{
-					array[i].gameObject.GetComponent<EnemyWeapon>().Damage(damage * num);
+					hits[i].gameObject.GetComponent<EnemyWeapon>().Damage(damage * falloff);
 				}
 			}
 		}
