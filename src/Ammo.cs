@@ -89,7 +89,7 @@ public class Ammo : MonoBehaviour
 		tr.parent = null;
 		tr.localScale = defaultScale;
 		isActive = true;
-		if ((bool)myParticle)
+		if (myParticle)
 		{
 			myParticle.Play();
 		}
@@ -180,17 +180,17 @@ public class Ammo : MonoBehaviour
 			audio_rocket_sound.stop(FMOD.Studio.STOP_MODE.IMMEDIATE);
 		}
 		isActive = false;
-		if ((bool)hitParticle)
+		if (hitParticle)
 		{
 			hitParticle.Play();
 		}
 		r.enabled = false;
 		bc.enabled = false;
-		if ((bool)bc2)
+		if (bc2)
 		{
 			bc2.enabled = false;
 		}
-		if ((bool)myParticle)
+		if (myParticle)
 		{
 			myParticle.Stop();
 			yield return new WaitForSeconds(3f);
@@ -199,7 +199,7 @@ public class Ammo : MonoBehaviour
 		tr.localPosition = startPos;
 		tr.localEulerAngles = new Vector3(0f, 0f, 0f);
 		bc.enabled = true;
-		if ((bool)bc2)
+		if (bc2)
 		{
 			bc2.enabled = true;
 		}
@@ -275,7 +275,7 @@ public class Ammo : MonoBehaviour
 		}
 		// Direct damage to TargetObject applies on any trigger contact, independent of the tag
 		// checks above.
-		if ((bool)other.gameObject.GetComponent<TargetObject>())
+		if (other.gameObject.GetComponent<TargetObject>())
 		{
 			other.gameObject.GetComponent<TargetObject>().AddHealth(-damage);
 		}
@@ -283,7 +283,6 @@ public class Ammo : MonoBehaviour
 
 	private void AreaDamage(Vector3 position, Collider exclude)
 	{
-		int layer = LayerMask.NameToLayer("DynamicEnemy");
 		// The exclude collider is skipped, so the directly hit object takes no splash.
 		Collider[] hits = Physics.OverlapSphere(position, areaDamageRadius);
 		for (int i = 0; i < hits.Length; i++)
