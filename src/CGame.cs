@@ -349,12 +349,12 @@ public class CGame : MonoBehaviour
         CGame.mainCamera.gameObject.GetComponent<PostEffect>().Start();
     }
 
-    private static bool cock = false;
+    private static bool screenSet = false;
     private void ScreenSetter() {
-        if (cock) {
+        if (screenSet) {
             return;
         }
-        cock = true;
+        screenSet = true;
 
         // Lowers screens wider than 1920 to 75%, for example 2560×1440 to 1920×1080; the static
         // flag makes this run only once per process.
@@ -619,18 +619,18 @@ public class CGame : MonoBehaviour
         if (User.ActLevel >= LEVELCOUNT)
         {
         }
-        float num = 0f;
-        float num2 = 0f;
+        float goldCount = 0f;
+        float goldOrSilverCount = 0f;
         foreach (Mission item in GameSettings.Missions)
         {
             Mission.eMedal medal= User.GetMedal(item.Level);
             if (medal == Mission.eMedal.Gold)
             {
-                num += 1f;
+                goldCount += 1f;
             }
             if (medal == Mission.eMedal.Gold || medal == Mission.eMedal.Silver)
             {
-                num2 += 1f;
+                goldOrSilverCount += 1f;
             }
         }
         if (PluginManager.social != null)
