@@ -480,12 +480,12 @@ public class CGame : MonoBehaviour
         PluginManager.iap.OnProductsSet -= OnIAPProductsSet;
     }
 
-    void OnApplicationFocus(bool paused)
+    void OnApplicationFocus(bool hasFocus)
     {
 
-        // Despite its name, the parameter is true when focus is gained, so pausing and saving
-        // happen when focus is lost.
-        if (paused == false && User.watchingvideo == false)
+        // The parameter is true when focus is gained, so pausing and saving happen when focus is
+        // lost.
+        if (hasFocus == false && User.watchingvideo == false)
         {
         if (gameManager != null && gameManager.State == GameManager.eState.inprogress && gameManager.mission.AppLevel != CGame.eApplicationLevel.tutorial && popupLayer.HasPauseGUI() == false)
         {
