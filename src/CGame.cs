@@ -306,7 +306,7 @@ public class CGame : MonoBehaviour
         IsMultiTouchEnabled = false;
 
         // Build index 1 is the tutorial scene, matching eApplicationLevel.tutorial.
-        IsTutorial = UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex == 1;
+        IsTutorial = UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex == (int)eApplicationLevel.tutorial;
 
         InitLayers();
 
@@ -448,7 +448,7 @@ public class CGame : MonoBehaviour
         // Rerolls until it draws a type the user owns, or Hind or Moonpod, which are always
         // accepted; this relies on the cast of 1 to 15 producing those types.
         while (true) {
-            int randomNum = UnityEngine.Random.Range(1, 16);
+            int randomNum = UnityEngine.Random.Range(1, (int)HelicopterInfo.eType.HelicopterCount);
             randomType = (HelicopterInfo.eType)randomNum;
 
             if (User.isHelicopterOwned(randomType) || randomType == HelicopterInfo.eType.Hind || randomType == HelicopterInfo.eType.Moonpod) {
