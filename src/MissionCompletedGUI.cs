@@ -182,7 +182,7 @@ public class MissionCompletedGUI : GUIPopup
     {
         // After the last mission (level 41) with every mission done, a congratulation popup opens
         // once instead of the requested action. The flag keeps it from showing again.
-        if (User.IsAllMissionCompleted() && _result.mission.Level == 41 && User.GetCongratPopup == false)
+        if (User.IsAllMissionCompleted() && _result.mission.Level == CGame.LEVELCOUNT && User.GetCongratPopup == false)
         {
             User.GetCongratPopup = true;
             CGame.popupLayer.CloseMissionCompletedGUI();

@@ -20,7 +20,7 @@ public class StartGameGUI : GUIMenu
         Mission mission = CGame.gameManager.mission;
         // Level 1 is the tutorial, so mission numbers and description keys are one lower, as on
         // the briefing.
-        lbl_title.text = mission.Level != 1 ? string.Format(Localization.Localize("MISSION_TITLE"), mission.Level - 1) : Localization.Localize("TUTORIAL");
+        lbl_title.text = mission.Level != (int)CGame.eApplicationLevel.tutorial ? string.Format(Localization.Localize("MISSION_TITLE"), mission.Level - 1) : Localization.Localize("TUTORIAL");
         lbl_goal.text = Localization.Localize("MISSION_" + (mission.Level - 1));
         RefreshFuel();
         // PopupLayer keeps the HUD hidden while this screen is active.
