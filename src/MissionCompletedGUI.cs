@@ -150,7 +150,7 @@ public class MissionCompletedGUI : GUIPopup
         targetCoins = User.HasIAP_doublereward ? _result.coins * 2 : _result.coins;
         if (User.HasIAP_doublereward)
         {
-            User.RegisterCoin((int)_result.coins);
+            User.RegisterCoin(_result.coins);
         }
 
         btn_next.gameObject.SetActive(true);
@@ -295,7 +295,7 @@ public class MissionCompletedGUI : GUIPopup
         // Only the base coins are added again, because the base payout is already counted. The
         // counter then runs on to double.
         targetCoins = _result.coins * 2;
-        User.RegisterCoin((int)_result.coins);
+        User.RegisterCoin(_result.coins);
         User.watchingvideo = false;
         User.Save(true);
         btn_double.gameObject.SetActive(false);
@@ -364,7 +364,7 @@ public class MissionCompletedGUI : GUIPopup
             // The extra base amount is added once when the product is bought, the same as a video
             // payout.
             targetCoins = User.HasIAP_doublereward ? _result.coins * 2 : _result.coins;
-            User.RegisterCoin((int)_result.coins);
+            User.RegisterCoin(_result.coins);
             btn_double.gameObject.SetActive(false);
         }
 
