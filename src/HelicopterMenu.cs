@@ -92,7 +92,7 @@ public class HelicopterMenu : MonoBehaviour
 
                 w.originalRotation = Purpose == HelicopterInfo.ePurpose.Attack ? new Vector3(30, 0, 0) : rot;
 
-                heliweapons[count] = w as HeliWeapon;
+                heliweapons[count] = w;
                 count++;
             }
         }
@@ -175,7 +175,7 @@ public class HelicopterMenu : MonoBehaviour
         wing.transform.localPosition = pos;
         wing.transform.localRotation = Quaternion.Euler(0, 180, 180);
 
-        heliweapons[count] = wing as HeliWeapon;
+        heliweapons[count] = wing;
         count++;
     }
 }
