@@ -456,7 +456,7 @@ public class CGame : MonoBehaviour
             }
         }
 
-        helicopter = Instantiate(Storage.Instance.GetHelicopterMenuPrefab(randomType), new Vector3(-2.11f, 1.94f, -8.36f), new Quaternion(0.0f, -0.2f, 0.2f, 1.0f)) as HelicopterMenu;
+        helicopter = Instantiate(Storage.Instance.GetHelicopterMenuPrefab(randomType), new Vector3(-2.11f, 1.94f, -8.36f), new Quaternion(0.0f, -0.2f, 0.2f, 1.0f));
     }
 
     public static void CreateVRGUICamera() {
@@ -555,14 +555,14 @@ public class CGame : MonoBehaviour
     void InitLayers()
     {
         //instantiate popups layer
-        popupLayer = Instantiate(p_PopupLayer) as PopupLayer;
+        popupLayer = Instantiate(p_PopupLayer);
         popupLayer.transform.localPosition = new Vector3(0f, 0f, 1f);
 
         if (layerType == eLayerType.Game) {
             popupLayer.Init();
         }
 
-        menuLayer = Instantiate (p_MenuLayer) as MenuLayer;
+        menuLayer = Instantiate (p_MenuLayer);
         menuLayer.transform.localPosition = new Vector3 (0f, 0f, 1f);
     }
 #endregion

@@ -191,9 +191,9 @@ public class TankController : EnemyController
 			
 			if(gameObject.tag != "Player")
 			{
-				Vietcong newEnemy = Instantiate(Storage.Instance.p_enemy_soldier) as Vietcong;
+				Vietcong newEnemy = Instantiate(Storage.Instance.p_enemy_soldier);
 				newEnemy.transform.position = destroyed.transform.position + new Vector3(Random.Range(-1.0f, 1.0f), 0.0f, Random.Range (-1.0f,1.0f));
-				newEnemy = Instantiate(Storage.Instance.p_enemy_soldier) as Vietcong;
+				newEnemy = Instantiate(Storage.Instance.p_enemy_soldier);
 				newEnemy.transform.position = destroyed.transform.position + new Vector3(Random.Range(-1.0f, 1.0f), 0.0f, Random.Range (-1.0f,1.0f));
 			}
 			else {
