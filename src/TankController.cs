@@ -161,7 +161,7 @@ public class TankController : EnemyController
 			attackStarted = false;
 			if (rocketShooter != null) rocketShooter.Activate(false);
 			// Convoy members keep their movement order; others stop.
-			go = go = myConvoj ? go : 0;
+			go = myConvoj ? go : 0;
 			yield return new WaitForSeconds(5);
 		}
 	}
