@@ -306,7 +306,7 @@ public class CGame : MonoBehaviour
         IsMultiTouchEnabled = false;
 
         // Build index 1 is the tutorial scene, matching eApplicationLevel.tutorial.
-        IsTutorial = UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex == 1;
+        IsTutorial = UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex == (int)eApplicationLevel.tutorial;
 
         InitLayers();
 
@@ -349,12 +349,12 @@ public class CGame : MonoBehaviour
         CGame.mainCamera.gameObject.GetComponent<PostEffect>().Start();
     }
 
-    private static bool cock = false;
+    private static bool screenSet = false;
     private void ScreenSetter() {
-        if (cock) {
+        if (screenSet) {
             return;
         }
-        cock = true;
+        screenSet = true;
 
         // Lowers screens wider than 1920 to 75%, for example 2560×1440 to 1920×1080; the static
         // flag makes this run only once per process.
@@ -448,7 +448,7 @@ public class CGame : MonoBehaviour
         // Rerolls until it draws a type the user owns, or Hind or Moonpod, which are always
         // accepted; this relies on the cast of 1 to 15 producing those types.
         while (true) {
-            int randomNum = UnityEngine.Random.Range(1, 16);
+            int randomNum = UnityEngine.Random.Range(1, (int)HelicopterInfo.eType.HelicopterCount);
             randomType = (HelicopterInfo.eType)randomNum;
 
             if (User.isHelicopterOwned(randomType) || randomType == HelicopterInfo.eType.Hind || randomType == HelicopterInfo.eType.Moonpod) {
@@ -456,7 +456,7 @@ public class CGame : MonoBehaviour
             }
         }
 
-        helicopter = Instantiate(Storage.Instance.GetHelicopterMenuPrefab(randomType), new Vector3(-2.11f, 1.94f, -8.36f), new Quaternion(0.0f, -0.2f, 0.2f, 1.0f)) as HelicopterMenu;
+        helicopter = Instantiate(Storage.Instance.GetHelicopterMenuPrefab(randomType), new Vector3(-2.11f, 1.94f, -8.36f), new Quaternion(0.0f, -0.2f, 0.2f, 1.0f));
     }
 
     public static void CreateVRGUICamera() {
@@ -480,12 +480,12 @@ public class CGame : MonoBehaviour
         PluginManager.iap.OnProductsSet -= OnIAPProductsSet;
     }
 
-    void OnApplicationFocus(bool paused)
+    void OnApplicationFocus(bool hasFocus)
     {
 
-        // Despite its name, the parameter is true when focus is gained, so pausing and saving
-        // happen when focus is lost.
-        if (paused == false && User.watchingvideo == false)
+        // The parameter is true when focus is gained, so pausing and saving happen when focus is
+        // lost.
+        if (hasFocus == false && User.watchingvideo == false)
         {
         if (gameManager != null && gameManager.State == GameManager.eState.inprogress && gameManager.mission.AppLevel != CGame.eApplicationLevel.tutorial && popupLayer.HasPauseGUI() == false)
         {
@@ -555,14 +555,14 @@ public class CGame : MonoBehaviour
     void InitLayers()
     {
         //instantiate popups layer
-        popupLayer = Instantiate(p_PopupLayer) as PopupLayer;
+        popupLayer = Instantiate(p_PopupLayer);
         popupLayer.transform.localPosition = new Vector3(0f, 0f, 1f);
 
         if (layerType == eLayerType.Game) {
             popupLayer.Init();
         }
 
-        menuLayer = Instantiate (p_MenuLayer) as MenuLayer;
+        menuLayer = Instantiate (p_MenuLayer);
         menuLayer.transform.localPosition = new Vector3 (0f, 0f, 1f);
     }
 #endregion
@@ -619,18 +619,18 @@ public class CGame : MonoBehaviour
         if (User.ActLevel >= LEVELCOUNT)
         {
         }
-        float num = 0f;
-        float num2 = 0f;
+        float goldCount = 0f;
+        float goldOrSilverCount = 0f;
         foreach (Mission item in GameSettings.Missions)
         {
             Mission.eMedal medal= User.GetMedal(item.Level);
             if (medal == Mission.eMedal.Gold)
             {
-                num += 1f;
+                goldCount += 1f;
             }
             if (medal == Mission.eMedal.Gold || medal == Mission.eMedal.Silver)
             {
-                num2 += 1f;
+                goldOrSilverCount += 1f;
             }
         }
         if (PluginManager.social != null)

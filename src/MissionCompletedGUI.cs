@@ -150,7 +150,7 @@ public class MissionCompletedGUI : GUIPopup
         targetCoins = User.HasIAP_doublereward ? _result.coins * 2 : _result.coins;
         if (User.HasIAP_doublereward)
         {
-            User.RegisterCoin((int)_result.coins);
+            User.RegisterCoin(_result.coins);
         }
 
         btn_next.gameObject.SetActive(true);
@@ -182,7 +182,7 @@ public class MissionCompletedGUI : GUIPopup
     {
         // After the last mission (level 41) with every mission done, a congratulation popup opens
         // once instead of the requested action. The flag keeps it from showing again.
-        if (User.IsAllMissionCompleted() && _result.mission.Level == 41 && User.GetCongratPopup == false)
+        if (User.IsAllMissionCompleted() && _result.mission.Level == CGame.LEVELCOUNT && User.GetCongratPopup == false)
         {
             User.GetCongratPopup = true;
             CGame.popupLayer.CloseMissionCompletedGUI();
@@ -295,7 +295,7 @@ public class MissionCompletedGUI : GUIPopup
         // Only the base coins are added again, because the base payout is already counted. The
         // counter then runs on to double.
         targetCoins = _result.coins * 2;
-        User.RegisterCoin((int)_result.coins);
+        User.RegisterCoin(_result.coins);
         User.watchingvideo = false;
         User.Save(true);
         btn_double.gameObject.SetActive(false);
@@ -364,7 +364,7 @@ public class MissionCompletedGUI : GUIPopup
             // The extra base amount is added once when the product is bought, the same as a video
             // payout.
             targetCoins = User.HasIAP_doublereward ? _result.coins * 2 : _result.coins;
-            User.RegisterCoin((int)_result.coins);
+            User.RegisterCoin(_result.coins);
             btn_double.gameObject.SetActive(false);
         }
 
@@ -373,14 +373,14 @@ public class MissionCompletedGUI : GUIPopup
         PluginManager.iap.OnPurchaseCancelled -= OnPurchaseCancelled;
     }
 
-    private void OnPurchaseFailed(eIAP id, string text)
+    private void OnPurchaseFailed(eIAP id, string message)
     {
         User.watchingvideo = false;
         CGame.popupLayer.CloseWaitGUI();
         CGame.popupLayer.ShowDialogGUI
             (
             Localization.Localize("PURCHASE"),
-            string.Format(Localization.Localize("PURCHASE_FAILED"), text),
+            string.Format(Localization.Localize("PURCHASE_FAILED"), message),
             () => { },
             null,
             Localization.Localize("OK"),

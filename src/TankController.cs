@@ -161,7 +161,7 @@ public class TankController : EnemyController
 			attackStarted = false;
 			if (rocketShooter != null) rocketShooter.Activate(false);
 			// Convoy members keep their movement order; others stop.
-			go = go = myConvoj ? go : 0;
+			go = myConvoj ? go : 0;
 			yield return new WaitForSeconds(5);
 		}
 	}
@@ -191,9 +191,9 @@ public class TankController : EnemyController
 			
 			if(gameObject.tag != "Player")
 			{
-				Vietcong newEnemy = Instantiate(Storage.Instance.p_enemy_soldier) as Vietcong;
+				Vietcong newEnemy = Instantiate(Storage.Instance.p_enemy_soldier);
 				newEnemy.transform.position = destroyed.transform.position + new Vector3(Random.Range(-1.0f, 1.0f), 0.0f, Random.Range (-1.0f,1.0f));
-				newEnemy = Instantiate(Storage.Instance.p_enemy_soldier) as Vietcong;
+				newEnemy = Instantiate(Storage.Instance.p_enemy_soldier);
 				newEnemy.transform.position = destroyed.transform.position + new Vector3(Random.Range(-1.0f, 1.0f), 0.0f, Random.Range (-1.0f,1.0f));
 			}
 			else {
