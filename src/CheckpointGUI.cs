@@ -133,7 +133,7 @@ public class CheckpointGUI : GUIPopup
         }
 
         currentLifes = User.Lifes;
-        Lifes.text = currentLifes + "/" + 10;
+        Lifes.text = currentLifes + "/" + User.MaxLifes;
         // Lives are shown in red at 0, yellow at 1 to 3, and white above that.
         Lifes.color = currentLifes == 0 ? Color.red : currentLifes <= 3 ? Color.yellow : Color.white;
 	}
@@ -504,7 +504,7 @@ public class CheckpointGUI : GUIPopup
             int secounds = (int)TimeManager.Instance.Counter % 60;
             LifesTimer.text = string.Format("{0:00}:{1:00}", minutes, secounds);
             // The refill timer is hidden only when lives are at the maximum of 10.
-            LifesTimer.transform.parent.gameObject.SetActive(currentLifes != 10);
+            LifesTimer.transform.parent.gameObject.SetActive(currentLifes != User.MaxLifes);
             // While this flag is set, the lives label shows a symbol instead of a count and skips
             // the count update.
             if (User.HasIAP_fuel)
@@ -515,7 +515,7 @@ public class CheckpointGUI : GUIPopup
             else if (currentLifes != User.Lifes)
             {
                 currentLifes = User.Lifes;
-                Lifes.text = currentLifes + "/" + 10;
+                Lifes.text = currentLifes + "/" + User.MaxLifes;
                 Lifes.color = currentLifes == 0 ? Color.red : currentLifes <= 3 ? Color.yellow : Color.white;
             }
         }
