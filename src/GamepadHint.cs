@@ -39,7 +39,7 @@ public class GamepadHint : MonoBehaviour
         }
         else
         {
-            if (User.firstStartHint && (SceneManager.GetActiveScene().buildIndex == 0))
+            if (User.firstStartHint && (SceneManager.GetActiveScene().buildIndex == (int)CGame.eApplicationLevel.menu))
             {
                 gameObject.SetActive(false);
                 return;

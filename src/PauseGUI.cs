@@ -191,7 +191,7 @@ public class PauseGUI : GUIPopup
             // Build index 1 is the tutorial scene. Each tutorial state restores a different time
             // scale, because some steps wait while nearly frozen (0.001) and others run at full
             // speed.
-            if (SceneManager.GetActiveScene().buildIndex == 1)
+            if (SceneManager.GetActiveScene().buildIndex == (int)CGame.eApplicationLevel.tutorial)
             {
                 Tutorial[] tuts = Resources.FindObjectsOfTypeAll<Tutorial>();
 
