@@ -57,18 +57,18 @@ public class EnemyConvoyManager : ConvoyManager
 
         if (members != null)
         {
-            int[] azc = new int[2];
+            int[] routeMemberCounts = new int[2];
             enemies = new EnemyController[members.Length];
-            for (int azon = 0; azon < members.Length; azon++)
+            for (int memberIndex = 0; memberIndex < members.Length; memberIndex++)
             {
-                if (members[azon] == null)
+                if (members[memberIndex] == null)
                 {
                     Logger.LogWarning("Welvazo, valami van itt megint");
                 }
                 else
                 {
-                    EnemyController ec = members[azon].GetComponent<EnemyController>();
-                    enemies[azon] = ec;
+                    EnemyController ec = members[memberIndex].GetComponent<EnemyController>();
+                    enemies[memberIndex] = ec;
                     ec.SetConvojConvoj(this);
                     if (stopInOrder)
                     {
@@ -76,15 +76,15 @@ public class EnemyConvoyManager : ConvoyManager
                         {
                             // With two routes, even members use waypoints and odd members use
                             // waypoints2.
-                            ec.waypoints = azon % 2 == 0 ? waypoints : waypoints2;
+                            ec.waypoints = memberIndex % 2 == 0 ? waypoints : waypoints2;
                             // Each later member on a route stops one waypoint earlier: with 5
                             // waypoints the first stops at 5, the next at 4.
-                            ec.last_wp_index = azon % 2 == 0 ? waypoints.Length - azc[0]++ : waypoints2.Length - azc[1]++;
+                            ec.last_wp_index = memberIndex % 2 == 0 ? waypoints.Length - routeMemberCounts[0]++ : waypoints2.Length - routeMemberCounts[1]++;
                         }
                         else
                         {
                             ec.waypoints = waypoints;
-                            ec.last_wp_index = waypoints.Length - azc[0]++;
+                            ec.last_wp_index = waypoints.Length - routeMemberCounts[0]++;
                         }
                     }
                     else
@@ -95,7 +95,7 @@ public class EnemyConvoyManager : ConvoyManager
 
                     if (fireAllowedTrigger)
                     {
-                        fireAllowedTrigger.objectsToActivate.Add(members[azon].GetComponent<EnemyController>());
+                        fireAllowedTrigger.objectsToActivate.Add(members[memberIndex].GetComponent<EnemyController>());
                     }
                 }
             }
@@ -159,32 +159,32 @@ public class EnemyConvoyManager : ConvoyManager
 
     public override int GetLivingMemberCount()
     {
-        var i = 0;
+        var livingCount = 0;
 
-        for (int azon = 0; azon < enemies.Length; ++azon)
+        for (int i = 0; i < enemies.Length; ++i)
         {
-            if (enemies[azon] && !enemies[azon].IsKilled())
+            if (enemies[i] && !enemies[i].IsKilled())
             {
-                ++i;
+                ++livingCount;
             }
         }
 
-        return i;
+        return livingCount;
     }
 
     public override int GetKilledMemberCount()
     {
-        var i = 0;
+        var killedCount = 0;
 
-        for (int azon = 0; azon < enemies.Length; ++azon)
+        for (int i = 0; i < enemies.Length; ++i)
         {
-            if (enemies[azon] && enemies[azon].IsKilled())
+            if (enemies[i] && enemies[i].IsKilled())
             {
-                ++i;
+                ++killedCount;
             }
         }
 
-        return i;
+        return killedCount;
     }
 
     /// <summary>
