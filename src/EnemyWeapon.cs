@@ -108,9 +108,9 @@ public class EnemyWeapon : SaveableObject
         }
         else if (smoke)
         {
-            float tmpVar = 1 - (lives / max_lives);
-            smoke.startSize = tmpVar;
-            smoke.emissionRate = tmpVar * 10;
+            float t_smoke = 1 - (lives / max_lives);
+            smoke.startSize = t_smoke;
+            smoke.emissionRate = t_smoke * 10;
             if (!smoke.gameObject.activeInHierarchy)
             {
                 smoke.gameObject.SetActive(true);
