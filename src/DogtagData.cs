@@ -19,14 +19,14 @@ public struct DogtagData
 	}
 	
 	public void FromString(string s){
-		char[] comap = {','};
-		string[] strings=s.Split(comap);
-		level=int.Parse(strings[0]);
+		char[] separators = {','};
+		string[] parts=s.Split(separators);
+		level=int.Parse(parts[0]);
 		
-		for(int i=1;i<strings.Length;i++){
+		for(int i=1;i<parts.Length;i++){
 			// Appends to the existing list, so places must be non-null and any earlier entries
 			// stay.
-			places.Add(int.Parse(strings[i]));
+			places.Add(int.Parse(parts[i]));
 		}
 	}
 }
