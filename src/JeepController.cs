@@ -19,7 +19,7 @@ public class JeepController : EnemyController
     Material[] newMats;
     Vector3 mPos;
     Vector3 tPos;
-    Quaternion nR;
+    Quaternion targetRotation;
 
     bool attackStarted;
 
@@ -52,9 +52,9 @@ public class JeepController : EnemyController
             {
                 tPos = new Vector3(target.transform.position.x, 0, target.transform.position.z);
                 mPos = new Vector3(tr.position.x, 0, tr.position.z);
-                nR = Quaternion.LookRotation(tPos - mPos);
+                targetRotation = Quaternion.LookRotation(tPos - mPos);
                 // Turn rate grows with speed, so a stopped jeep does not turn.
-                tr.rotation = Quaternion.Slerp(tr.rotation, nR, Time.deltaTime * speed);
+                tr.rotation = Quaternion.Slerp(tr.rotation, targetRotation, Time.deltaTime * speed);
                 speed += Time.deltaTime;
             }
             else
