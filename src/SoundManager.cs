@@ -347,17 +347,17 @@ public class SoundManager : MonoBehaviour {
 	/// after start so FMOD frees it when playback ends.
 	/// </summary>
 	public void PlayExplosion(Transform parent, float pExplosion) {
-		FMOD.Studio.EventInstance grenadeEvent = Instance.GetEvent(eSoundType.Explosions);
-		if (grenadeEvent != null) {
+		FMOD.Studio.EventInstance explosionEvent = Instance.GetEvent(eSoundType.Explosions);
+		if (explosionEvent != null) {
 			FMOD.ATTRIBUTES_3D attributes = FMODUnity.RuntimeUtils.To3DAttributes(parent.position);
-			grenadeEvent.set3DAttributes(attributes);
+			explosionEvent.set3DAttributes(attributes);
 
 			FMOD.Studio.ParameterInstance mParamInstance = null;
 			FMOD.Studio.ParameterInstance mParamInstanceDistance = null;
 			FMOD.Studio.ParameterInstance mParamInstanceReverb = null;
-			grenadeEvent.getParameter("Explosion", out mParamInstance); // Name of parameter in Fmod Event
-			grenadeEvent.getParameter("Distance", out mParamInstanceDistance); // Name of parameter in Fmod Event
-			grenadeEvent.getParameter("Reverb", out mParamInstanceReverb); // Name of parameter in Fmod Event
+			explosionEvent.getParameter("Explosion", out mParamInstance); // Name of parameter in Fmod Event
+			explosionEvent.getParameter("Distance", out mParamInstanceDistance); // Name of parameter in Fmod Event
+			explosionEvent.getParameter("Reverb", out mParamInstanceReverb); // Name of parameter in Fmod Event
 			mParamInstance.setValue(pExplosion); // 0f - 1f
 
 			// Distance to the camera is clamped to 0..20, so an explosion 35 units away is sent as
@@ -370,21 +370,21 @@ public class SoundManager : MonoBehaviour {
 				mParamInstanceReverb.setValue(CGame.gameManager != null && CGame.gameManager.isInCave ? 1f : 0f); // 0f - 1f
 			}
 
-			grenadeEvent.start();
-			grenadeEvent.release();
+			explosionEvent.start();
+			explosionEvent.release();
 		}
 	}
 
 	public void PlayMilitaryRadio(Transform parent, float pParam) {
-		FMOD.Studio.EventInstance grenadeEvent = Instance.GetEvent(eSoundType.MilitaryRadio);
-		if (grenadeEvent != null) {
+		FMOD.Studio.EventInstance radioEvent = Instance.GetEvent(eSoundType.MilitaryRadio);
+		if (radioEvent != null) {
 
 			FMOD.Studio.ParameterInstance mParamInstance = null;
-			grenadeEvent.getParameter("RadioEvent", out mParamInstance); // Name of parameter in Fmod Event
+			radioEvent.getParameter("RadioEvent", out mParamInstance); // Name of parameter in Fmod Event
 			mParamInstance.setValue(pParam);
 
-			grenadeEvent.start();
-			grenadeEvent.release();
+			radioEvent.start();
+			radioEvent.release();
 		}
 	}
 
@@ -416,19 +416,19 @@ public class SoundManager : MonoBehaviour {
 	}
 
 	private void PlayGUISound(float pParam) {
-		FMOD.Studio.EventInstance grenadeEvent = Instance.GetEvent(eSoundType.GUI);
-		if (grenadeEvent != null) {
+		FMOD.Studio.EventInstance guiEvent = Instance.GetEvent(eSoundType.GUI);
+		if (guiEvent != null) {
 
 			FMOD.Studio.ParameterInstance mParamInstance = null;
-			grenadeEvent.getParameter("GUI_Event", out mParamInstance); // Name of parameter in Fmod Event
+			guiEvent.getParameter("GUI_Event", out mParamInstance); // Name of parameter in Fmod Event
 			mParamInstance.setValue(pParam);
 
 			// GUI sounds are placed at the camera so they are heard at full level.
 			FMOD.ATTRIBUTES_3D attributes = FMODUnity.RuntimeUtils.To3DAttributes(CGame.mainCamera.transform.position);
-			grenadeEvent.set3DAttributes(attributes);
+			guiEvent.set3DAttributes(attributes);
 
-			grenadeEvent.start();
-			grenadeEvent.release();
+			guiEvent.start();
+			guiEvent.release();
 		}
 	}
 
@@ -447,12 +447,12 @@ public class SoundManager : MonoBehaviour {
 			return;
 		}
 
-		FMOD.Studio.EventInstance grenadeEvent = Instance.GetEvent(eSoundType.SoldierCollision);
-		if (grenadeEvent != null) {
+		FMOD.Studio.EventInstance soldierEvent = Instance.GetEvent(eSoundType.SoldierCollision);
+		if (soldierEvent != null) {
 			FMOD.ATTRIBUTES_3D attributes = FMODUnity.RuntimeUtils.To3DAttributes(CGame.mainCamera.transform.position);
-			grenadeEvent.set3DAttributes(attributes);
-			grenadeEvent.start();
-			grenadeEvent.release();
+			soldierEvent.set3DAttributes(attributes);
+			soldierEvent.start();
+			soldierEvent.release();
 		}
 
 		// The cooldown is reset even when the event was suppressed by settings.
@@ -470,12 +470,12 @@ public class SoundManager : MonoBehaviour {
 			return;
 		}
 
-		FMOD.Studio.EventInstance grenadeEvent = Instance.GetEvent(eSoundType.SoldierOnTheRope);
-		if (grenadeEvent != null) {
+		FMOD.Studio.EventInstance soldierEvent = Instance.GetEvent(eSoundType.SoldierOnTheRope);
+		if (soldierEvent != null) {
 			FMOD.ATTRIBUTES_3D attributes = FMODUnity.RuntimeUtils.To3DAttributes(CGame.mainCamera.transform.position);
-			grenadeEvent.set3DAttributes(attributes);
-			grenadeEvent.start();
-			grenadeEvent.release();
+			soldierEvent.set3DAttributes(attributes);
+			soldierEvent.start();
+			soldierEvent.release();
 		}
 
 		soldierTimeout = UnityEngine.Random.Range (3.0f, 5.0f);
@@ -491,12 +491,12 @@ public class SoundManager : MonoBehaviour {
 			return;
 		}
 
-		FMOD.Studio.EventInstance grenadeEvent = Instance.GetEvent(eSoundType.SoldierSafe);
-		if (grenadeEvent != null) {
+		FMOD.Studio.EventInstance soldierEvent = Instance.GetEvent(eSoundType.SoldierSafe);
+		if (soldierEvent != null) {
 			FMOD.ATTRIBUTES_3D attributes = FMODUnity.RuntimeUtils.To3DAttributes(CGame.mainCamera.transform.position);
-			grenadeEvent.set3DAttributes(attributes);
-			grenadeEvent.start();
-			grenadeEvent.release();
+			soldierEvent.set3DAttributes(attributes);
+			soldierEvent.start();
+			soldierEvent.release();
 		}
 
 		soldierTimeout = UnityEngine.Random.Range (3.0f, 5.0f);
@@ -521,12 +521,12 @@ public class SoundManager : MonoBehaviour {
 		// The flag is set before playback, so a disabled sound still uses up the one success line.
 		successPlayed = true;
 
-		FMOD.Studio.EventInstance grenadeEvent = Instance.GetEvent(eSoundType.SoldierSuccess);
-		if (grenadeEvent != null) {
+		FMOD.Studio.EventInstance soldierEvent = Instance.GetEvent(eSoundType.SoldierSuccess);
+		if (soldierEvent != null) {
 			FMOD.ATTRIBUTES_3D attributes = FMODUnity.RuntimeUtils.To3DAttributes(CGame.mainCamera.transform.position);
-			grenadeEvent.set3DAttributes(attributes);
-			grenadeEvent.start();
-			grenadeEvent.release();
+			soldierEvent.set3DAttributes(attributes);
+			soldierEvent.start();
+			soldierEvent.release();
 		}
 
 		soldierTimeout = UnityEngine.Random.Range (3.0f, 5.0f);
@@ -542,12 +542,12 @@ public class SoundManager : MonoBehaviour {
 			return;
 		}
 
-		FMOD.Studio.EventInstance grenadeEvent = Instance.GetEvent(eSoundType.SoldierOnTheGround);
-		if (grenadeEvent != null) {
+		FMOD.Studio.EventInstance soldierEvent = Instance.GetEvent(eSoundType.SoldierOnTheGround);
+		if (soldierEvent != null) {
 			FMOD.ATTRIBUTES_3D attributes = FMODUnity.RuntimeUtils.To3DAttributes(CGame.mainCamera.transform.position);
-			grenadeEvent.set3DAttributes(attributes);
-			grenadeEvent.start();
-			grenadeEvent.release();
+			soldierEvent.set3DAttributes(attributes);
+			soldierEvent.start();
+			soldierEvent.release();
 		}
 
 		soldierTimeout = UnityEngine.Random.Range (3.0f, 5.0f);
@@ -556,16 +556,16 @@ public class SoundManager : MonoBehaviour {
 
 	public void PlayAlarm() {
 
-		FMOD.Studio.EventInstance grenadeEvent = Instance.GetEvent(eSoundType.Alarm);
-		if (grenadeEvent != null) {
-			grenadeEvent.start();
-			grenadeEvent.release();
+		FMOD.Studio.EventInstance alarmEvent = Instance.GetEvent(eSoundType.Alarm);
+		if (alarmEvent != null) {
+			alarmEvent.start();
+			alarmEvent.release();
 		}
 
-		FMOD.Studio.EventInstance grenadeEvent2 = Instance.GetEvent(eSoundType.Incoming);
-		if (grenadeEvent2 != null) {
-			grenadeEvent2.start();
-			grenadeEvent2.release();
+		FMOD.Studio.EventInstance incomingEvent = Instance.GetEvent(eSoundType.Incoming);
+		if (incomingEvent != null) {
+			incomingEvent.start();
+			incomingEvent.release();
 		}
 	}
 
@@ -640,16 +640,16 @@ public class SoundManager : MonoBehaviour {
 	}
 
 	public EventInstance PlayMusicEnd() {
-		FMOD.Studio.EventInstance grenadeEvent = Instance.GetEvent(eSoundType.Music_End);
+		FMOD.Studio.EventInstance musicEvent = Instance.GetEvent(eSoundType.Music_End);
 
-		if (grenadeEvent != null) {
-			grenadeEvent.start();
-			grenadeEvent.release();
+		if (musicEvent != null) {
+			musicEvent.start();
+			musicEvent.release();
 		}
 
 		// The returned instance was already released, so callers can only use it until playback
 		// ends.
-		return grenadeEvent;
+		return musicEvent;
 	}
 
 	/// <summary>
