@@ -51,9 +51,9 @@ public class JeepConvoy : SaveableObject
     private Transform saved_target;
     private bool saved_go;
 
-    public void SetConvoj(ConvoyManager o)
+    public void SetConvoj(ConvoyManager convoy)
     {
-        myConvoj = o;
+        myConvoj = convoy;
     }
 
     protected override void Awake()
@@ -227,7 +227,7 @@ public class JeepConvoy : SaveableObject
     /// With true it arms the machine gun on the helicopter once per attack; with false it disarms
     /// and clears the target. Units far along z wait half a second first.
     /// </summary>
-    public System.Collections.IEnumerator AttackHeli(bool i)
+    public System.Collections.IEnumerator AttackHeli(bool attack)
     {
         if (Mathf.Abs(transform.position.z) > 15)
         {
@@ -235,7 +235,7 @@ public class JeepConvoy : SaveableObject
         }
         if (enemyMG)
         {
-            if (i)
+            if (attack)
             {
                 if (!attackStarted)
                 {
