@@ -210,7 +210,7 @@ public class OutOfFuelGUI : GUIPopup
         {
             // The lower bound is the current value, so fuel never decreases here, and the upper
             // bound caps it at 10. For example, 9 + 3 clamps to 10, and 12 stays at 12.
-            User.Lifes=Mathf.Clamp(User.Lifes+ammount,User.Lifes,10);
+            User.Lifes=Mathf.Clamp(User.Lifes+ammount,User.Lifes,User.MaxLifes);
             User.Save(true);
         }
 
@@ -226,7 +226,7 @@ public class OutOfFuelGUI : GUIPopup
 
             // The video button is enabled only while a reward video is available and fuel is below
             // the cap of 10.
-            LifeBuy1.interactable = PluginManager.ads != null && User.rewardvideoavailable && User.Lifes < 10;
+            LifeBuy1.interactable = PluginManager.ads != null && User.rewardvideoavailable && User.Lifes < User.MaxLifes;
 
             // Coin purchases are allowed only up to 7 fuel, so the 3-fuel bundle can reach 10
             // without going over, and only when no fuel IAP is owned. The price turns red when the
