@@ -37,17 +37,17 @@ public class MultiTankController: TankController {
 	/// </summary>
 	float UpdateLife()
 	{
-		float lt = life;
+		float totalLife = life;
 		for (int i=0;i<Stages.Count;i++)
 		{
 			if (!Stages[i].beatable)
 				continue;
 			for (int j=0;j<Stages[i].weapons.Count;j++)
 			{
-				lt+=Stages[i].weapons[j].lives;
+				totalLife+=Stages[i].weapons[j].lives;
 			}
 		}
-		return lt;
+		return totalLife;
 	}
 
 	void SetStageActive(int stage,bool value,bool set_beatable=false)
