@@ -35,7 +35,7 @@ public class MultiTankController: TankController {
 	/// Total health is the tank's own life plus the lives of every weapon in the beatable stages;
 	/// this feeds the HP bar.
 	/// </summary>
-	float UpdateLife()
+	float GetTotalLife()
 	{
 		float totalLife = life;
 		for (int i=0;i<Stages.Count;i++)
@@ -102,7 +102,7 @@ public class MultiTankController: TankController {
 		// Measured on the first Update, not in Start, so the weapons' lives have been set up by
 		// then.
 		if (fullLife==0)
-			fullLife = UpdateLife();
+			fullLife = GetTotalLife();
 		if (IsStageBeaten(active_stage))
 		{
 			SetStageActive(active_stage,false);
@@ -111,7 +111,7 @@ public class MultiTankController: TankController {
 			// active_stage equals Stages.Count.
 			SetStageActive(++active_stage,true);
 		}
-		currentFullLife = UpdateLife();
+		currentFullLife = GetTotalLife();
 	}
 
 	protected override void OnTriggerEnter(Collider other){
