@@ -43,11 +43,11 @@ public class ConvoyManager : SaveableObject
 
         this.Init();
 
-        Transform waypoints = transform.Find("waypoints");
-        if (waypoints) {
+        Transform waypointRoot = transform.Find("waypoints");
+        if (waypointRoot) {
 
-            for (int i = 0; i < waypoints.childCount; i++) {
-                allWayponts.Add(waypoints.GetChild(i).gameObject);
+            for (int i = 0; i < waypointRoot.childCount; i++) {
+                allWayponts.Add(waypointRoot.GetChild(i).gameObject);
             }
         }
 
