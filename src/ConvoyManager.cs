@@ -102,7 +102,7 @@ public class ConvoyManager : SaveableObject
 			// and stays negative. A value of 0 stops spawning.
 			if (respawnCount < 0 || respawnCount > 0)
 			{
-				newConvoy = Instantiate(convoyPrefabs[index], convoySpawnPoint.position, convoySpawnPoint.rotation) as GameObject;
+				newConvoy = Instantiate(convoyPrefabs[index], convoySpawnPoint.position, convoySpawnPoint.rotation);
 				this.Init();
 
 				respawnCount--;
