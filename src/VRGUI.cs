@@ -16,7 +16,7 @@ public class VRGUI : MonoBehaviour
     /// <summary>
     /// Kept as fields so per-frame raycasts reuse one list and event.
     /// </summary>
-    private List<RaycastResult> list = new List<RaycastResult>();
+    private List<RaycastResult> hits = new List<RaycastResult>();
     PointerEventData ped = new PointerEventData(null);
 
     // Use this for initialization
@@ -38,7 +38,7 @@ public class VRGUI : MonoBehaviour
     {
         // Menu Select
         GraphicRaycaster gr = this.GetComponent<GraphicRaycaster>();
-        list.Clear();
+        hits.Clear();
 
         // The screen point of a world position one unit along the camera's forward is where the
         // gaze hits the canvas.
@@ -46,12 +46,12 @@ public class VRGUI : MonoBehaviour
         ped.clickCount = 1;
         ped.clickTime = 1;
 
-        gr.Raycast(ped, list);
-        for (int i = 0; i < list.Count; i++)
+        gr.Raycast(ped, hits);
+        for (int i = 0; i < hits.Count; i++)
         {
             // Only the first hit that resolves to a Button or Toggle is selected; the click flag
             // is passed but unused.
-            if (Click(list[i].gameObject, ped, Input.GetButtonUp("Fire1")))
+            if (Click(hits[i].gameObject, ped, Input.GetButtonUp("Fire1")))
                 break;
         }
 
@@ -59,7 +59,7 @@ public class VRGUI : MonoBehaviour
         if (Input.GetAxis("Horizontal") != 0 || Input.GetAxis("Vertical") != 0)
         {
             GraphicRaycaster graycaster = this.GetComponent<GraphicRaycaster>();
-            List<RaycastResult> list2 = new List<RaycastResult>();
+            List<RaycastResult> scrollHits = new List<RaycastResult>();
 
             PointerEventData ped2 = new PointerEventData(null);
             ped2.position = Camera.main.WorldToScreenPoint(Camera.main.transform.position + Camera.main.transform.forward);
@@ -69,10 +69,10 @@ public class VRGUI : MonoBehaviour
             ped2.scrollDelta = new Vector3(Input.GetAxis("Horizontal") * -250, Input.GetAxis("Vertical") * -250);
             ped2.dragging = true;
 
-            graycaster.Raycast(ped2, list2);
-            for (int i = 0; i < list2.Count; i++)
+            graycaster.Raycast(ped2, scrollHits);
+            for (int i = 0; i < scrollHits.Count; i++)
             {
-                if (Scroll(list2[i].gameObject, ped2))
+                if (Scroll(scrollHits[i].gameObject, ped2))
                     break;
             }
         }
