@@ -2,14 +2,14 @@ using UnityEngine;
 
 public class CargoReplacer : MonoBehaviour
 {
-	private Transform ptr;
+	private Transform parent;
 
-	private bool saved;
+	private bool replaced;
 
 	private void Start()
 	{
-		saved = false;
-		ptr = base.transform.parent;
+		replaced = false;
+		parent = base.transform.parent;
 	}
 
 	/// <summary>
@@ -18,7 +18,7 @@ public class CargoReplacer : MonoBehaviour
 	/// </summary>
 	private void OnBecameInvisible()
 	{
-		if (ptr.CompareTag("Saved") && !saved)
+		if (parent.CompareTag("Saved") && !replaced)
 		{
 			Invoke("Replace", 3f);
 		}
@@ -26,7 +26,7 @@ public class CargoReplacer : MonoBehaviour
 
 	private void OnBecameVisible()
 	{
-		if (ptr.CompareTag("Saved") && !saved)
+		if (parent.CompareTag("Saved") && !replaced)
 		{
 			CancelInvoke("Replace");
 		}
@@ -34,9 +34,9 @@ public class CargoReplacer : MonoBehaviour
 
 	private void Replace()
 	{
-		ptr.position += Vector3.up * 3f;
-		ptr.eulerAngles = Vector3.zero;
+		parent.position += Vector3.up * 3f;
+		parent.eulerAngles = Vector3.zero;
 		// Reset happens at most once per instance.
-		saved = true;
+		replaced = true;
 	}
 }
