@@ -10,7 +10,7 @@ public class Dogtag : MonoBehaviour
 	{
 		// Matches the helicopter's child colliders through their parent; a collider on the
 		// helicopter root itself would not count.
-		if ((bool)other.transform.parent && other.transform.parent.gameObject == CGame.gameManager.helicopter.gameObject)
+		if (other.transform.parent && other.transform.parent.gameObject == CGame.gameManager.helicopter.gameObject)
 		{
 			User.RegisterDogtag(levelIndex, placeIndex);
 			CGame.gameManager.hud.ShowDogtags();
