@@ -319,11 +319,11 @@ public class JeepConvoy : SaveableObject
 
             if (gameObject.tag != "Player")
             {
-                var s = Instantiate(Storage.Instance.p_enemy_soldier);
-                s.transform.position = destroyed.transform.position + new Vector3(Random.Range(-1f, 1f), 0f, Random.Range(-1f, 1f));
+                var soldier = Instantiate(Storage.Instance.p_enemy_soldier);
+                soldier.transform.position = destroyed.transform.position + new Vector3(Random.Range(-1f, 1f), 0f, Random.Range(-1f, 1f));
 
-                s = Instantiate(Storage.Instance.p_enemy_soldier);
-                s.transform.position  =destroyed.transform.position + new Vector3(Random.Range(-1f, 1f), 0f, Random.Range(-1f, 1f));
+                soldier = Instantiate(Storage.Instance.p_enemy_soldier);
+                soldier.transform.position  =destroyed.transform.position + new Vector3(Random.Range(-1f, 1f), 0f, Random.Range(-1f, 1f));
             }
             else
             {
