@@ -43,11 +43,11 @@ public class ConvoyManager : SaveableObject
 
         this.Init();
 
-        Transform waypoints = transform.Find("waypoints");
-        if (waypoints) {
+        Transform waypointRoot = transform.Find("waypoints");
+        if (waypointRoot) {
 
-            for (int i = 0; i < waypoints.childCount; i++) {
-                allWayponts.Add(waypoints.GetChild(i).gameObject);
+            for (int i = 0; i < waypointRoot.childCount; i++) {
+                allWayponts.Add(waypointRoot.GetChild(i).gameObject);
             }
         }
 
@@ -102,7 +102,7 @@ public class ConvoyManager : SaveableObject
 			// and stays negative. A value of 0 stops spawning.
 			if (respawnCount < 0 || respawnCount > 0)
 			{
-				newConvoy = Instantiate(convoyPrefabs[index], convoySpawnPoint.position, convoySpawnPoint.rotation) as GameObject;
+				newConvoy = Instantiate(convoyPrefabs[index], convoySpawnPoint.position, convoySpawnPoint.rotation);
 				this.Init();
 
 				respawnCount--;
