@@ -314,16 +314,16 @@ if (Time.time > timer + rateOfFire)
 
 		if (audio_shoot != null)
 		{
-			bool value = true;
-			audio_shoot.getPaused(out value);
+			bool paused = true;
+			audio_shoot.getPaused(out paused);
 			// The shoot loop follows the pause popup, so it pauses and resumes with the game.
 			if (CGame.popupLayer.HasPauseGUI())
 			{
-				if (!value) audio_shoot.setPaused(true);
+				if (!paused) audio_shoot.setPaused(true);
 			}
 			else
 			{
-				if (value) audio_shoot.setPaused(false);
+				if (paused) audio_shoot.setPaused(false);
 			}
 		}
 	}
@@ -585,13 +585,13 @@ if (Time.time > timer + rateOfFire)
 	float Grenade()
 	{
 		// Target position
-		Vector3 toTarget = target.transform.position;
+		Vector3 targetPosition = target.transform.position;
 		Vector3 turretBase = tr.position;
 
-		float y = toTarget.y - turretBase.y;
-		toTarget.y = turretBase.y = 0;
+		float y = targetPosition.y - turretBase.y;
+		targetPosition.y = turretBase.y = 0;
 
-		float x = (toTarget - turretBase).magnitude;
+		float x = (targetPosition - turretBase).magnitude;
 
 		float v_squared = projectileSpeed * projectileSpeed;
 		float gravity = Physics.gravity.y;
