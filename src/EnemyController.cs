@@ -185,11 +185,11 @@ public class EnemyController : SaveableObject
         else if (!stationary)
         {
             // True when the helicopter is in this enemy's cave; the collider is on only then.
-            bool turnOffColliders = CGame.gameManager.helicopter.caveIDs.Contains(caveID);
+            bool enableColliders = CGame.gameManager.helicopter.caveIDs.Contains(caveID);
 
-            if (turnOffColliders != collider.enabled)
+            if (enableColliders != collider.enabled)
             {
-                collider.enabled = turnOffColliders;
+                collider.enabled = enableColliders;
 
                 if (!collider.enabled)
                 {
@@ -555,10 +555,10 @@ public class EnemyController : SaveableObject
         goingToWaypoint = false;
         go = 0;
 
-        RocketShooter RShooter = transform.GetComponentInChildren<RocketShooter>(true);
-        if (RShooter)
+        RocketShooter rocketShooter = transform.GetComponentInChildren<RocketShooter>(true);
+        if (rocketShooter)
         {
-            RShooter.ResetWeapon();
+            rocketShooter.ResetWeapon();
         }
     }
 
