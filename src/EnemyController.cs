@@ -150,7 +150,7 @@ public class EnemyController : SaveableObject
         RaycastHit hit = new RaycastHit();
         // Casts down from 10000 units above on the ground layer; if ground is hit more than 1 unit
         // above the pivot, the enemy sits under terrain and counts as in a cave.
-        if (Physics.Raycast(mTransform.position + new Vector3(0, 10000, 0), -Vector3.up, out hit, float.MaxValue, (int)CGame.gameManager.helicopter.groundLayer))
+        if (Physics.Raycast(mTransform.position + new Vector3(0, 10000, 0), -Vector3.up, out hit, float.MaxValue, CGame.gameManager.helicopter.groundLayer))
         {
             IsInCave = (hit.point.y - 1) > mTransform.position.y;
         }
