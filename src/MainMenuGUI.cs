@@ -62,7 +62,7 @@ public class MainMenuGUI : GUIMenu
     {
         currentLifes = User.Lifes;
         // Lives are always shown against a maximum of 10.
-        Lifes.text = currentLifes + "/"+10;
+        Lifes.text = currentLifes + "/"+User.MaxLifes;
         Lifes.color = currentLifes == 0 ? Color.red : currentLifes <= 3 ? Color.yellow : Color.white;
         // Random.Range excludes 16, so keys SLOGAN_1 to SLOGAN_15 must exist.
         int selection = UnityEngine.Random.Range(1, 16);
@@ -235,7 +235,7 @@ public class MainMenuGUI : GUIMenu
             int second = ((int)TimeManager.Instance.Counter % 60);
             Timeleft.text = string.Format("{0:00}:{1:00}", minute, second);
             // The refill timer is hidden once lives reach 10.
-            Timeleft.transform.parent.gameObject.SetActive(currentLifes != 10);
+            Timeleft.transform.parent.gameObject.SetActive(currentLifes != User.MaxLifes);
         }
         else if(Timeleft.transform.parent.gameObject.activeInHierarchy)
         {
@@ -252,7 +252,7 @@ public class MainMenuGUI : GUIMenu
         else if (currentLifes != User.Lifes)
         {
             currentLifes = User.Lifes;
-            Lifes.text = currentLifes + "/" + 10;
+            Lifes.text = currentLifes + "/" + User.MaxLifes;
             // 0 lives show red, 1 to 3 yellow, more white.
             Lifes.color = currentLifes == 0 ? Color.red : currentLifes <= 3 ? Color.yellow : Color.white;
         }

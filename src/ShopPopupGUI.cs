@@ -78,7 +78,7 @@ public class ShopPopupGUI : GUIPopup
 		InitOkButtons(null, OnClose);
 		
 		currentLifes = User.Lifes;
-		actLifes.text = currentLifes + "/" + 10;
+		actLifes.text = currentLifes + "/" + User.MaxLifes;
 		currentCoins = User.coins;
 		Money.text = currentCoins.ToString();
 		restoreFeature.SetActive(Application.platform != RuntimePlatform.Android);
@@ -368,7 +368,7 @@ public class ShopPopupGUI : GUIPopup
 	
 	void IncreaseLifes(int ammount = 1)
 	{
-		User.Lifes = Mathf.Clamp(User.Lifes + ammount, User.Lifes, 10);
+		User.Lifes = Mathf.Clamp(User.Lifes + ammount, User.Lifes, User.MaxLifes);
 		User.Save(true);
 	}
 	
@@ -402,7 +402,7 @@ public class ShopPopupGUI : GUIPopup
 			int seconds = (int)TimeManager.Instance.Counter % 60;
 			
 			Timeleft.text = string.Format("{0:00}:{1:00}", minutes, seconds);
-			Timeleft.transform.parent.gameObject.SetActive(currentLifes != 10);
+			Timeleft.transform.parent.gameObject.SetActive(currentLifes != User.MaxLifes);
 		}
 		else if(Timeleft.transform.parent.gameObject.activeInHierarchy)
 		{
@@ -417,7 +417,7 @@ public class ShopPopupGUI : GUIPopup
 		else if(currentLifes != User.Lifes)
 		{
 			currentLifes = User.Lifes;
-			actLifes.text = currentLifes + "/" + 10;
+			actLifes.text = currentLifes + "/" + User.MaxLifes;
 			actLifes.color = (currentLifes == 0 ? Color.red : (currentLifes <= 3 ? Color.yellow : Color.white));
 		}        
     }
