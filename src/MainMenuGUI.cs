@@ -82,12 +82,12 @@ public class MainMenuGUI : GUIMenu
 
         if (!ControlManager.IsControllerConnected && PlatformChecker.PlatformType == PlatformTypes.Ouya)
         {
-            string name = "";
+            string joystickList = "";
             var names = Input.GetJoystickNames();
             foreach (var n in names)
             {
                 // The joystick name list is built but not shown in the alert.
-                name += "- '" + n + "' \n";
+                joystickList += "- '" + n + "' \n";
             }
             EtceteraAndroid.showAlert("Gamepad Not Connected", "This game requires a Gamepad. Please connect your gamepad.", "Ok");
         }
@@ -132,12 +132,12 @@ public class MainMenuGUI : GUIMenu
     }
 
 
-    void ExitGame(string s)
+    void ExitGame(string button)
     {
         // Progress is saved whether or not the player confirmed exit.
         User.Save(true);
         shouldPopEscape = true;
-        if (s == "Yes")
+        if (button == "Yes")
         {
             Application.Quit();
         }
