@@ -7,10 +7,10 @@ public class Buttonfixer : MonoBehaviour
 	{
 		// Includes inactive children so hidden menus are also covered, then the script removes
 		// itself since the work is one-shot.
-		Selectable[] componentsInChildren = GetComponentsInChildren<Selectable>(true);
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		Selectable[] selectables = GetComponentsInChildren<Selectable>(true);
+		for (int i = 0; i < selectables.Length; i++)
 		{
-			componentsInChildren[i].navigation = new Navigation
+			selectables[i].navigation = new Navigation
 			{
 				mode = Navigation.Mode.None
 			};
