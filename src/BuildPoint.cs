@@ -31,10 +31,10 @@ public class BuildPoint : SafeZone
 			matchingCargo.SetActive(CGame.gameManager.cargos.Count == 0);
 			gameObject.SetActive(false);
 			
-			Vector3 t = transform.position;
+			Vector3 pos = transform.position;
 			// Gameplay runs on the z = 0 plane, so the spot is flattened onto it.
-			t.z = 0;
-			transform.position = t;
+			pos.z = 0;
+			transform.position = pos;
 		}
 	}
 	
