@@ -39,10 +39,10 @@ public class IngameOfferGUI : GUIPopup
         IAP_label_hind.text = hindpriceString;
 
         // show one random offer
-        var random = Random.Range(0, Offers.Length);
+        var shownOffer = Random.Range(0, Offers.Length);
         for (int i = 0; i < Offers.Length; i++)
         {
-            if (i == random)
+            if (i == shownOffer)
             {
                 Offers[i].SetActive(true);
             }
