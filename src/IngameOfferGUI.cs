@@ -35,8 +35,7 @@ public class IngameOfferGUI : GUIPopup
         IAP_label_superpack.text = product.currency + (product.currency.Length > 1 ? " " : "") + product.price;
         product = PluginManager.iap.GetIAPProduct(eIAP.Hind);
         // The Hind label always puts a space after the currency, whatever its length.
-        string hindpriceString = product.currency + " " + product.price;
-        IAP_label_hind.text = hindpriceString;
+        IAP_label_hind.text = product.currency + " " + product.price;
 
         // show one random offer
         var shownOffer = Random.Range(0, Offers.Length);
