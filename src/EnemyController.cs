@@ -150,7 +150,7 @@ public class EnemyController : SaveableObject
         RaycastHit hit = new RaycastHit();
         // Casts down from 10000 units above on the ground layer; if ground is hit more than 1 unit
         // above the pivot, the enemy sits under terrain and counts as in a cave.
-        if (Physics.Raycast(mTransform.position + new Vector3(0, 10000, 0), -Vector3.up, out hit, float.MaxValue, (int)CGame.gameManager.helicopter.groundLayer))
+        if (Physics.Raycast(mTransform.position + new Vector3(0, 10000, 0), -Vector3.up, out hit, float.MaxValue, CGame.gameManager.helicopter.groundLayer))
         {
             IsInCave = (hit.point.y - 1) > mTransform.position.y;
         }
@@ -185,11 +185,11 @@ public class EnemyController : SaveableObject
         else if (!stationary)
         {
             // True when the helicopter is in this enemy's cave; the collider is on only then.
-            bool turnOffColliders = CGame.gameManager.helicopter.caveIDs.Contains(caveID);
+            bool enableColliders = CGame.gameManager.helicopter.caveIDs.Contains(caveID);
 
-            if (turnOffColliders != collider.enabled)
+            if (enableColliders != collider.enabled)
             {
-                collider.enabled = turnOffColliders;
+                collider.enabled = enableColliders;
 
                 if (!collider.enabled)
                 {
@@ -555,10 +555,10 @@ public class EnemyController : SaveableObject
         goingToWaypoint = false;
         go = 0;
 
-        RocketShooter RShooter = transform.GetComponentInChildren<RocketShooter>(true);
-        if (RShooter)
+        RocketShooter rocketShooter = transform.GetComponentInChildren<RocketShooter>(true);
+        if (rocketShooter)
         {
-            RShooter.ResetWeapon();
+            rocketShooter.ResetWeapon();
         }
     }
 
