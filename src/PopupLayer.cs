@@ -582,7 +582,7 @@ public class PopupLayer : MonoBehaviour
         }
         if (CGame.menuLayer != null)
         {
-            ((Component)CGame.menuLayer).gameObject.SetActive(false);
+            CGame.menuLayer.gameObject.SetActive(false);
         }
     }
 
@@ -600,7 +600,7 @@ public class PopupLayer : MonoBehaviour
         }
         if (CGame.menuLayer != null)
         {
-            ((Component)CGame.menuLayer).gameObject.SetActive(true);
+            CGame.menuLayer.gameObject.SetActive(true);
         }
     }
 }
