@@ -328,7 +328,7 @@ public class PopupLayer : MonoBehaviour
     public void ShowOfferGUI(Result r)
     {
 		// The result is kept so that closing the offer can go on to the mission failed screen.
-		this.results = r;
+		this.offerResult = r;
         CloseOfferGUI();
         offerGUI = offerGUIInstance;
         offerGUI.gameObject.SetActive(true);
@@ -340,12 +340,12 @@ public class PopupLayer : MonoBehaviour
         {
             offerGUI.gameObject.SetActive(false);
             // Closing an open offer goes on to the mission failed screen with the stored result.
-            ShowMissionFailedGUI(results);
+            ShowMissionFailedGUI(offerResult);
         }
         offerGUI = null;
     }
 
-    private Result results;
+    private Result offerResult;
 
     public void ShowPauseGUI()
     {
