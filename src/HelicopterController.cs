@@ -297,7 +297,7 @@ public class HelicopterController : EnemyController
                 enemyMG.Activate(false);
             }
             // Convoy members keep their go value; lone helicopters stop.
-            go = go = myConvoj ? go : 0;
+            go = myConvoj ? go : 0;
             yield return new WaitForSeconds(5);
         }
     }
