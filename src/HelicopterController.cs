@@ -471,12 +471,12 @@ public class HelicopterController : EnemyController
     void Move()
     {
         Vector3 force = body.velocity + Physics.gravity;
-        float _alt = Altitude(body.worldCenterOfMass);
+        float altitude = Altitude(body.worldCenterOfMass);
         Vector3 dest = destination;
         // Below 10 units, the target is raised by the shortfall; for example, altitude 4 adds 6 to
         // dest.y.
-        if (_alt < 10.0f)
-            dest.y = dest.y + 10.0f - _alt;
+        if (altitude < 10.0f)
+            dest.y = dest.y + 10.0f - altitude;
         Vector3 dvel = dest - body.worldCenterOfMass;
         // Desired velocity points at the destination, limited to MaxSpeed.
         dvel = dvel.normalized * Mathf.Min(dvel.magnitude, MaxSpeed);
@@ -502,10 +502,10 @@ public class HelicopterController : EnemyController
             dvel = (CGame.gameManager.helicopter.transform.position - body.worldCenterOfMass).normalized * 2;
         }
 
-        Vector3 tmp = body.transform.up * Vector3.Dot(body.transform.up, body.angularVelocity);
+        Vector3 axisSpin = body.transform.up * Vector3.Dot(body.transform.up, body.angularVelocity);
         // Damps spin around the up axis by 10% per step; the forward and right axes below are
         // damped fully.
-        body.AddTorque(-tmp * body.inertiaTensor.y * 0.1f / Time.fixedDeltaTime);
+        body.AddTorque(-axisSpin * body.inertiaTensor.y * 0.1f / Time.fixedDeltaTime);
 
         // A horizontal desired speed of 1 or less counts as arrival and moves on to the next
         // checkpoint.
@@ -555,11 +555,11 @@ public class HelicopterController : EnemyController
             destination = CGame.gameManager.helicopter.transform.position + Vector3.right *  followingPosition.x * 10 + Vector3.forward *followingPosition.z * 5;
             start = false;
         }
-        tmp = body.transform.forward * Vector3.Dot(body.transform.forward, body.angularVelocity);
-        body.AddTorque(-tmp * body.inertiaTensor.z / Time.fixedDeltaTime);
+        axisSpin = body.transform.forward * Vector3.Dot(body.transform.forward, body.angularVelocity);
+        body.AddTorque(-axisSpin * body.inertiaTensor.z / Time.fixedDeltaTime);
 
-        tmp = body.transform.right * Vector3.Dot(body.transform.right, body.angularVelocity);
-        body.AddTorque(-tmp * body.inertiaTensor.x / Time.fixedDeltaTime);
+        axisSpin = body.transform.right * Vector3.Dot(body.transform.right, body.angularVelocity);
+        body.AddTorque(-axisSpin * body.inertiaTensor.x / Time.fixedDeltaTime);
     }
 
     void FixedUpdate()
