@@ -94,7 +94,7 @@ public class CameraManager : MonoBehaviour {
     /// </summary>
     /// <returns>True if target cam is being used.</returns>
 	private bool TargetCamera() {
-		float maxHelpDistance = 0f;
+		float maxHorizDistance = 0f;
 		float maxVertDistance = 0f;
 
 		target = null;
@@ -125,11 +125,11 @@ public class CameraManager : MonoBehaviour {
 			if (-Mathf.Sign (render_forward) != Mathf.Sign (XDir))
 				continue;
             
-			// maxHelpDistance stays signed here, but the farthest enemy is chosen by absolute x
+			// maxHorizDistance stays signed here, but the farthest enemy is chosen by absolute x
 			// distance.
-			if (Mathf.Abs (XDir) > Mathf.Abs (maxHelpDistance)) {
+			if (Mathf.Abs (XDir) > Mathf.Abs (maxHorizDistance)) {
 				target = enemies [i];
-				maxHelpDistance = XDir;
+				maxHorizDistance = XDir;
             }
 
 			XDir = enemies [i].position.y - rT.position.y;
@@ -158,43 +158,43 @@ public class CameraManager : MonoBehaviour {
 
 
         // Half the horizontal span to cover, plus a 10 unit margin.
-        maxHelpDistance = Mathf.Abs (goalLookAt.x - hR.position.x)+10f;
+        maxHorizDistance = Mathf.Abs (goalLookAt.x - hR.position.x)+10f;
         float maxZDist=21;
 
 
 		// Whichever axis needs more room sets the distance; the vertical case uses the vertical
 		// FOV.
-		if (maxHelpDistance > maxVertDistance) {
+		if (maxHorizDistance > maxVertDistance) {
 			// Distance at which the half span just fits. Example: span 20, TANHFOV 1.03 gives
 			// about 19.5.
-			float u = (-maxHelpDistance / TANHFOV) ;
+			float u = (-maxHorizDistance / TANHFOV) ;
 			// Past the 21 unit cap the enemy cannot fit, so the view slides toward the craft by
-			// |CYL|*(|u|-21)/|u|. Example: u = -29.2, |CYL| = 10 shifts it about 2.8.
+			// |heliOffsetX|*(|u|-21)/|u|. Example: u = -29.2, |heliOffsetX| = 10 shifts it about 2.8.
 			if(u < -maxZDist)
 			{
-				float CYL = hT.position.x-goalLookAt.x;
-				float driftZ = Mathf.Abs(CYL);
+				float heliOffsetX = hT.position.x-goalLookAt.x;
+				float heliDistX = Mathf.Abs(heliOffsetX);
 				float ddu = -maxZDist-u;
-				float driftX  = (ddu*driftZ)/u;
+				float driftX  = (ddu*heliDistX)/u;
 
 
-				goalLookAt.x -= Mathf.Sign(CYL)*driftX;
-				goalPos.x -= Mathf.Sign(CYL)*driftX;
+				goalLookAt.x -= Mathf.Sign(heliOffsetX)*driftX;
+				goalPos.x -= Mathf.Sign(heliOffsetX)*driftX;
 
 			}
-			goalPos.z = Mathf.Clamp(-maxHelpDistance / TANHFOV, -maxZDist, -15f);
+			goalPos.z = Mathf.Clamp(-maxHorizDistance / TANHFOV, -maxZDist, -15f);
 		} else {
 			float u = (-maxVertDistance / TANFOV) ;
 			if(u < -maxZDist)
 			{
-				float CYL = hT.position.x-goalLookAt.x;
-				float driftZ = Mathf.Abs(CYL);
+				float heliOffsetX = hT.position.x-goalLookAt.x;
+				float heliDistX = Mathf.Abs(heliOffsetX);
 				float ddu = -maxZDist-u;
-				float driftX  = (ddu*driftZ)/u;
+				float driftX  = (ddu*heliDistX)/u;
 
 
-				goalLookAt.x -= Mathf.Sign(CYL)*driftX;
-				goalPos.x -= Mathf.Sign(CYL)*driftX;
+				goalLookAt.x -= Mathf.Sign(heliOffsetX)*driftX;
+				goalPos.x -= Mathf.Sign(heliOffsetX)*driftX;
 
 			}
 
@@ -238,20 +238,20 @@ public class CameraManager : MonoBehaviour {
             hV = hR.velocity;
 
         prevHelipos = hT.position;
-        float scalar = hV.magnitude;
+        float heliSpeed = hV.magnitude;
         last_hit = hit.point;
         float altitude = Mathf.Min (CGame.gameManager.helicopter.altitude, 20f);
 
 		// Enemy framing runs only when airborne, at or below altitude 20 and at speed 10 or less.
 		// TargetCamera is called last, so it moves the camera only when the other checks pass.
-		if (!CGame.gameManager.landed && CGame.gameManager.helicopter.altitude <= 20f && scalar <= (10f) && !unloadCargoMode && TargetCamera()) {
+		if (!CGame.gameManager.landed && CGame.gameManager.helicopter.altitude <= 20f && heliSpeed <= (10f) && !unloadCargoMode && TargetCamera()) {
 			prevY = hT.position.y;
 			return;
 		}
 
 
 		if (!unloadCargoMode) {
-			float velocity_factor = Mathf.Min (scalar / 15.0f, 1f);
+			float velocity_factor = Mathf.Min (heliSpeed / 15.0f, 1f);
 			float vertical_speed_factor = Mathf.Min (hV.y / 15.0f, 1f);
 			elevation_factor = Mathf.Min (altitude / 20f, 1f);
 
@@ -410,8 +410,8 @@ public class CameraManager : MonoBehaviour {
             return;
 		// A candidate nearer in x than the current target never replaces it.
 		if (target) {
-			float Target_dirX = Mathf.Abs (hR.position.x - t.position.x);
-			if (Target_dirX < Mathf.Abs (hR.position.x - target.position.x)) {
+			float candidateDistX = Mathf.Abs (hR.position.x - t.position.x);
+			if (candidateDistX < Mathf.Abs (hR.position.x - target.position.x)) {
 				return;
 			}
 			
