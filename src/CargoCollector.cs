@@ -16,9 +16,9 @@ public class CargoCollector : MonoBehaviour
 
 	
 	bool taken;
-	bool tC;
-	Rigidbody rR;
-	CharacterJoint rJ;
+	bool ropeConnected;
+	Rigidbody firstRopeBody;
+	CharacterJoint firstRopeJoint;
 	Transform heliJoint;
 	Transform renderTransform;
 
@@ -36,7 +36,7 @@ public class CargoCollector : MonoBehaviour
 	
 	Vector3 kicsithatrebb = new Vector3(0, 0, 0.2f);
 	
-	FixedJoint c;
+	FixedJoint cargoJoint;
 
 	
 	void Start ()
@@ -53,18 +53,18 @@ public class CargoCollector : MonoBehaviour
 		
 		if (CGame.gameManager.mission.Mode == Mission.eMissionMode.Cargo) CGame.gameManager.hud.SetHeliMax(1);
 		
-		rR = ropes[0].GetComponent<Rigidbody>();
-		rJ = ropes[0].GetComponent<CharacterJoint>();
+		firstRopeBody = ropes[0].GetComponent<Rigidbody>();
+		firstRopeJoint = ropes[0].GetComponent<CharacterJoint>();
 		
 		taken = false;
-		tC = true;
+		ropeConnected = true;
 			
 		if (!heliJoint)
 		{
 			heliJoint = new GameObject("HeliJoint").transform;
 			heliJoint.parent = htr;
 			// Anchor placed where the first rope segment starts, parented to the helicopter.
-			heliJoint.position = rR.transform.position;
+			heliJoint.position = firstRopeBody.transform.position;
 		}
 		
 		for (int i = 0; i < ropes.Length; i++)
@@ -107,23 +107,23 @@ public class CargoCollector : MonoBehaviour
 
 		if (taken)
 		{
-			// tC tracks whether the first segment is physically connected, so the joint is
+			// ropeConnected tracks whether the first segment is physically connected, so the joint is
 			// switched only on a change of state.
-			if (!tC)
+			if (!ropeConnected)
 			{
-				rJ.connectedBody = htr.GetComponent<Rigidbody>();
-				rR.isKinematic = false;
-				tC = true;
+				firstRopeJoint.connectedBody = htr.GetComponent<Rigidbody>();
+				firstRopeBody.isKinematic = false;
+				ropeConnected = true;
 			}
 		}
 		else
 		{
-			if (tC)
+			if (ropeConnected)
 			{
-				rJ.connectedBody = null;
-				rR.isKinematic = true;
-				rR.transform.rotation = Quaternion.identity;
-				tC = false;
+				firstRopeJoint.connectedBody = null;
+				firstRopeBody.isKinematic = true;
+				firstRopeBody.transform.rotation = Quaternion.identity;
+				ropeConnected = false;
 			}
 			if (ropes[0].localPosition.x != 0)
 			{
@@ -165,8 +165,8 @@ public class CargoCollector : MonoBehaviour
 			hookModel.parent = other.transform;
 			hookModel.position = ropes[ropes.Length - 1].position;
 			
-			c = other.gameObject.AddComponent<FixedJoint>();
-			c.connectedBody = GetComponent<Rigidbody>();
+			cargoJoint = other.gameObject.AddComponent<FixedJoint>();
+			cargoJoint.connectedBody = GetComponent<Rigidbody>();
 			
 			cargo = other.gameObject.GetComponent<Cargo>();
 			List<GameObject> zones = cargo.safeZones;
@@ -195,11 +195,11 @@ public class CargoCollector : MonoBehaviour
 		
 		hookModel.parent = ropes[ropes.Length - 1];
 		hookModel.localPosition = Vector3.zero;
-		if (c)
+		if (cargoJoint)
 		{
-			c.transform.parent = null;
-			c.GetComponent<Rigidbody>().isKinematic = false;
-			c.GetComponent<Rigidbody>().detectCollisions = true;
+			cargoJoint.transform.parent = null;
+			cargoJoint.GetComponent<Rigidbody>().isKinematic = false;
+			cargoJoint.GetComponent<Rigidbody>().detectCollisions = true;
 		}
 		
 		if (cargo)
@@ -219,18 +219,18 @@ public class CargoCollector : MonoBehaviour
 	{
 		SetFree();
 
-		if (c)
+		if (cargoJoint)
 		{
 			// The cargo is returned to its recorded start pose with its velocity zeroed.
-			Transform t = oTr != null ? oTr : c.transform;
+			Transform t = oTr != null ? oTr : cargoJoint.transform;
 			if (t != null)
 			{
 				Bounds b = t.gameObject.GetComponent<Collider>().bounds;
 
 				t.tag = "Cargo";
-				if (c != null)
+				if (cargoJoint != null)
 				{
-					c.connectedBody = null;
+					cargoJoint.connectedBody = null;
 				}
 				t.transform.GetComponent<Rigidbody>().velocity = Vector3.zero;	
 
@@ -238,10 +238,10 @@ public class CargoCollector : MonoBehaviour
 
 				t.transform.rotation = cargo.startRot;
 				t.transform.position = cargo.startPos;
-				if(c != null)
+				if(cargoJoint != null)
 				{
 					// The joint is destroyed last, after the cargo's tag and pose are restored.
-					Destroy(c);
+					Destroy(cargoJoint);
 				}
 			}
 		}
