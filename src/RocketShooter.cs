@@ -168,8 +168,7 @@ public class RocketShooter : EnemyWeapon
             RaycastHit hit = new RaycastHit();
             if (Physics.Raycast(rocketHolder.position, rocketHolder.forward, out hit, 300f, layer) && hit.transform.tag == "Player")
             {
-                int cC = ammoBox.childCount;
-                if (cC > 0)
+                if (ammoBox.childCount > 0)
                 {
                     // The first child of the ammo box is fired next and is switched on after a
                     // half-second delay; if it stays under the box the launcher keeps firing that
