@@ -32,7 +32,7 @@ public class RocketShooter : EnemyWeapon
     public FMOD.Studio.ParameterInstance audio_shot_reverb;
 
     private GameObject target;
-    private int layer;
+    private int shotMask;
 
     protected override void Start()
     {
@@ -160,13 +160,13 @@ public class RocketShooter : EnemyWeapon
         {
             // The mask is built lazily once, taking in ground so terrain between the launcher and
             // the player blocks the shot.
-            if (layer == 0)
-                layer = CGame.gameManager.helicopter.groundLayer | LayerMask.GetMask("Player");
+            if (shotMask == 0)
+                shotMask = CGame.gameManager.helicopter.groundLayer | LayerMask.GetMask("Player");
             isShooting = true;
             if ( rHLine != null)
                 rHLine.enabled = true;
             RaycastHit hit = new RaycastHit();
-            if (Physics.Raycast(rocketHolder.position, rocketHolder.forward, out hit, 300f, layer) && hit.transform.tag == "Player")
+            if (Physics.Raycast(rocketHolder.position, rocketHolder.forward, out hit, 300f, shotMask) && hit.transform.tag == "Player")
             {
                 if (ammoBox.childCount > 0)
                 {
