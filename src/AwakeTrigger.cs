@@ -33,8 +33,8 @@ public class AwakeTrigger : MonoBehaviour
 			}
 			else if (other.gameObject.tag == "Flare")
 			{
-				SoldierFlare sF = other.GetComponent<SoldierFlare>();
-				sF.Shoot ();
+				SoldierFlare flare = other.GetComponent<SoldierFlare>();
+				flare.Shoot ();
 			}
 		}
 	}
@@ -51,25 +51,25 @@ public class AwakeTrigger : MonoBehaviour
 		if (awakeType == tType.Enemies && other.gameObject.tag == "Tank")
 		{
 			//Awake enemy
-			TankController tC = other.GetComponent<TankController>();
-			if (tC)
+			TankController tank = other.GetComponent<TankController>();
+			if (tank)
 			{
-				float d = Vector3.Distance(tC.transform.position, awakeObject.transform.position);
+				float d = Vector3.Distance(tank.transform.position, awakeObject.transform.position);
 				// A tank following waypoints keeps its route and only starts shooting; an idle one
 				// also takes the target and is driven.
-				if(!tC.IsGoingWaypoint() && tC.SetTarget(awakeObject, d))
+				if(!tank.IsGoingWaypoint() && tank.SetTarget(awakeObject, d))
 				{
-					tC.SetShootTarget(awakeObject, d);
-					StartCoroutine(tC.AttackHeli(true));
+					tank.SetShootTarget(awakeObject, d);
+					StartCoroutine(tank.AttackHeli(true));
 					// Drive value is distance beyond keepDistance clamped to -1..1: 3 units too
 					// far gives 1, 0.5 too close gives -0.5, backing away.
-					tC.SetGo(Mathf.Clamp((d - keepDistance), -1, 1));
+					tank.SetGo(Mathf.Clamp((d - keepDistance), -1, 1));
 				}
 				else
 				{
-					if (tC.IsGoingWaypoint()){
-						tC.SetShootTarget(awakeObject, d);
-						StartCoroutine(tC.AttackHeli(true));
+					if (tank.IsGoingWaypoint()){
+						tank.SetShootTarget(awakeObject, d);
+						StartCoroutine(tank.AttackHeli(true));
 					}
 				}
 			}
@@ -77,22 +77,22 @@ public class AwakeTrigger : MonoBehaviour
 		else if (awakeType == tType.Enemies && other.gameObject.tag == "EnemyHeli")
 		{
 			//Awake enemy
-			HelicopterController tC = other.GetComponent<HelicopterController>();
-			if (tC)
+			HelicopterController heli = other.GetComponent<HelicopterController>();
+			if (heli)
 			{
-				float d = Vector3.Distance(tC.transform.position, awakeObject.transform.position);
-				if(!tC.IsGoingWaypoint() && tC.SetTarget(awakeObject, d))
+				float d = Vector3.Distance(heli.transform.position, awakeObject.transform.position);
+				if(!heli.IsGoingWaypoint() && heli.SetTarget(awakeObject, d))
 				{
-					tC.SetShootTarget(awakeObject, d);
-					StartCoroutine(tC.AttackHeli(true));
-					tC.SetGo(Mathf.Clamp((d - keepDistance), -1, 1));
+					heli.SetShootTarget(awakeObject, d);
+					StartCoroutine(heli.AttackHeli(true));
+					heli.SetGo(Mathf.Clamp((d - keepDistance), -1, 1));
 				}
 				else
 				{
-					if (tC.IsGoingWaypoint())
+					if (heli.IsGoingWaypoint())
 					{
-						tC.SetShootTarget(awakeObject, d);
-						StartCoroutine(tC.AttackHeli(true));
+						heli.SetShootTarget(awakeObject, d);
+						StartCoroutine(heli.AttackHeli(true));
 					}
 				}
 				
@@ -102,31 +102,31 @@ public class AwakeTrigger : MonoBehaviour
 		else if (awakeType == tType.Enemies && other.gameObject.tag == "Jeep")
 		{
 			//Awake enemy
-			JeepController tC = other.GetComponent<JeepController>();
-			if (tC)
+			JeepController jeep = other.GetComponent<JeepController>();
+			if (jeep)
 			{
-				float d = Vector3.Distance(tC.transform.position, awakeObject.transform.position);
-				if(!tC.IsGoingWaypoint() && tC.SetTarget(awakeObject, d))
+				float d = Vector3.Distance(jeep.transform.position, awakeObject.transform.position);
+				if(!jeep.IsGoingWaypoint() && jeep.SetTarget(awakeObject, d))
 				{
-					tC.SetShootTarget(awakeObject, d);
-					StartCoroutine(tC.AttackHeli(true));
-					tC.SetGo(Mathf.Clamp((d - keepDistance), -1, 1));
+					jeep.SetShootTarget(awakeObject, d);
+					StartCoroutine(jeep.AttackHeli(true));
+					jeep.SetGo(Mathf.Clamp((d - keepDistance), -1, 1));
 				}
 				else
 				{
-					if (tC.IsGoingWaypoint()){
-						tC.SetShootTarget(awakeObject, d);
-						StartCoroutine(tC.AttackHeli(true));
+					if (jeep.IsGoingWaypoint()){
+						jeep.SetShootTarget(awakeObject, d);
+						StartCoroutine(jeep.AttackHeli(true));
 					}
 				}
 			}
 		}
 		else if (awakeType == tType.Enemies && other.gameObject.tag == "Convoy")
 		{
-			JeepConvoy t = other.GetComponent<JeepConvoy>();
-			if (t)
+			JeepConvoy convoy = other.GetComponent<JeepConvoy>();
+			if (convoy)
 			{
-				StartCoroutine(t.AttackHeli(true));
+				StartCoroutine(convoy.AttackHeli(true));
 			}
 		}
 		
@@ -144,36 +144,36 @@ public class AwakeTrigger : MonoBehaviour
 		}
 		else if (awakeType == tType.Enemies && other.gameObject.tag == "Tank")
 		{
-			TankController tC = other.GetComponent<TankController>();
+			TankController tank = other.GetComponent<TankController>();
 			
 			// Shoot target is cleared before the attack is stopped and the move target last;
 			// components are assumed present for these tags.
-			tC.SetShootTarget(null, float.MaxValue);
-			StartCoroutine(tC.AttackHeli(false));
-			tC.SetTarget(null, float.MaxValue);
+			tank.SetShootTarget(null, float.MaxValue);
+			StartCoroutine(tank.AttackHeli(false));
+			tank.SetTarget(null, float.MaxValue);
 		}
 		else if (awakeType == tType.Enemies && other.gameObject.tag == "EnemyHeli")
 		{
-			HelicopterController tC = other.GetComponent<HelicopterController>();
+			HelicopterController heli = other.GetComponent<HelicopterController>();
 			
-			tC.SetShootTarget(null, float.MaxValue);
-			StartCoroutine(tC.AttackHeli(false));
-			tC.SetTarget(null, float.MaxValue);
+			heli.SetShootTarget(null, float.MaxValue);
+			StartCoroutine(heli.AttackHeli(false));
+			heli.SetTarget(null, float.MaxValue);
 		}
 		else if (awakeType == tType.Enemies && other.gameObject.tag == "Jeep")
 		{
-			JeepController tC = other.GetComponent<JeepController>();
+			JeepController jeep = other.GetComponent<JeepController>();
 			
-			tC.SetShootTarget(null, float.MaxValue);
-			StartCoroutine(tC.AttackHeli(false));
-			tC.SetTarget(null, float.MaxValue);
+			jeep.SetShootTarget(null, float.MaxValue);
+			StartCoroutine(jeep.AttackHeli(false));
+			jeep.SetTarget(null, float.MaxValue);
 		}
 		else if (awakeType == tType.Enemies && other.gameObject.tag == "Convoy")
 		{
-			JeepConvoy t = other.GetComponent<JeepConvoy>();
-			if (t)
+			JeepConvoy convoy = other.GetComponent<JeepConvoy>();
+			if (convoy)
 			{
-				StartCoroutine(t.AttackHeli(false));
+				StartCoroutine(convoy.AttackHeli(false));
 			}
 		}
 		
