@@ -20,18 +20,18 @@ public class HeliRotator : MonoBehaviour
 	{
         if(CGame.gameManager.State != GameManager.eState.inprogress && CGame.gameManager.helicopter != null && CGame.gameManager.helicopter.rigidbody != null && CGame.gameManager.helicopter.rigidbody.isKinematic)
         {
-            Transform pos = CGame.gameManager.helicopter.transform;
+            Transform heli = CGame.gameManager.helicopter.transform;
             Vector3 com = CGame.gameManager.helicopter.rigidbody.worldCenterOfMass;
 
             if(com.y < heliPos.y + 0.1f && com.y < 1.1f)
             {
-                pos.position += new Vector3(0, Time.deltaTime, 0);
+                heli.position += new Vector3(0, Time.deltaTime, 0);
             }
 
             if(Mathf.Abs(pData.delta.x) >= 1f)
             {
                 lerpTime = Mathf.Clamp01(lerpTime + Time.deltaTime);
-                pos.rotation = Quaternion.Euler(Vector3.Lerp(pos.rotation.eulerAngles, targetRot, lerpTime));
+                heli.rotation = Quaternion.Euler(Vector3.Lerp(heli.rotation.eulerAngles, targetRot, lerpTime));
             }
         }
 	}
