@@ -182,9 +182,9 @@ namespace UnityEngine
         static Collision MakeCollision(Collider self, Collider other, Rigidbody otherBody, Vector3 rel)
         {
             Bounds sb = self.bounds, ob = other.bounds;
-            Vector3 p = ob.ClosestPoint(sb.center), d = sb.center - ob.center, pen = sb.extents + ob.extents;
-            Vector3 gap = new Vector3(pen.x - Math.Abs(d.x), pen.y - Math.Abs(d.y), pen.z - Math.Abs(d.z));
-            int axis = gap.x < gap.y ? (gap.x < gap.z ? 0 : 2) : (gap.y < gap.z ? 1 : 2);
+            Vector3 p = ob.ClosestPoint(sb.center), d = sb.center - ob.center, extents = sb.extents + ob.extents;
+            Vector3 overlap = new Vector3(extents.x - Math.Abs(d.x), extents.y - Math.Abs(d.y), extents.z - Math.Abs(d.z));
+            int axis = overlap.x < overlap.y ? (overlap.x < overlap.z ? 0 : 2) : (overlap.y < overlap.z ? 1 : 2);
             Vector3 n = Vector3.zero;
             n[axis] = d[axis] >= 0f ? 1f : -1f;
             var cp = new ContactPoint { point = p, normal = n, thisCollider = self, otherCollider = other };
