@@ -118,10 +118,10 @@ namespace UnityEngine
             Type t = v.GetType();
             if (t.IsPrimitive || t.IsEnum || (t.IsValueType && t.Assembly == typeof(Object).Assembly)) return v;
             if (depth >= 10) return null; // Unity's serialization depth limit
-            object n = t.IsValueType || t.GetConstructor(Fields & ~BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null) == null
+            object copy = t.IsValueType || t.GetConstructor(Fields & ~BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null) == null
                 ? System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t) : Activator.CreateInstance(t, true);
-            CopyFields(v, n, map, depth + 1);
-            return n;
+            CopyFields(v, copy, map, depth + 1);
+            return copy;
         }
     }
 }
