@@ -26,7 +26,7 @@ public static class Program
         Engine.Log = s => Console.Error.WriteLine(s);
         Engine.DataFolder = data;
         Scenes.RegisterAll();
-        Engine.LoadScene(0);
+        Engine.LoadScene((int)CGame.eApplicationLevel.menu);
         Engine.Frame();
 
         string line;

@@ -14,9 +14,9 @@ public static class Scenes
 {
     public static void RegisterAll()
     {
-        Engine.RegisterScene(0, "Menu", Menu);
-        Engine.RegisterScene(1, "tutorial", () => Mission(1));
-        for (int i = 2; i <= CGame.LEVELCOUNT; i++)
+        Engine.RegisterScene((int)CGame.eApplicationLevel.menu, "Menu", Menu);
+        Engine.RegisterScene((int)CGame.eApplicationLevel.tutorial, "tutorial", () => Mission((int)CGame.eApplicationLevel.tutorial));
+        for (int i = (int)CGame.eApplicationLevel.mission1; i <= CGame.LEVELCOUNT; i++)
         {
             int level = i;
             Engine.RegisterScene(i, ((CGame.eApplicationLevel)i).ToString(), () => Mission(level));
@@ -449,7 +449,7 @@ public static class Scenes
         }
 
         Tutorial tutorial = null;
-        if (level == 1)
+        if (level == (int)CGame.eApplicationLevel.tutorial)
         {
             tutorial = Make<Tutorial>("Tutorial", t =>
             {
@@ -461,7 +461,7 @@ public static class Scenes
             });
             Prefabs.Child(tutorial.gameObject, "enemies").SetActive(false);
         }
-        if (level == 1)
+        if (level == (int)CGame.eApplicationLevel.tutorial)
         {
             for (int i = 0; i < 3; i++)
                 Tank(-40f - 12f * i, tutorial.transform.Find("enemies"));
