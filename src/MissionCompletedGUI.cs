@@ -373,14 +373,14 @@ public class MissionCompletedGUI : GUIPopup
         PluginManager.iap.OnPurchaseCancelled -= OnPurchaseCancelled;
     }
 
-    private void OnPurchaseFailed(eIAP id, string message)
+    private void OnPurchaseFailed(eIAP id, string text)
     {
         User.watchingvideo = false;
         CGame.popupLayer.CloseWaitGUI();
         CGame.popupLayer.ShowDialogGUI
             (
             Localization.Localize("PURCHASE"),
-            string.Format(Localization.Localize("PURCHASE_FAILED"), message),
+            string.Format(Localization.Localize("PURCHASE_FAILED"), text),
             () => { },
             null,
             Localization.Localize("OK"),

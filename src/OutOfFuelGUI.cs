@@ -252,7 +252,7 @@ public class OutOfFuelGUI : GUIPopup
         /// being attached twice.
         ///</summary>  
         // ***********************************************************************        
-        private void OnPurchaseFailed(eIAP id, string error)
+        private void OnPurchaseFailed(eIAP id, string text)
         {
             Refresh();
             CGame.popupLayer.CloseWaitGUI();
