@@ -283,7 +283,7 @@ public class EnemyController : SaveableObject
     private int stuck = -100;
     protected float actualSpeed = 1.75f;
 
-    public virtual IEnumerator AttackHeli(bool i)
+    public virtual IEnumerator AttackHeli(bool attack)
     {
         yield return new WaitForSeconds(0);
     }
@@ -431,7 +431,7 @@ public class EnemyController : SaveableObject
         return goingToWaypoint;
     }
 
-    public void SetConvojConvoj(ConvoyManager value)
+    public void SetConvoj(ConvoyManager value)
     {
         myConvoj = value;
     }

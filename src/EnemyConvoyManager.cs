@@ -69,7 +69,7 @@ public class EnemyConvoyManager : ConvoyManager
                 {
                     EnemyController ec = members[memberIndex].GetComponent<EnemyController>();
                     enemies[memberIndex] = ec;
-                    ec.SetConvojConvoj(this);
+                    ec.SetConvoj(this);
                     if (stopInOrder)
                     {
                         if (waypoints2.Length > 0)

@@ -111,11 +111,11 @@ public class EnemyMG : EnemyWeapon
     /// Creates the FMOD event on demand; the reverb parameter follows whether the game is in a cave
     /// when firing starts.
     /// </summary>
-    public override void Activate(bool i)
+    public override void Activate(bool active)
     {
         activated = true;
-        isActive = i;
-        if (i)
+        isActive = active;
+        if (active)
         {
             attacking = true;
             timer = Time.time;

@@ -70,7 +70,7 @@ public class EnemyWeapon : SaveableObject
 
     }
 
-    public virtual void Activate(bool i)
+    public virtual void Activate(bool active)
     {
 
     }

@@ -263,13 +263,13 @@ public class HelicopterController : EnemyController
         lastpos = transform.position;
     }
 
-    public override System.Collections.IEnumerator AttackHeli(bool i)
+    public override System.Collections.IEnumerator AttackHeli(bool attack)
     {
         // Enemies more than 15 units off the z axis wait half a second before changing attack
         // state.
         if (Mathf.Abs(transform.position.z)>15.0f)
             yield return new WaitForSeconds(.5f);
-        if (i)
+        if (attack)
         {
             if (!attackStarted)
             {

@@ -114,11 +114,11 @@ public class JeepController : EnemyController
         lastpos = transform.position;
     }
 
-    public override System.Collections.IEnumerator AttackHeli(bool i)
+    public override System.Collections.IEnumerator AttackHeli(bool attack)
     {
         if (Mathf.Abs(transform.position.z) > 15.0f)
             yield return new WaitForSeconds(.5f);
-        if (i)
+        if (attack)
         {
             if (!attackStarted)
             {

@@ -129,7 +129,7 @@ public class MultiTankController: TankController {
 
 
 
-	public override System.Collections.IEnumerator AttackHeli(bool i){
+	public override System.Collections.IEnumerator AttackHeli(bool attack){
 		if (Mathf.Abs(transform.position.z)>15)
 		{
 			// delay for the intro
@@ -137,7 +137,7 @@ public class MultiTankController: TankController {
 		}
 
 
-		if (i) {
+		if (attack) {
 			if (!attackStarted && active_stage<Stages.Count) {
 				
 				for (int j=0;j<Stages[active_stage].weapons.Count; j++)

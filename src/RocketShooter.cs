@@ -112,10 +112,10 @@ public class RocketShooter : EnemyWeapon
         return angle;
     }
 
-    public override void Activate(bool i)
+    public override void Activate(bool active)
     {
-        isActive = i;
-        if (i)
+        isActive = active;
+        if (active)
         {
             timer = Time.time;
             if (audio_shot == null)

@@ -140,7 +140,7 @@ public class TankController : EnemyController
 		lastpos = transform.position;
 	}
 	
-	public override IEnumerator AttackHeli (bool i)
+	public override IEnumerator AttackHeli (bool attack)
 	{
 		// Tanks far from the z = 0 plane wait half a second before reacting.
 		if (Mathf.Abs(transform.position.z) > 15.0f)
@@ -148,7 +148,7 @@ public class TankController : EnemyController
 			yield return new WaitForSeconds(0.5f);
 		}
 		
-		if (i)
+		if (attack)
 		{
 			if (!attackStarted)
 			{
