@@ -295,17 +295,17 @@ public class Ammo : MonoBehaviour
 			// Linear falloff in squared distance: with radius 10 and a hit 5 away, falloff = 1 -
 			// 25/100 = 0.75.
 			float falloff = 1f - Mathf.Min(1f, sqrDistance / sqrAreaDamageRadius);
-			if (!(falloff == 0f))
+			if (falloff != 0f)
 			{
 				if (hits[i].gameObject.tag == "Tank" || hits[i].gameObject.tag == "Jeep")
 				{
 					// Assumes every Tank or Jeep tagged collider carries EnemyController;
 					// otherwise this throws.
-					hits[i].gameObject.GetComponent<EnemyController>().AddDamage(0f - damage * falloff);
+					hits[i].gameObject.GetComponent<EnemyController>().AddDamage(-damage * falloff);
 				}
 				if (hits[i].gameObject.tag == "Convoy")
 				{
-					hits[i].gameObject.GetComponent<JeepConvoy>().AddDamage(0f - damage * falloff);
+					hits[i].gameObject.GetComponent<JeepConvoy>().AddDamage(-damage * falloff);
 				}
 				if (hits[i].gameObject.tag == "EnemyWeapon")
 				{
